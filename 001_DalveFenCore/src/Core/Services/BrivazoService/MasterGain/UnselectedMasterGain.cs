@@ -1,0 +1,18 @@
+namespace DalveFen.Core.Services.BrivazoService.MasterGain;
+
+public class UnselectedMasterGain : MasterGain
+{
+    public int GainOnBrivazoChange(int volume)
+    {
+        return Get(volume);
+    }
+
+    public int VolumeOnOpChange(int volume) {
+        return Get(volume);
+    }
+
+    public int CurrentGain()
+    {
+        return Get();
+    }
+}

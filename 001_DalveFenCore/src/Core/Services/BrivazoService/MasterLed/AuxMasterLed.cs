@@ -1,0 +1,12 @@
+namespace DalveFen.Core.Services.BrivazoService.MasterLed;
+
+public class AuxMasterLed : MasterLed
+{
+    public MasterLedStatus SetLed(LedColor color, bool on) {
+        return on ? TurnOn(color) : TurnOff(color);
+    }
+
+    public MasterLedStatus Status() {
+        return Get();
+    }
+}

@@ -1,0 +1,19 @@
+using System.Text.Json.Serialization;
+
+namespace DalveFen.Core.Services.ConfigService.Dtos
+{
+    public class BrivazoStatus
+    {
+        public int ClientId { get; set; }
+
+        public string? ClientVersion { get; set; }
+
+        public string? ClientIp { get; set; }
+
+        public string? ClientOs { get; set; }
+
+        public string? OsImageVersion { get; set; }
+
+        public string? VocalSdkVersion { get; set; }
+    }
+}

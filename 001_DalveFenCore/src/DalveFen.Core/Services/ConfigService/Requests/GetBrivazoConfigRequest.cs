@@ -1,0 +1,7 @@
+namespace DalveFen.Core.Services.ConfigService.Requests
+{
+    public class GetBrivazoConfigRequest
+    {
+        public GetBrivazoConfigRequest() { }
+    }
+}

@@ -1,0 +1,9 @@
+using DalveFen.Core.Services.ConfigService.Helpers;
+
+namespace DalveFen.Core.Services.ConfigService.Requests
+{
+    public class UploadLogFileRequest
+    {
+        public string Path { get; set; }
+    }
+}

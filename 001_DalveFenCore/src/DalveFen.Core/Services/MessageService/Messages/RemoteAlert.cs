@@ -1,0 +1,15 @@
+using DalveFen.Core.Services.MessageService.Dtos;
+using System;
+
+namespace DalveFen.Core.Services.MessageService.Dtos
+{
+    public class RemoteAlert
+    {
+        public int OpId { get; set; }
+        public Guid AlertInstanceId { get; set; } = Guid.Empty;
+        public int AlertId { get; set; }
+        public int ChannelId { get; set; }
+        public bool? IsRelay1Closed { get; set; }
+        public bool? IsRelay2Closed { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DalveFen.Core.Services.RecordingService.Requests;
+
+public class UploadCallRecordingFileRequest
+{
+    public string Path { get; set; }
+}

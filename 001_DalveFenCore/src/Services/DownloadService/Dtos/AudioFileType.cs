@@ -1,0 +1,8 @@
+namespace DalveFen.Core.Services.DownloadService.Dtos;
+
+public enum AudioFileType
+{
+    Undefined,
+    Alarm,
+    RemoteAlarm,
+}

@@ -1,0 +1,9 @@
+namespace DalveFen.Tester.Core.Services.Dtos;
+
+public enum AppModes
+{
+    Undefined,
+    Production,
+    Ate,
+    Admin
+}
