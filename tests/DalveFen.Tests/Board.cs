@@ -18,4 +18,4 @@ public static class Board
 }
 
 [CollectionDefinition("Board", DisableParallelization = true)]
-public class BoardCollection { }
+public class BoardCollection : ICollectionFixture<ProgramFixture> { }

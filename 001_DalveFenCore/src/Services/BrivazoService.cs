@@ -6,7 +6,6 @@ using AutoMapper;
 using Microsoft.Extensions.Configuration;
 using NLog;
 using DalveFen.Core.Services.AlarmService;
-using DalveFen.Core.Services.AlarmService.Dtos;
 using DalveFen.Core.Services.DownloadService;
 using DalveFen.Core.Services.DownloadService.Dtos;
 using DalveFen.Core.Services.FrontPanelService;
@@ -226,7 +225,7 @@ public partial class BrivazoService : IBrivazoService
         var result = await _brivazoAdapter.Initialize(info);
 
         // BRIVAZO -> show that we are ready
-        if (result == ErrorType.Ok)
+        if (result == ErrorType.Success)
         {
             // Get button status to make sure if we are hooking in midway states are correct
             await GetSelectedButtonStatus();
@@ -328,11 +327,11 @@ public partial class BrivazoService : IBrivazoService
         // Unmute handset mic when ptt is pressed
         if (info.HandsetInfo.UnmuteMicrophoneWhenPttPressed)
         {
-            MutePrimaryHandset(muted: true);
-            MuteSecondaryHandset(muted: true);
-            await MutePrimaryHandsetMicrophone(muted: true);
-            await MuteSecondaryHandsetMicrophone(muted: true);
-            await MuteAuxMicrophone(muted: true);
+            MutePrimaryHandset(mute: true);
+            MuteSecondaryHandset(mute: true);
+            await MutePrimaryHandsetMicrophone(mute: true);
+            await MuteSecondaryHandsetMicrophone(mute: true);
+            await MuteAuxMicrophone(mute: true);
         }
 
         // Encoder update frequency

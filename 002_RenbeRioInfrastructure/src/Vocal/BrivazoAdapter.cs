@@ -2,9 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using DalveFen.Infrastructure.System.Dtos;
-using DalveFen.Infrastructure.System.Tools;
 using DalveFen.Infrastructure.Vocal.Dtos;
-using DalveFen.Infrastructure.Vocal.Tools;
 using vocal_tellaro_gateway;
 
 namespace DalveFen.Infrastructure.Vocal;

@@ -1,24 +1,25 @@
 using DalveFen.Core.Services.Artemis.Dtos;
 using DalveFen.Core.Services.BrivazoService.Dtos;
+using DalveFen.Core.Services.MessageService.Dtos;
 using DalveFen.Core.Services.RemoteAlarmService.Dtos;
 
 namespace DalveFen.Core.Services.MessageService;
 
-public delegate Task OnOpTransitionsReceivedHandler();
-public delegate Task OnOpMasterVolumeChangedReceivedHandler();
+public delegate Task OnOpTransitionsReceivedHandler(List<Transition> transitions);
+public delegate Task OnOpMasterVolumeChangedReceivedHandler(List<VolumeInfo> volumes);
 public delegate Task OnUpdateConfigHandler();
 public delegate Task OnUpdateAppHandler();
 public delegate Task OnUpdateOsHandler();
-public delegate Task OnRestartAppHandler(bool isConfigChanged = false);
+public delegate Task OnRestartAppHandler();
 public delegate Task OnRestartDeviceHandler();
 public delegate Task OnUploadLogsHandler();
 public delegate Task OnStartEmailAlertReceivedHandler();
 public delegate Task OnStopEmailAlertReceivedHandler();
-public delegate Task OnLinkedOpDisconnectedReceivedHandler();
-public delegate Task OnStartAlertHandler(int priority, int alertId, int opId, USB usb, string transition, AlarmContext alert, VocalFeatureSet feature);
-public delegate Task OnStopAlertHandler(int priority, int alertId, int opId, USB usb, string transition);
-public delegate Task OnStartRemoteAlertReceivedHandler(System.Nullable<int> opId, System.Nullable<bool> isRelay1Closed, System.Nullable<bool> isRelay2Closed);
-public delegate Task OnStopRemoteAlertReceivedHandler(System.Nullable<int> opId, System.Nullable<bool> isRelay1Closed, System.Nullable<bool> isRelay2Closed);
+public delegate Task OnLinkedOpDisconnectedReceivedHandler(int opId, int brivazoId);
+public delegate Task OnStartAlertHandler(int opResourceId, int alertId, StartAlertReasonType reason);
+public delegate Task OnStopAlertHandler(int opResourceId, int alertId, StopAlertReasonType reason);
+public delegate Task OnStartRemoteAlertReceivedHandler(RemoteAlert alert);
+public delegate Task OnStopRemoteAlertReceivedHandler(RemoteAlert alert);
 public delegate Task OnChangeRelayStateReceivedHandler(System.Nullable<int> opId, System.Nullable<bool> isRelay1Closed, System.Nullable<bool> isRelay2Closed);
 public delegate Task OnConnectedHandler();
 

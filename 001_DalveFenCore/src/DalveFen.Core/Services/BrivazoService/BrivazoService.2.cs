@@ -10,7 +10,7 @@ public partial class BrivazoService : IBrivazoService
     public async Task<ErrorType> SetBrivazoAudioGain(BrivazoAudioGain gain, bool initialize = false)
     {
         if (gain == null)
-            return ErrorType.NullParameters;
+            return ErrorType.WrongParameter;
 
         if (_brivazoAudioGain.CodecVolumeControlLeft != gain.CodecVolumeControlLeft ||
             _brivazoAudioGain.CodecVolumeControlLeftMuted != gain.CodecVolumeControlLeftMuted ||

@@ -91,7 +91,7 @@ public partial class BrivazoService : IBrivazoService
             var channelState = _brivazoAdapter.GetChannelStatus(ch.ChannelId);
             AddToLog(LogLevel.Info,
                 $"Channel:{ch.ChannelId} Sip Address:{ch.Username} Conference:{ch.ConferenceAddress} status: {channelState}");
-            if (channelState == ChannelState.RtpConnected)
+            if (channelState == ChannelState.Connected)
                 return true;
         }
         return false;
@@ -362,8 +362,8 @@ public partial class BrivazoService : IBrivazoService
         _outputStatus.SelectedOutputMute = mute;
         _brivazoAdapter.SetSelectedOutputMute(mute);
         var selectedLedColor = mute
-            ? _selectedMasterLed.SetLed(LedColor.Red, forceUpdate: true)
-            : _selectedMasterLed.SetLed(LedColor.Green, forceUpdate: true);
+            ? _selectedMasterLed.SetLed(LedColor.Red, on: true)
+            : _selectedMasterLed.SetLed(LedColor.Green, on: true);
         UpdateSelectedLed(selectedLedColor);
         if (!isMutedByOp)
         {
@@ -388,8 +388,8 @@ public partial class BrivazoService : IBrivazoService
         _outputStatus.UnselectedOutputMute = mute;
         _brivazoAdapter.SetUnselectedOutputMute(mute);
         var unSelectedLedColor = mute
-            ? _unselectedMasterLed.SetLed(LedColor.Red, forceUpdate: true)
-            : _unselectedMasterLed.SetLed(LedColor.Green, forceUpdate: true);
+            ? _unselectedMasterLed.SetLed(LedColor.Red, on: true)
+            : _unselectedMasterLed.SetLed(LedColor.Green, on: true);
         UpdateUnselectedLed(unSelectedLedColor);
         if (!isMutedByOp)
         {
@@ -413,8 +413,8 @@ public partial class BrivazoService : IBrivazoService
         _outputStatus.AuxOutputMute = mute;
         _brivazoAdapter.SetAuxOutputMute(mute);
         var auxLedColor = mute
-            ? _auxMasterLed.SetLed(LedColor.Red, forceUpdate: true)
-            : _auxMasterLed.SetLed(LedColor.Green, forceUpdate: true);
+            ? _auxMasterLed.SetLed(LedColor.Red, on: true)
+            : _auxMasterLed.SetLed(LedColor.Green, on: true);
         UpdateAuxLed(auxLedColor);
         Task.Run(() => _messageHubService.SendOpraOutputStatus(_outputStatus));
         _auxMasterVolume.SetMute(mute);

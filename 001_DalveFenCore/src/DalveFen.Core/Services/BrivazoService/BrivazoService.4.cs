@@ -1,22 +1,13 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using DalveFen.Core.Services.BrivazoService.Adapter;
 using DalveFen.Core.Services.BrivazoService.Dtos;
-using DalveFen.Core.Services.BrivazoService.Models;
-using DalveFen.Core.Services.StreamingService.Models;
-using DalveFen.Core.Services.BrivazoService.Services;
 using DalveFen.Core.Services.MessageService.Dtos;
-using DalveFen.Core.Services.MessageService.Dtos.Bss;
-using DalveFen.Core.Services.MessageService.Dtos.Manage;
-using DalveFen.Core.Services.MessageService.Dtos.Routing;
 using DalveFen.Infrastructure.Audio.Dtos;
 using DalveFen.Infrastructure.Vocal.Dtos;
 using DalveFen.Logger.Core.Services;
 using DalveFen.Tester.Core.Services.Dtos;
-using AudioRoute = DalveFen.Infrastructure.Audio.Dtos.AudioRoute;
 using Microsoft.Extensions.Configuration;
 using NLog;
-using DalveFen.Core.Services.StreamingService;
 using DalveFen.Infrastructure.Vocal;
 using Timer = System.Timers.Timer;
 

@@ -2,15 +2,11 @@ using NLog;
 using Newtonsoft.Json;
 using DalveFen.Core.Services.AlarmService;
 using DalveFen.Core.Services.MessageService.Dtos;
-using DalveFen.Core.Services.MessageService.Extensions;
 using DalveFen.Core.Services.BrivazoService.Dtos;
 using DalveFen.Core.Services.BrivazoService.Extensions;
-using DalveFen.Core.Services.SipVocalService;
 using DalveFen.Infrastructure.Vocal.Dtos;
-using DalveFen.Logger.Logger;
 using DalveFen.Core.Services.RecordingService;
 using LogLevel = NLog.LogLevel;
-using DalveFen.Core.Services.ConfigurationService;
 
 namespace DalveFen.Core.Services.BrivazoService
 {
@@ -36,7 +32,7 @@ namespace DalveFen.Core.Services.BrivazoService
          foreach (var transition in transitions)
          {
             var info =
-               _initInfo?.SipServerInfos.FirstOrDefault(si => si.ResourceId == transition.OpResourceId);
+               _initInfo?.SipServerInfos.FirstOrDefault(si => si.OpResourceId == transition.OpResourceId);
 
             if (info == null)
             {
@@ -47,7 +43,7 @@ namespace DalveFen.Core.Services.BrivazoService
                $"Processing transition Op resource id:{transition.OpResourceId}, channel:{info.ChannelId}, call type:{transition.CurrentState.GetCallType()}");
 
             var sipInfo =
-               _initInfo?.SipServerInfos.FirstOrDefault(si => si.ResourceId == transition.OpResourceId);
+               _initInfo?.SipServerInfos.FirstOrDefault(si => si.OpResourceId == transition.OpResourceId);
 
             if (sipInfo == null || transition.CurrentState.GetCallType() == CallType.Undefined)
             {
@@ -155,20 +151,20 @@ namespace DalveFen.Core.Services.BrivazoService
             {
                if (_initInfo?.IsAtaSampleRecordingEnabled ?? false)
                {
-                  await _recordingService.StartChannelRecording(RecordingChannelType.MixedAta,
+                  await _recordingService.StartChannelRecording(RecordingChannelType.Ata,
                      _initInfo.AtaSampleRecordingFirstChannel, _initInfo.AtaSampleRecordingChannelCount,
                      _initInfo.AtaSampleRecordingMaxSampleCount);
                }
 
                if (_initInfo?.IsVoipAgcSampleRecordingEnabled ?? false)
                {
-                  await _recordingService.StartChannelRecording(RecordingChannelType.MixedVoipAgc,
+                  await _recordingService.StartChannelRecording(RecordingChannelType.Agc,
                      _initInfo.VoipAgcSampleRecordingChannel, 0, 0);
                }
 
                if (_initInfo?.IsVoipLecSampleRecordingEnabled ?? false)
                {
-                  await _recordingService.StartChannelRecording(RecordingChannelType.MixedVoipLec,
+                  await _recordingService.StartChannelRecording(RecordingChannelType.Lec,
                      _initInfo.VoipLecSampleRecordingChannel, 0, 0);
                }
             }
@@ -176,17 +172,17 @@ namespace DalveFen.Core.Services.BrivazoService
             {
                if (_initInfo?.IsAtaSampleRecordingEnabled ?? false)
                {
-                  await _recordingService.StopChannelRecording(RecordingChannelType.MixedAta);
+                  await _recordingService.StopChannelRecording(RecordingChannelType.Ata);
                }
 
                if (_initInfo?.IsVoipAgcSampleRecordingEnabled ?? false)
                {
-                  await _recordingService.StopChannelRecording(RecordingChannelType.MixedVoipAgc);
+                  await _recordingService.StopChannelRecording(RecordingChannelType.Agc);
                }
 
                if (_initInfo?.IsVoipLecSampleRecordingEnabled ?? false)
                {
-                  await _recordingService.StopChannelRecording(RecordingChannelType.MixedVoipLec);
+                  await _recordingService.StopChannelRecording(RecordingChannelType.Lec);
                }
             }
          }

@@ -1,9 +1,7 @@
 using AutoMapper;
 using Newtonsoft.Json;
 using NLog;
-using DalveFen.Core.IocConfig;
 using DalveFen.Core.Services.AlarmService;
-using DalveFen.Core.Services.AudioService;
 using DalveFen.Core.Services.DownloadService;
 using DalveFen.Core.Services.DownloadService.Dtos;
 using DalveFen.Core.Services.FrontPanelService;
@@ -12,14 +10,9 @@ using DalveFen.Core.Services.MessageService.Dtos;
 using DalveFen.Core.Services.BrivazoService.Dtos;
 using DalveFen.Core.Services.BrivazoService.MasterGain;
 using DalveFen.Core.Services.BrivazoService.MasterVolume;
-using DalveFen.Core.Services.BrivazoService.OpGain;
 using DalveFen.Core.Services.RemoteAlarmService;
-using DalveFen.Core.Services.VocalService;
-using DalveFen.Core.Services.VolumeService;
-using DalveFen.Infrastructure.Enums;
 using DalveFen.Infrastructure.System;
 using DalveFen.Infrastructure.System.Dtos;
-using DalveFen.Infrastructure.System.WebSocket.Dtos;
 using DalveFen.Infrastructure.Vocal;
 using DalveFen.Infrastructure.Vocal.Dtos;
 using DalveFen.Logger;
@@ -475,7 +468,7 @@ namespace DalveFen.Core.Services.BrivazoService
         public async Task<ErrorType> SetOutputGpio(OutputStatus status)
         {
             if (status == null)
-                return ErrorType.InvalidParameters;
+                return ErrorType.WrongParameter;
             _outputStatus = status;
 
             var result = await _brivazoAdapter.SetSelectedOutputMute(status.SelectedOutputMute);
@@ -545,7 +538,7 @@ namespace DalveFen.Core.Services.BrivazoService
         public async Task<ErrorType> SetOutputLed(LedStatus status)
         {
             if (status == null)
-                return ErrorType.InvalidParameters;
+                return ErrorType.WrongParameter;
             _ledStatus = status;
             var result = await _brivazoAdapter.SetSelectedRedLed(status.SelectedRedLed);
             if (result != ErrorType.Success)

@@ -17,6 +17,7 @@ using DalveFen.Infrastructure.System;
 using DalveFen.Infrastructure.System.Dtos;
 using DalveFen.Infrastructure.Vocal.Dtos;
 using DalveFen.Logger.Core.Services;
+using DalveFen.Tester.Core.Services.Dtos;
 using DalveFen.Core.Services.ConfigService.Shared;
 using Microsoft.Extensions.Configuration;
 
@@ -266,7 +267,7 @@ namespace DalveFen.Core.Services.ConfigService
             if (int.TryParse(_configuration["Debug:SipServer:Port:Remote"], out int remoteSipPort))
                 debugInitInfo.RemoteSipPort = remoteSipPort;
 
-            if (_systemAdapter.GetAppMode() == (int)AppMode.Release)
+            if (_systemAdapter.GetAppMode() == (int)AppModes.Production)
             {
                 debugInitInfo.SipServerUrl = GetAteSipServiceUrlFromArtemisServerUrl();
             }
@@ -295,7 +296,7 @@ namespace DalveFen.Core.Services.ConfigService
             if (int.TryParse(_configuration["Debug:MinUnselectedVolumeLevel"], out int minUnselectedVolumeLevel))
                 debugInitInfo.MinUnselectedVolumeLevel = minUnselectedVolumeLevel;
 
-            if (_systemAdapter.GetAppMode() == (int)AppMode.Release)
+            if (_systemAdapter.GetAppMode() == (int)AppModes.Production)
             {
                 if (_boardInfo.IsOpra)
                     debugInitInfo.OpraId = await GetOpraId();

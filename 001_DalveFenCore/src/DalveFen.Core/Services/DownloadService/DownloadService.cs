@@ -7,7 +7,6 @@ using DalveFen.Core.Services.DownloadService.Handlers;
 using DalveFen.Core.Services.DownloadService.Requests;
 using DalveFen.Infrastructure.Vocal.Dtos;
 using DalveFen.Logger.Core.Services;
-using DalveFen.Logger.Core.Services.DbLoggingService;
 using RestSharp;
 using System;
 using System.IO;

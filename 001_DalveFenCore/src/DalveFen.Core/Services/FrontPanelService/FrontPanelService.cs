@@ -249,7 +249,7 @@ namespace DalveFen.Core.Services.FrontPanelService
             });
 
             AddToLog(LogLevel.Info, $"Update lcd ATE Mode:{show}, error {result}");
-            return result == ErrorType.NoError;
+            return result == ErrorType.Success;
         }
 
         #region Private
@@ -269,13 +269,13 @@ namespace DalveFen.Core.Services.FrontPanelService
             OnBrivazoLedChanged?.Invoke(MasterLed.LedColor.Green, false);
             OnBrivazoLedChanged?.Invoke(MasterLed.LedColor.Red, false);
 
-            ErrorType result = ErrorType.NoError;
+            ErrorType result = ErrorType.Success;
             switch (color)
             {
                 case MasterLed.LedColor.Green:
                 case MasterLed.LedColor.Orange:
                     result = await _brivazoAdapter.SetBrivazoGreenLed(on);
-                    if (result == ErrorType.NoError)
+                    if (result == ErrorType.Success)
                         OnBrivazoLedChanged?.Invoke(MasterLed.LedColor.Green, on);
                     break;
             }
@@ -284,17 +284,17 @@ namespace DalveFen.Core.Services.FrontPanelService
                 case MasterLed.LedColor.Red:
                 case MasterLed.LedColor.Orange:
                     result = await _brivazoAdapter.SetBrivazoRedLed(on);
-                    if (result == ErrorType.NoError)
+                    if (result == ErrorType.Success)
                         OnBrivazoLedChanged?.Invoke(MasterLed.LedColor.Red, on);
                     break;
             }
 
-            if (result != ErrorType.NoError)
+            if (result != ErrorType.Success)
                 AddToLog(LogLevel.Error, $"Failed to set front panel led: {on}, color: {color}, error {result}");
             else
                 AddToLog(LogLevel.Info, $"Set front panel led: {on}, color: {color}");
 
-            return result == ErrorType.NoError;
+            return result == ErrorType.Success;
         }
 
         private async Task<bool> UpdateOpraLeds(MasterLed.LedColor color, bool on)
@@ -304,13 +304,13 @@ namespace DalveFen.Core.Services.FrontPanelService
             OnOpraLedChanged?.Invoke(MasterLed.LedColor.Green, false);
             OnOpraLedChanged?.Invoke(MasterLed.LedColor.Red, false);
 
-            ErrorType result = ErrorType.NoError;
+            ErrorType result = ErrorType.Success;
             switch (color)
             {
                 case MasterLed.LedColor.Green:
                 case MasterLed.LedColor.Orange:
                     result = await _brivazoAdapter.SetOpraGreenLed(on);
-                    if (result == ErrorType.NoError)
+                    if (result == ErrorType.Success)
                         OnOpraLedChanged?.Invoke(MasterLed.LedColor.Green, on);
                     break;
             }
@@ -320,17 +320,17 @@ namespace DalveFen.Core.Services.FrontPanelService
                 case MasterLed.LedColor.Red:
                 case MasterLed.LedColor.Orange:
                     result = await _brivazoAdapter.SetOpraRedLed(on);
-                    if (result == ErrorType.NoError)
+                    if (result == ErrorType.Success)
                         OnOpraLedChanged?.Invoke(MasterLed.LedColor.Red, on);
                     break;
             }
 
-            if (result != ErrorType.NoError)
+            if (result != ErrorType.Success)
                 AddToLog(LogLevel.Error, $"Failed to set front panel led: {on}, color: {color}, error {result}");
             else
                 AddToLog(LogLevel.Info, $"Set front panel led: {on}, color: {color}");
 
-            return result == ErrorType.NoError;
+            return result == ErrorType.Success;
         }
 
         private async Task<bool> SetSelectedSpeakerLed(MasterLed.LedColor color, bool on)
@@ -338,7 +338,7 @@ namespace DalveFen.Core.Services.FrontPanelService
             await _brivazoAdapter.SetSelectedRedLed(false);
             await _brivazoAdapter.SetSelectedGreenLed(false);
 
-            ErrorType result = ErrorType.NoError;
+            ErrorType result = ErrorType.Success;
             switch (color)
             {
                 case MasterLed.LedColor.Green:
@@ -355,12 +355,12 @@ namespace DalveFen.Core.Services.FrontPanelService
                     break;
             }
 
-            if (result != ErrorType.NoError)
+            if (result != ErrorType.Success)
                 AddToLog(LogLevel.Error, $"Failed to set selected speaker led: {on}, color: {color}, error {result}");
             else
                 AddToLog(LogLevel.Info, $"Set selected speaker led: {on}, color: {color}");
 
-            return result == ErrorType.NoError;
+            return result == ErrorType.Success;
         }
 
         private async Task<bool> SetUnselectedSpeakerLed(MasterLed.LedColor color, bool on)
@@ -368,7 +368,7 @@ namespace DalveFen.Core.Services.FrontPanelService
             await _brivazoAdapter.SetUnselectedRedLed(false);
             await _brivazoAdapter.SetUnselectedGreenLed(false);
 
-            ErrorType result = ErrorType.NoError;
+            ErrorType result = ErrorType.Success;
             switch (color)
             {
                 case MasterLed.LedColor.Green:
@@ -385,12 +385,12 @@ namespace DalveFen.Core.Services.FrontPanelService
                     break;
             }
 
-            if (result != ErrorType.NoError)
+            if (result != ErrorType.Success)
                 AddToLog(LogLevel.Error, $"Failed to set unselected speaker led: {on}, color: {color}, error {result}");
             else
                 AddToLog(LogLevel.Info, $"Set unselected speaker led: {on}, color: {color}");
 
-            return result == ErrorType.NoError;
+            return result == ErrorType.Success;
         }
 
         private async Task<bool> SetAuxSpeakerLed(MasterLed.LedColor color, bool on)
@@ -398,7 +398,7 @@ namespace DalveFen.Core.Services.FrontPanelService
             await _brivazoAdapter.SetAuxRedLed(false);
             await _brivazoAdapter.SetAuxGreenLed(false);
 
-            ErrorType result = ErrorType.NoError;
+            ErrorType result = ErrorType.Success;
             switch (color)
             {
                 case MasterLed.LedColor.Green:
@@ -415,12 +415,12 @@ namespace DalveFen.Core.Services.FrontPanelService
                     break;
             }
 
-            if (result != ErrorType.NoError)
+            if (result != ErrorType.Success)
                 AddToLog(LogLevel.Error, $"Failed to set aux speaker led: {on}, color: {color}, error {result}");
             else
                 AddToLog(LogLevel.Info, $"Set aux speaker led: {on}, color: {color}");
 
-            return result == ErrorType.NoError;
+            return result == ErrorType.Success;
         }
 
         private async Task<bool> InitializeDisplay()
@@ -434,7 +434,7 @@ namespace DalveFen.Core.Services.FrontPanelService
 
                 _lcdInfo = new LcdInfo();
                 ErrorType result = await _brivazoAdapter.InitializeLcd(_lcdInfo, out int rows, out int cols);
-                if (result != ErrorType.NoError)
+                if (result != ErrorType.Success)
                 {
                     AddToLog(LogLevel.Error, $"Failed to initialize lcd, error {result}");
                     return false;
@@ -450,7 +450,7 @@ namespace DalveFen.Core.Services.FrontPanelService
                 });
                 AddToLog(LogLevel.Info, $"Update lcd, row#:{rows} column#:{cols}, error {result}");
 
-                if (result != ErrorType.NoError)
+                if (result != ErrorType.Success)
                 {
                     AddToLog(LogLevel.Error, $"Failed to update lcd, error {result}");
                     return false;
@@ -467,7 +467,7 @@ namespace DalveFen.Core.Services.FrontPanelService
 
         private async Task<bool> SetLcdBackLightOn()
         {
-            if (await _brivazoAdapter.SetLcdBackLight(true) == ErrorType.NoError)
+            if (await _brivazoAdapter.SetLcdBackLight(true) == ErrorType.Success)
             {
                 StartLcdSleepTimer(_lcdScreenTimeoutInMilliseconds);
                 OnBrivazoLcdBackLightChanged?.Invoke(true);

@@ -39,7 +39,7 @@ namespace DalveFen.Core.Services.RecordingService
             {
                 _loggingService.AddToLog(this, LogLevel.Info,
                     $"Start channel {channelType} recording on channel {firstChannel} count {channelCount}");
-                if (channelType == RecordingChannelType.None)
+                if (channelType == RecordingChannelType.Undefined)
                 {
                     return false;
                 }
@@ -65,18 +65,18 @@ namespace DalveFen.Core.Services.RecordingService
                     return false;
                 }
 
-                if (channelType == RecordingChannelType.ATA)
+                if (channelType == RecordingChannelType.Ata)
                 {
                     var result = await _brivazoAdapter.EnableChannelRecording(channelType, firstChannel, channelCount,
                         $"/root/{Environment.MachineName}-ata-{firstChannel}-{channelCount}-{DateTime.UtcNow:yyyy-MM-dd-hh-mm-ss-fff}.pcm", maxSampleCount);
                     return result == ErrorType.Success;
                 }
-                else if (channelType == RecordingChannelType.AGC)
+                else if (channelType == RecordingChannelType.Agc)
                 {
                     _agcRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-hh-mm-ss-fff");
                     _agcRecordingChannelId = firstChannel;
                 }
-                else if (channelType == RecordingChannelType.LEC)
+                else if (channelType == RecordingChannelType.Lec)
                 {
                     _lecRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-hh-mm-ss-fff");
                     _lecRecordingChannelId = firstChannel;
@@ -97,7 +97,7 @@ namespace DalveFen.Core.Services.RecordingService
             try
             {
                 _loggingService.AddToLog(this, LogLevel.Info, $"Stop channel {channelType} recording");
-                if (channelType == RecordingChannelType.None)
+                if (channelType == RecordingChannelType.Undefined)
                 {
                     return false;
                 }
@@ -106,12 +106,12 @@ namespace DalveFen.Core.Services.RecordingService
                 if (result == ErrorType.Success)
                 {
                     var recordingFiles = new List<string>();
-                    if(channelType == RecordingChannelType.ATA)
+                    if(channelType == RecordingChannelType.Ata)
                     {
                         recordingFiles.Add(recordingFilename);
                     }
 
-                    if (channelType == RecordingChannelType.AGC)
+                    if (channelType == RecordingChannelType.Agc)
                     {
                         if (File.Exists(recordingFilename))
                         {
@@ -130,7 +130,7 @@ namespace DalveFen.Core.Services.RecordingService
                         }
 
                     }
-                    else if (channelType == RecordingChannelType.LEC)
+                    else if (channelType == RecordingChannelType.Lec)
                     {
                         var files = recordingFilename.Split(";");
                         var fileExtCount = 0;

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using NLog;
 using DalveFen.Infrastructure.System.Dtos;
 using DalveFen.Infrastructure.Vocal.Dtos;
-using DalveFen.Infrastructure.Vocal.LibraryLoader;
 using vocal_tellaro_gateway;
 
 namespace DalveFen.Infrastructure.Vocal

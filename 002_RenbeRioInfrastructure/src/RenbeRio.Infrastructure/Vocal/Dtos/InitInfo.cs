@@ -122,7 +122,7 @@ namespace DalveFen.Infrastructure.Vocal.Dtos
         public bool IsRelay1Closed { get; set; }
         public bool IsRelay2Closed { get; set; }
 
-        public MicBiasVoltage MicBiasVoltage { get; set; } = MicBiasVoltage._2_5V;
+        public MicBiasVoltage MicBiasVoltage { get; set; } = MicBiasVoltage.V2p2;
         public bool IsAuxMicPowerEnabled { get; set; } = true;
         public List<AlarmInfo> RemoteAlarms { get; set; } = new List<AlarmInfo>();
         public HandsetInfo HandsetInfo { get; set; } = new HandsetInfo();

@@ -90,7 +90,7 @@ namespace DalveFen.WebInterface.Controllers
 		[HttpPost("restart")]
 		public ActionResult Restart()
 		{
-			_frontPanelService.AppRestarting(shuttingDown: false);
+			_frontPanelService.AppRestarting(isConfigUpdate: false);
 			AddToLog(LogLevel.Info, "Web Interface restart requested");
 			_brivazoService.UnInitialize();
 			Task.Run(() =>

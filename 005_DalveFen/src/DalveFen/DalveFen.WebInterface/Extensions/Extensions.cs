@@ -38,7 +38,7 @@ namespace DalveFen.WebInterface.Extensions
 						}
 						break;
 
-					case InputRouteBrivazo.Aux:
+					case InputRouteBrivazo.AuxInput:
 						foreach (var output in audioRoute.Outputs)
 						{
 							if (output == OutputRouteBrivazo.GainAmplifierRight)
@@ -134,7 +134,7 @@ namespace DalveFen.WebInterface.Extensions
 			{
 				var audioRouteBrivazo = new AudioRouteBrivazo
 				{
-					Input = InputRouteBrivazo.Aux,
+					Input = InputRouteBrivazo.AuxInput,
 					Outputs = new[] { OutputRouteBrivazo.GainAmplifierRight }
 				};
 				audioRoutes.Add(audioRouteBrivazo);

@@ -3,23 +3,16 @@ using AutoMapper;
 using Newtonsoft.Json;
 using NLog;
 using DalveFen.Core.Services.AlarmService;
-using DalveFen.Core.Services.LiveViewService;
 using DalveFen.Core.Services.RemoteAlarmService;
 using DalveFen.Core.Services.RemoteAlarmService.Dtos;
-using DalveFen.Core.Services.RemoteConfigService;
 using DalveFen.Infrastructure.Audio.Dtos;
 using DalveFen.Infrastructure.System;
 using DalveFen.Infrastructure.System.Dtos;
 using DalveFen.Infrastructure.Vocal;
 using DalveFen.Infrastructure.Vocal.Dtos;
-using DalveFen.Tester.Core.Services.AlarmService.Dtos;
 using DalveFen.Tester.Core.Services.Dtos;
-using DalveFen.Tester.Core.Services.LiveViewService;
 using DalveFen.Tester.Core.Services.MessageHubService;
-using DalveFen.Tester.Core.Services.RemoteConfigService.Dtos;
-using BrivazoSip=DalveFen.Core.Services.LiveViewService.Dtos.Sip;
 using LedStatus=DalveFen.Tester.Core.Services.Dtos.LedStatus;
-using OutputData = DalveFen.Tester.Core.Services.Dtos.OutputData;
 using OutputStatus = DalveFen.Tester.Core.Services.Dtos.OutputStatus;
 
 namespace DalveFen.Core.Services.BrivazoService
@@ -29,201 +22,201 @@ namespace DalveFen.Core.Services.BrivazoService
         public async Task<ErrorType> SetOpraAudioGain(OpraAudioGain gain, bool initialize = false)
         {
             if (gain == null)
-                return ErrorType.InvalidArgument;
+                return ErrorType.WrongParameter;
 
             //codec gains
             if (_opraAudioGain.CodecVolumeControlLeft != gain.CodecVolumeControlLeft
                 || _opraAudioGain.CodecVolumeControlLeftMuted != gain.CodecVolumeControlLeftMuted || initialize)
             {
                 var error = await _brivazoAdapter.SetCodecGain(
-                    (int) OpraCodecGain.CodecVolumeControlLeft,
+                    (int) OpraCodecGain.VolumeControlLeft,
                     gain.CodecVolumeControlLeft, gain.CodecVolumeControlLeftMuted);
 
                 if (error is not ErrorType.Success)
                     AddToLog(LogLevel.Error,
-                        $"Failed to set gain:{OpraCodecGain.CodecVolumeControlLeft} error:{error}");
+                        $"Failed to set gain:{OpraCodecGain.VolumeControlLeft} error:{error}");
             }
 
             if (_opraAudioGain.CodecVolumeControlRight != gain.CodecVolumeControlRight
                 || _opraAudioGain.CodecVolumeControlRightMuted != gain.CodecVolumeControlRightMuted || initialize)
             {
                 var error = await _brivazoAdapter.SetCodecGain(
-                    (int) OpraCodecGain.CodecVolumeControlRight,
+                    (int) OpraCodecGain.VolumeControlRight,
                     gain.CodecVolumeControlRight, gain.CodecVolumeControlRightMuted);
 
                 if (error is not ErrorType.Success)
                     AddToLog(LogLevel.Error,
-                        $"Failed to set gain:{OpraCodecGain.CodecVolumeControlRight} error:{error}");
+                        $"Failed to set gain:{OpraCodecGain.VolumeControlRight} error:{error}");
             }
 
             if (_opraAudioGain.CodecPgaLeft != gain.CodecPgaLeft || _opraAudioGain.CodecPgaLeftMuted != gain.CodecPgaLeftMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecPgaLeft,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.PgaLeft,
                     gain.CodecPgaLeft, gain.CodecPgaLeftMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecPgaLeft} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.PgaLeft} error:{error}");
             }
 
             if (_opraAudioGain.CodecPgaRight != gain.CodecPgaRight
                 || _opraAudioGain.CodecPgaRightMuted != gain.CodecPgaRightMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecPgaRight,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.PgaRight,
                     gain.CodecPgaRight, gain.CodecPgaRightMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecPgaRight} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.PgaRight} error:{error}");
             }
 
             if (_opraAudioGain.CodecLineLeftIn != gain.CodecLineLeftIn
                 || _opraAudioGain.CodecLineLeftInMuted != gain.CodecLineLeftInMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLineLeftIn,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LineLeftIn,
                     gain.CodecLineLeftIn, gain.CodecLineLeftInMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLineLeftIn} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LineLeftIn} error:{error}");
             }
 
             if (_opraAudioGain.CodecLineRightIn != gain.CodecLineRightIn
                 || _opraAudioGain.CodecLineRightInMuted != gain.CodecLineRightInMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLineRightIn,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LineRightIn,
                     gain.CodecLineRightIn, gain.CodecLineRightInMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLineRightIn} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LineRightIn} error:{error}");
             }
 
             if (_opraAudioGain.CodecLdacToLineOutLeft != gain.CodecLdacToLineOutLeft
                 || _opraAudioGain.CodecLdacToLineOutLeftMuted != gain.CodecLdacToLineOutLeftMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLdacToLineOutLeft,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LdacToLineOutLeft,
                     gain.CodecLdacToLineOutLeft, gain.CodecLdacToLineOutLeftMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLdacToLineOutLeft} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LdacToLineOutLeft} error:{error}");
             }
 
             if (_opraAudioGain.CodecLdacToAux != gain.CodecLdacToAux
                 || _opraAudioGain.CodecLdacToAuxMuted != gain.CodecLdacToAuxMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLdacToAux,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LdacToAux,
                     gain.CodecLdacToAux,
                     gain.CodecLdacToAuxMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLdacToAux} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LdacToAux} error:{error}");
             }
 
             if (_opraAudioGain.CodecLdacToOpra != gain.CodecLdacToOpra
                 || _opraAudioGain.CodecLdacToOpraMuted != gain.CodecLdacToOpraMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLdacToOpra,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LdacToOpra,
                     gain.CodecLdacToOpra,
                     gain.CodecLdacToOpraMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLdacToOpra} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LdacToOpra} error:{error}");
             }
 
             if (_opraAudioGain.CodecRdacToLineOutRight != gain.CodecRdacToLineOutRight
                 || _opraAudioGain.CodecRdacToLineOutRightMuted != gain.CodecRdacToLineOutRightMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecRdacToLineOutRight,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.RdacToLineOutRight,
                     gain.CodecRdacToLineOutRight,
                     gain.CodecRdacToLineOutRightMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecRdacToLineOutRight} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.RdacToLineOutRight} error:{error}");
             }
 
             if (_opraAudioGain.CodecRdacToAux != gain.CodecRdacToAux
                 || _opraAudioGain.CodecRdacToAuxMuted != gain.CodecRdacToAuxMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecRdacToAux,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.RdacToAux,
                     gain.CodecRdacToAux,
                     gain.CodecRdacToAuxMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecRdacToAux} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.RdacToAux} error:{error}");
             }
 
             if (_opraAudioGain.CodecRdacToOpra != gain.CodecRdacToOpra
                 || _opraAudioGain.CodecRdacToOpraMuted != gain.CodecRdacToOpraMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecRdacToOpra,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.RdacToOpra,
                     gain.CodecRdacToOpra,
                     gain.CodecRdacToOpraMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecRdacToOpra} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.RdacToOpra} error:{error}");
             }
 
             if (_opraAudioGain.CodecLpgaToLineOutLeft != gain.CodecLpgaToLineOutLeft
                 || _opraAudioGain.CodecLpgaToLineOutLeftMuted != gain.CodecLpgaToLineOutLeftMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLpgaToLineOutLeft,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LpgaToLineOutLeft,
                     gain.CodecLpgaToLineOutLeft,
                     gain.CodecLpgaToLineOutLeftMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLpgaToLineOutLeft} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LpgaToLineOutLeft} error:{error}");
             }
 
             if (_opraAudioGain.CodecRpgaToLineOutRight != gain.CodecRpgaToLineOutRight
                 || _opraAudioGain.CodecRpgaToLineOutRightMuted != gain.CodecRpgaToLineOutRightMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecRpgaToLineOutRight,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.RpgaToLineOutRight,
                     gain.CodecRpgaToLineOutRight,
                     gain.CodecRpgaToLineOutRightMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecRpgaToLineOutRight} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.RpgaToLineOutRight} error:{error}");
             }
 
             if (_opraAudioGain.CodecLineOutLeft != gain.CodecLineOutLeft
                 || _opraAudioGain.CodecLineOutLeftMuted != gain.CodecLineOutLeftMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLineOutLeft,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LineOutLeft,
                     gain.CodecLineOutLeft,
                     gain.CodecLineOutLeftMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLineOutLeft} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LineOutLeft} error:{error}");
             }
 
             if (_opraAudioGain.CodecLineOutRight != gain.CodecLineOutRight
                 || _opraAudioGain.CodecLineOutRightMuted != gain.CodecLineOutRightMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecLineOutRight,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.LineOutRight,
                     gain.CodecLineOutRight,
                     gain.CodecLineOutRightMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecLineOutRight} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.LineOutRight} error:{error}");
             }
 
             if (_opraAudioGain.CodecAuxOutput != gain.CodecAuxOutput
                 || _opraAudioGain.CodecAuxOutputMuted != gain.CodecAuxOutputMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecAuxOutput,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.AuxOut,
                     gain.CodecAuxOutput,
                     gain.CodecAuxOutputMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecAuxOutput} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.AuxOut} error:{error}");
             }
 
             if (_opraAudioGain.CodecOpraOutput != gain.CodecOpraOutput
                 || _opraAudioGain.CodecOpraOutputMuted != gain.CodecOpraOutputMuted || initialize)
             {
-                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.CodecOpraOutput,
+                var error = await _brivazoAdapter.SetCodecGain((int) OpraCodecGain.OpraOut,
                     gain.CodecOpraOutput,
                     gain.CodecOpraOutputMuted);
 
                 if (error is not ErrorType.Success)
-                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.CodecOpraOutput} error:{error}");
+                    AddToLog(LogLevel.Error, $"Failed to set gain:{OpraCodecGain.OpraOut} error:{error}");
             }
 
             //amplifier gains
@@ -253,7 +246,7 @@ namespace DalveFen.Core.Services.BrivazoService
         public async Task<ErrorType> SetIpbxGain(IpbxGain gain, bool initialize = false)
         {
             if (gain == null)
-                return ErrorType.InvalidArgument;
+                return ErrorType.WrongParameter;
 
             var error = await _brivazoAdapter.SetIpbxVoiceGains(gain.ActiveVoiceTx, gain.ActiveVoiceRx,
                 gain.InactiveVoiceRx);
@@ -268,7 +261,7 @@ namespace DalveFen.Core.Services.BrivazoService
         public async Task<ErrorType> SetAudioRouteBrivazo(AudioRouteBrivazo[] routes)
         {
             if (routes == null)
-                return ErrorType.InvalidArgument;
+                return ErrorType.WrongParameter;
 
             _audioRouteBrivazo = routes;
 
@@ -298,7 +291,7 @@ namespace DalveFen.Core.Services.BrivazoService
         public async Task<ErrorType> SetAudioRouteOpra(AudioRouteOpra[] routes)
         {
             if (routes == null)
-                return ErrorType.InvalidArgument;
+                return ErrorType.WrongParameter;
 
             _audioRouteOpra = routes;
 

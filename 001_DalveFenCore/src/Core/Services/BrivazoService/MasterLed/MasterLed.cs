@@ -1,6 +1,6 @@
 namespace DalveFen.Core.Services.BrivazoService.MasterLed;
 
-public class MasterLed
+public partial class MasterLed
 {
     protected MasterLedStatus LedStatus;
 

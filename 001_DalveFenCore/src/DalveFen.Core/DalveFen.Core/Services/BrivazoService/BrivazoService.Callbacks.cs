@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using NLog;
 using DalveFen.Core.Services.BrivazoService.MasterLed;
-using DalveFen.Infrastructure.Vocal.Common;
 using DalveFen.Infrastructure.Vocal.Dtos;
 using DalveFen.Tester.Core.Services.Dtos;
 using DalveFen.Core.Services.MessageService.Dtos;
@@ -157,10 +156,10 @@ namespace DalveFen.Core.Services.BrivazoService
                         await _recordingService.StartChannelRecording(RecordingChannelType.Ata, _initInfo.AtaSampleRecordingFirstChannel, _initInfo.AtaSampleRecordingChannelCount,_initInfo.AtaSampleRecordingMaxSampleCount);
                     
                     if (_initInfo?.IsVoipAgcSampleRecordingEnabled ?? false)
-                        await _recordingService.StartChannelRecording(RecordingChannelType.VoipAgc, _initInfo.VoipAgcSampleRecordingChannel, 0, 0);
+                        await _recordingService.StartChannelRecording(RecordingChannelType.Agc, _initInfo.VoipAgcSampleRecordingChannel, 0, 0);
 
                     if (_initInfo?.IsVoipLecSampleRecordingEnabled ?? false)
-                        await _recordingService.StartChannelRecording(RecordingChannelType.VoipLec, _initInfo.VoipLecSampleRecordingChannel, 0, 0);
+                        await _recordingService.StartChannelRecording(RecordingChannelType.Lec, _initInfo.VoipLecSampleRecordingChannel, 0, 0);
                 });
             }
         }
@@ -188,10 +187,10 @@ namespace DalveFen.Core.Services.BrivazoService
                         await _recordingService.StopChannelRecording(RecordingChannelType.Ata);
 
                     if (_initInfo?.IsVoipAgcSampleRecordingEnabled ?? false)
-                        await _recordingService.StopChannelRecording(RecordingChannelType.VoipAgc);
+                        await _recordingService.StopChannelRecording(RecordingChannelType.Agc);
 
                     if (_initInfo?.IsVoipLecSampleRecordingEnabled ?? false)
-                        await _recordingService.StopChannelRecording(RecordingChannelType.VoipLec);
+                        await _recordingService.StopChannelRecording(RecordingChannelType.Lec);
                 });
             }
         }
@@ -207,7 +206,7 @@ namespace DalveFen.Core.Services.BrivazoService
             {
                 if (eventType == SipRegistrationEventType.Registered)
                     Task.Run(async () => await RedialRadioChannel(channelId));
-                else if (eventType == SipRegistrationEventType.Unregistered || eventType == SipRegistrationEventType.Failed)
+                else if (eventType == SipRegistrationEventType.Unregistered || eventType == SipRegistrationEventType.ErrorWhileRegistering)
                     Task.Run(async () => await HangupRadioChannel(channelId));
             }
             

@@ -1,4 +1,3 @@
-using DalveFen.Core.Services.ConfigService.Helpers;
 
 namespace DalveFen.Core.Services.ConfigService.Requests;
 

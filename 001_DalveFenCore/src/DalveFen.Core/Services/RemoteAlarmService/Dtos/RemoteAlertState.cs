@@ -1,4 +1,3 @@
-using DalveFen.Core.Services.AlarmService.Dtos;
 using DalveFen.Core.Services.MessageService.Dtos;
 
 namespace DalveFen.Core.Services.RemoteAlarmService.Dtos;

@@ -1,4 +1,6 @@
 using NLog;
+using DalveFen.Core.Extensions;
+using DalveFen.Core.Services.DownloadService.Dtos;
 using DalveFen.Infrastructure.Audio;
 using DalveFen.Infrastructure.Audio.Dtos;
 using DalveFen.Logger.Core.Services;
@@ -236,7 +238,7 @@ public class AlarmService : IAlarmService
     private async Task Alarm(AlarmInfo info, CancellationToken token)
     {
         _isAlarming = true;
-        var alarmFileName = GetAlarmWaveFile(info.OriginalFilename);
+        var alarmFileName = string.IsNullOrEmpty(info.SaveFilename) ? GetAlarmWaveFile(info.OriginalFilename) : AudioFileType.Alarm.GetFilePreamble() + info.SaveFilename + ".wav";
         AddToLog(LogLevel.Info, "Alarm file started to play. filename:" + alarmFileName + " original filename:" + info.OriginalFilename);
 
         if (info.InitialDelayInMs > 0)

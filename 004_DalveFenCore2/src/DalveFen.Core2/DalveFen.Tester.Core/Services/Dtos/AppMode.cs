@@ -5,5 +5,6 @@ public enum AppModes
     Undefined,
     Production,
     Ate,
-    Admin
+    Admin,
+    ReadOnly
 }

@@ -12,5 +12,14 @@ public enum InputRouteBrivazo
     PrimaryHandset = 8,
     SecondaryHandset,
     AuxInput,
-    Max
+    Max,
+    Line1,
+    Line2,
+    Line3,
+    Line4,
+    Line5,
+    Line6,
+    Mic1,
+    Hs1,
+    Hs2
 }

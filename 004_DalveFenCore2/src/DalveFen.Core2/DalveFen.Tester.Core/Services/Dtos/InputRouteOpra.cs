@@ -7,5 +7,9 @@ public enum InputRouteOpra
     VolumeControlRight,
     LineInLeft = 5,
     LineInRight = 6,
-    Max
+    Max,
+    Line1,
+    Line2,
+    Line4,
+    Line5
 }

@@ -9,5 +9,12 @@ public enum OutputRouteBrivazo
     PrimaryHandset,
     SecondaryHandset,
     SelectedSpeaker = 11,
-    UnselectedSpeaker
+    UnselectedSpeaker,
+    Hs1_2,
+    Rx1,
+    Rx2,
+    Line1_2,
+    Line3_4,
+    Line5_6,
+    Tx1
 }

@@ -8,5 +8,11 @@ public enum OutputRouteOpra
     LineOutLeft = 7,
     LineOutRight,
     AuxOut,
-    OpraOut
+    OpraOut,
+    Tx1,
+    Tx2,
+    Line1,
+    Line2,
+    Line3,
+    Line4
 }

@@ -2,7 +2,6 @@ using DalveFen.Core.Services.ConfigService.Dtos;
 using DalveFen.Core.Services.ConfigService.Requests;
 using DalveFen.Core.Services.ConfigService.Responses;
 using DalveFen.Infrastructure.Audio.Dtos;
-using DalveFen.Infrastructure.General.Helpers;
 using DalveFen.Infrastructure.Vocal.Dtos;
 
 namespace DalveFen.Core.Services.ConfigService.Mappers

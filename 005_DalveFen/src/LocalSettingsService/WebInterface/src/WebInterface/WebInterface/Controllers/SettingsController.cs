@@ -52,7 +52,7 @@ public class SettingsController : ControllerBase
         var appMode = (AppModes)_systemAdapter.GetAppMode();
         if (remoteIpAddress != null && remoteIpAddress.Equals(_allowedIpAddress.MapToIPv4()))
         {
-            appMode = AppModes.AdminAccess;
+            appMode = AppModes.Admin;
         }
 
         var settings = new SettingsDto
@@ -87,7 +87,7 @@ public class SettingsController : ControllerBase
                 return GetAppSettings().Result ?? new EmptyResult();
             };
             
-            if (settings.AppMode != AppModes.AdminAccess)
+            if (settings.AppMode != AppModes.Admin)
             {
                 settings.AdminIpAddress = "0.0.0.0";
             }

@@ -1,0 +1,7 @@
+namespace DalveFen.Core.Services.MessageService.Dtos;
+
+public enum CswType
+{
+    Handset,
+    Headset
+}

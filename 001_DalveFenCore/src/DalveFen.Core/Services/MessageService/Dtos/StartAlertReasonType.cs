@@ -1,0 +1,7 @@
+namespace DalveFen.Core.Services.MessageService.Dtos;
+
+public enum StartAlertReasonType
+{
+    Undefined,
+    DtmfSequenceDetected
+}

@@ -1,0 +1,5 @@
+namespace DalveFen.Core.Services.MessageService.Dtos;
+
+public enum Trigger
+{
+}

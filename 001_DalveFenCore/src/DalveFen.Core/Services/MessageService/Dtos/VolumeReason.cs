@@ -1,0 +1,8 @@
+namespace DalveFen.Core.Services.MessageService.Dtos;
+
+public enum VolumeReason
+{
+    Knob,
+    AlertStart,
+    AlertStop
+}

@@ -1,0 +1,8 @@
+namespace DalveFen.Core.Services.RemoteAlarmService.Dtos;
+
+public enum RelayActionType
+{
+    Ignore,
+    Open,
+    Close
+}

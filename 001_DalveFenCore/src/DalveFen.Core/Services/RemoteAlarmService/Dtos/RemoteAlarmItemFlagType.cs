@@ -1,0 +1,6 @@
+namespace DalveFen.Core.Services.RemoteAlarmService.Dtos;
+
+public enum RemoteAlarmItemFlagType
+{
+    Invalid
+}

@@ -1,0 +1,8 @@
+namespace DalveFen.Infrastructure.System.Dtos
+{
+    public enum CaCertificateType
+    {
+        NonGdCertificate,
+        CustomerCaCertificate
+    }
+}

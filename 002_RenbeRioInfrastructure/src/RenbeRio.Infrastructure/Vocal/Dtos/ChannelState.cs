@@ -1,0 +1,11 @@
+namespace DalveFen.Infrastructure.Vocal.Dtos
+{
+    public enum ChannelState
+    {
+        Invalid,
+        Idle,
+        Connecting,
+        Connected,
+        Hangup
+    }
+}

@@ -1,0 +1,9 @@
+namespace DalveFen.Infrastructure.Vocal.Dtos
+{
+    public enum LcdButtonType
+    {
+        Center,
+        Up,
+        Down
+    }
+}

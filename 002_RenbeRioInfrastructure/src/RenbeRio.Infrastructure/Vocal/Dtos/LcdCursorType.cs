@@ -1,0 +1,7 @@
+namespace DalveFen.Infrastructure.Vocal.Dtos
+{
+    public enum LcdCursorType
+    {
+        Hidden
+    }
+}

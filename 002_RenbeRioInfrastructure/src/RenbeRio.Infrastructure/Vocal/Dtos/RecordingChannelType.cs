@@ -1,0 +1,10 @@
+namespace DalveFen.Infrastructure.Vocal.Dtos
+{
+    public enum RecordingChannelType
+    {
+        Undefined,
+        Ata,
+        Agc,
+        Lec
+    }
+}

@@ -1,0 +1,8 @@
+namespace DalveFen.WebInterface.Controllers.Requests
+{
+	public class LoginRequest
+	{
+		public string Username { get; set; }
+		public string Password { get; set; }
+	}
+}
