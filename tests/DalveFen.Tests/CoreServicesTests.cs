@@ -34,14 +34,17 @@ public sealed class ArtemisStandIn : IDisposable
         listener.Start();
         Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
         listener.Stop();
+        // built with the solution; the newest build of any configuration
+        var dll = Directory.GetFiles(Path.Combine(Root, "stubs/artemis/bin"), "Artemis.Stub.dll", SearchOption.AllDirectories)
+            .OrderByDescending(File.GetLastWriteTimeUtc).First();
         var info = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true };
-        foreach (var arg in new[] { "run", "--project", Path.Combine(Root, "stubs/artemis"), "--no-launch-profile", "--", "--Urls", Url })
+        foreach (var arg in new[] { dll, "--Urls", Url })
             info.ArgumentList.Add(arg);
         _process = Process.Start(info)!;
         _process.OutputDataReceived += (_, _) => { };
         _process.BeginOutputReadLine();
         _client = new HttpClient { BaseAddress = new Uri(Url) };
-        Until(async () => (await _client.GetAsync("tester/log")).IsSuccessStatusCode, 120).Wait();
+        Until(async () => (await _client.GetAsync("tester/log")).IsSuccessStatusCode).Wait();
     }
 
     public async Task<JsonNode> Log() => JsonNode.Parse(await _client.GetStringAsync("tester/log"))!;

@@ -130,7 +130,7 @@ public class WebInterfaceTests(ProgramFixture program)
         dto.GainAmplifierRightInput.LineOut = true;
 
         var routes = dto.GetAudioRouteRequest();
-        Assert.Equal(new[] { InputRouteBrivazo.AuxInput, InputRouteBrivazo.LineInLeft, InputRouteBrivazo.GainAmplifierRight },
+        Assert.Equal(new InputRouteBrivazo?[] { InputRouteBrivazo.AuxInput, InputRouteBrivazo.LineInLeft, InputRouteBrivazo.GainAmplifierRight },
             routes.Select(r => r.Input));
         Assert.Equal(new[] { OutputRouteBrivazo.PrimaryHandset, OutputRouteBrivazo.SelectedSpeaker }, routes[1].Outputs);
 
