@@ -6,10 +6,12 @@ using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using AutoMapper;
+using DalveFen.Core.Services.Artemis;
 using DalveFen.Core.Services.ConfigService;
 using DalveFen.Core.Services.MessageService;
 using DalveFen.Core.Services.MessageService.Dtos;
 using DalveFen.Infrastructure.System;
+using DalveFen.Infrastructure.Vocal;
 using DalveFen.Logger.Core.Services;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -93,6 +95,9 @@ public class CoreServicesTests(ProgramFixture program, ArtemisStandIn artemis) :
     {
         var opraId = artemis.Opra["id"]!.GetValue<int>();
         var alertId = artemis.Opra["alerts"]![0]!["id"]!.GetValue<int>();
+        // one board: the shared program's failed start-up (SDK started for the error blink) is shut down first
+        await program.Services.GetRequiredService<IArtemisService>().Connect();
+        await program.Services.GetRequiredService<IBrivazoAdapter>().UnInitialize();
         Environment.SetEnvironmentVariable("BOARD_ID", "12");
         using var opra = new OpraProgram(artemis.Url);
         try
