@@ -314,9 +314,13 @@ API int vocal_system_startup(int argc, char **argv)
     snprintf(sock_path, sizeof sock_path, "%s", e && *e ? e : "/tmp/vocal-stub.sock");
     struct sockaddr_un a = { .sun_family = AF_UNIX };
     snprintf(a.sun_path, sizeof a.sun_path, "%s", sock_path);
-    unlink(sock_path);
-    listen_fd = socket(AF_UNIX, SOCK_STREAM | SOCK_CLOEXEC, 0);
-    if (listen_fd < 0 || bind(listen_fd, (struct sockaddr *)&a, sizeof a) < 0 || listen(listen_fd, 4) < 0) {
+    int probe = socket(AF_UNIX, SOCK_STREAM | SOCK_CLOEXEC, 0);
+    int live = probe >= 0 && connect(probe, (struct sockaddr *)&a, sizeof a) == 0;   /* another board serves it: leave it */
+    if (probe >= 0) close(probe);
+    if (!live) unlink(sock_path);
+    listen_fd = live ? -1 : socket(AF_UNIX, SOCK_STREAM | SOCK_CLOEXEC, 0);
+    if (live) fprintf(stderr, "vocal stub: %s is served by another process\n", sock_path);
+    else if (listen_fd < 0 || bind(listen_fd, (struct sockaddr *)&a, sizeof a) < 0 || listen(listen_fd, 4) < 0) {
         fprintf(stderr, "vocal stub: cannot serve %s: %s\n", sock_path, strerror(errno));
         if (listen_fd >= 0) close(listen_fd);
         listen_fd = -1;

@@ -315,10 +315,10 @@ namespace DalveFen.Core.Services.BrivazoService
         private void HandleFrontPanelOpraLedChange(LedColor color, bool on)
         {
             if (color == LedColor.Green)
-                _ledStatus.BrivazoGreenLed = on;
+                _ledStatus.OpraGreenLed = on;
             
             if (color == LedColor.Red)
-                _ledStatus.BrivazoGreenLed = on;
+                _ledStatus.OpraRedLed = on;
 
             _messageHubService.SendBrivazoLedStatus(_ledStatus);
         }
