@@ -7,7 +7,7 @@ namespace DalveFen.Tests;
 /// <summary>The Artemis stand-in (stubs/artemis, built with the solution) started on a loopback port; read back through its tester calls.</summary>
 public sealed class ArtemisStandIn : IDisposable
 {
-    public const string Url = "http://127.0.0.1:5081";
+    public static readonly string Url = $"http://127.0.0.1:{FreePort()}";
     private readonly Process _process;
     private readonly HttpClient _client = new() { BaseAddress = new Uri(Url) };
 
@@ -20,6 +20,15 @@ public sealed class ArtemisStandIn : IDisposable
         _process.OutputDataReceived += (_, _) => { };
         _process.BeginOutputReadLine();
         for (var i = 0; i < 100 && !Responds(); i++) Thread.Sleep(100);
+    }
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     private bool Responds()

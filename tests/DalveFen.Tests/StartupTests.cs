@@ -40,7 +40,8 @@ public class StartupTests(ArtemisStandIn artemis) : IClassFixture<ArtemisStandIn
         await File.WriteAllTextAsync(program.VariablesPath, """{"IsResetting":false,"RestartCount":0}""");
         var artemisService = program.Services.GetRequiredService<IArtemisService>();
 
-        Assert.False(await artemisService.Connect());
+        // the program's own start-up fails and counts the restart it arms
+        for (var i = 0; i < 100 && RestartCount(program) != 1; i++) await Task.Delay(100);
         Assert.Equal(1, RestartCount(program));
         await Task.Delay(700); // the error blink's first tick
         Assert.Equal("1", Board.Command("get-led 4101 -1"));
@@ -51,8 +52,11 @@ public class StartupTests(ArtemisStandIn artemis) : IClassFixture<ArtemisStandIn
         Assert.Equal(1, RestartCount(program));
     }
 
-    private static int RestartCount(ProgramFixture program) =>
-        JsonDocument.Parse(File.ReadAllText(program.VariablesPath)).RootElement.GetProperty("RestartCount").GetInt32();
+    private static int RestartCount(ProgramFixture program)
+    {
+        try { return JsonDocument.Parse(File.ReadAllText(program.VariablesPath)).RootElement.GetProperty("RestartCount").GetInt32(); }
+        catch (JsonException) { return -1; } // being written
+    }
 
     private class FailingStart : ProgramFixture
     {
