@@ -123,10 +123,28 @@ static cfg_t *cfind(const char *name, int create)
     c->val[0] = 0;
     return c;
 }
+/* ATA sample recording: samples are taken from "ata_record_sample_enable" 1 to 0, then written (8 kHz 16-bit, silence,
+ * up to "ata_record_sample_limit" samples when not 0) to the file "ata_record_sample_filename" names */
+static int ata_record_start;
+static void ata_record(int was_on, int on)
+{
+    if (!was_on && on) ata_record_start = g.ticks;
+    cfg_t *f = cfind("ata_record_sample_filename", 0), *l = cfind("ata_record_sample_limit", 0);
+    if (!was_on || on || !f || !f->val[0]) return;
+    long n = (g.ticks - ata_record_start + 1) * 80L, limit = l ? atol(l->val) : 0;
+    if (limit > 0 && n > limit) n = limit;
+    FILE *out = fopen(f->val, "wb");
+    if (!out) return;
+    static const short silence[80];
+    for (; n > 0; n -= 80) fwrite(silence, sizeof silence[0], (size_t)(n < 80 ? n : 80), out);
+    fclose(out);
+}
 static void cset(const char *name, const char *val)
 {
     cfg_t *c = cfind(name, 1);
+    int is_ata = !strcmp(name, "ata_record_sample_enable"), was_on = is_ata && c && !strcmp(c->val, "1");
     if (c) snprintf(c->val, sizeof c->val, "%s", val ? val : "");
+    if (is_ata) ata_record(was_on, val && !strcmp(val, "1"));
 }
 
 static void lcd_clear(void)
@@ -190,11 +208,13 @@ API void vocal_set_random_bits_callback(any_cb cb) { LOCK; g.random_bits = cb; U
 API int vocal_get_channel_count(void) { LOCK; ensure_init(); int n = g.nch; UNLOCK; return n; }
 
 /* ---- events ---- */
-static void apply_event(int ev, int ch)   /* called locked: the channel takes its configured device type */
+static void apply_event(int ev, int ch)   /* called locked: the channel takes its configured device type and hook state */
 {
     ring(g.events, &g.nev, ev, ch, 0);
     param_t *p = pfind(SYM_PARM_DEVICE_TYPE, ch, 0);
     if (p) pset_uint(SYM_STAT_DEVICE_TYPE, ch, pget_uint(SYM_PARM_DEVICE_TYPE, ch));
+    if (ev == 3) pset_uint(SYM_DEVICE_STATE, ch, pget_uint(SYM_DEVICE_STATE, ch) | 0x10);   /* DEV_CMD_OFF_HOOK: off hook */
+    if (ev == 4) pset_uint(SYM_DEVICE_STATE, ch, pget_uint(SYM_DEVICE_STATE, ch) & ~0x10u); /* DEV_CMD_ON_HOOK: on hook */
 }
 API int vocal_set_event(uint16_t ev, uint16_t ch) { LOCK; ensure_init(); apply_event(ev, ch); UNLOCK; return 0; }
 API int vocal_set_event_on_timeout(uint16_t ev, uint16_t ch, uint16_t timeout)

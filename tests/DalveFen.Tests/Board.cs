@@ -9,6 +9,23 @@ public static class Board
     [DllImport("vocal", CallingConvention = CallingConvention.Cdecl)]
     private static extern int vocal_stub_command(string cmd, byte[] reply, int replySize);
 
+    [DllImport("vocal", CallingConvention = CallingConvention.Cdecl)]
+    private static extern void vocal_system_shutdown();
+
+    /// <summary>
+    /// Releases the board before another program (a new BrivazoAdapter) takes it in this process, as a restart does:
+    /// a new VocalWrapper clears the static callback that a running SDK's tick thread calls. Waits until no other host
+    /// (e.g. the shared one after its failed start-up) starts it again.
+    /// </summary>
+    public static void Release()
+    {
+        for (var i = 0; i < 20 && (i == 0 || !Command("state").StartsWith("{\"started\":0")); i++)
+        {
+            vocal_system_shutdown();
+            Thread.Sleep(300);
+        }
+    }
+
     [DllImport("libc")]
     private static extern int setenv(string name, string value, int overwrite);
 

@@ -3,26 +3,19 @@ using DalveFen.Infrastructure.System.Dtos;
 using DalveFen.Infrastructure.Vocal;
 using DalveFen.Infrastructure.Vocal.Dtos;
 using DalveFen.Logger.Core.Services;
-using Microsoft.Extensions.Configuration;
-using Xunit;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace DalveFen.Tests;
 
 /// <summary>The board driver (BrivazoAdapter over VocalWrapper) on the board stand-in, and the audio adapter on ALSA's null device.</summary>
 [Collection("Board")]
-public class InfrastructureTests
+public class InfrastructureTests(ProgramFixture program)
 {
-    private static readonly ILoggingService Logger = new NoLog();
-
-    private class NoLog : ILoggingService
+    private async Task<BrivazoAdapter> StartBoard(bool isOpra)
     {
-        public void AddToLog(object source, NLog.LogLevel level, string message) { }
-    }
-
-    private static async Task<BrivazoAdapter> StartBoard(bool isOpra)
-    {
+        Board.Release();
         Board.Command("reset");
-        var adapter = new BrivazoAdapter(Logger);
+        var adapter = new BrivazoAdapter(program.Services.GetRequiredService<ILoggingService>());
         adapter.SetBoardInfo(new BoardInfo { IsOpra = isOpra });
         Assert.Equal(ErrorType.Success, await adapter.Initialize(new InitInfo { IsVoipAgcEnabled = true, MaxRtpDecodeGain = 100 }));
         return adapter;
@@ -73,31 +66,18 @@ public class InfrastructureTests
     [Fact]
     public async Task AudioAdapter_PlaysAFileAndReportsItsEnd()
     {
-        var dir = Directory.CreateTempSubdirectory("dalvefen-audio-").FullName;
-        try
-        {
-            var wav = new byte[44 + 1600];
-            "RIFF"u8.CopyTo(wav); BitConverter.TryWriteBytes(wav.AsSpan(4), wav.Length - 8); "WAVEfmt "u8.CopyTo(wav.AsSpan(8));
-            BitConverter.TryWriteBytes(wav.AsSpan(16), 16); BitConverter.TryWriteBytes(wav.AsSpan(20), (short)1); BitConverter.TryWriteBytes(wav.AsSpan(22), (short)1);
-            BitConverter.TryWriteBytes(wav.AsSpan(24), 8000); BitConverter.TryWriteBytes(wav.AsSpan(28), 16000); BitConverter.TryWriteBytes(wav.AsSpan(32), (short)2);
-            BitConverter.TryWriteBytes(wav.AsSpan(34), (short)16); "data"u8.CopyTo(wav.AsSpan(36)); BitConverter.TryWriteBytes(wav.AsSpan(40), 1600);
-            File.WriteAllBytes(Path.Combine(dir, "beep.wav"), wav);
-            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["System:Audio:AlertAudioDirectory"] = dir + "/",
-                ["System:Audio:AlsaDevice"] = "null",
-            }).Build();
-            var audio = new AudioAdapter(Logger, configuration);
-            var finished = new TaskCompletionSource<int>();
-            audio.OnPlaybackFinished += id => finished.TrySetResult(id);
+        var wav = new byte[44 + 1600];
+        "RIFF"u8.CopyTo(wav); BitConverter.TryWriteBytes(wav.AsSpan(4), wav.Length - 8); "WAVEfmt "u8.CopyTo(wav.AsSpan(8));
+        BitConverter.TryWriteBytes(wav.AsSpan(16), 16); BitConverter.TryWriteBytes(wav.AsSpan(20), (short)1); BitConverter.TryWriteBytes(wav.AsSpan(22), (short)1);
+        BitConverter.TryWriteBytes(wav.AsSpan(24), 8000); BitConverter.TryWriteBytes(wav.AsSpan(28), 16000); BitConverter.TryWriteBytes(wav.AsSpan(32), (short)2);
+        BitConverter.TryWriteBytes(wav.AsSpan(34), (short)16); "data"u8.CopyTo(wav.AsSpan(36)); BitConverter.TryWriteBytes(wav.AsSpan(40), 1600);
+        File.WriteAllBytes(Path.Combine(program.AudioDirectory, "test-beep.wav"), wav);
+        var audio = program.Services.GetRequiredService<IAudioAdapter>();
+        var finished = new TaskCompletionSource<int>();
+        audio.OnPlaybackFinished += id => finished.TrySetResult(id);
 
-            Assert.Equal("beep.wav", Path.GetFileName(Assert.Single(audio.GetAudioFiles())));
-            Assert.True(await audio.Play("beep.wav", 7, 50));
-            Assert.Equal(7, await finished.Task.WaitAsync(TimeSpan.FromSeconds(5)));
-        }
-        finally
-        {
-            Directory.Delete(dir, true);
-        }
+        Assert.Contains(audio.GetAudioFiles(), f => Path.GetFileName(f) == "test-beep.wav");
+        Assert.True(await audio.Play("test-beep.wav", 77, 50));
+        Assert.Equal(77, await finished.Task.WaitAsync(TimeSpan.FromSeconds(5)));
     }
 }

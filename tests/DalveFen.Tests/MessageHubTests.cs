@@ -26,6 +26,7 @@ public class MessageHubTests(ProgramFixture program)
         await page.StartAsync();
 
         var hubService = program.Services.GetRequiredService<IMessageHubService>();
+        for (var i = 0; i < 50 && !hubService.IsAnyWebClientConnected(); i++) await Task.Delay(100); // the hub learns of it after the handshake
         Assert.True(hubService.IsAnyWebClientConnected());
         await hubService.SendBrivazoSelectedVolume(7);
 

@@ -37,6 +37,7 @@ public class ProgramFixture : WebApplicationFactory<Program>
     {
         // the Artemis section lives in the local settings file, as the web interface writes it there
         File.WriteAllText(LocalSettingsPath, $"{{\"Artemis\":{{\"ServiceUrl\":\"{ArtemisServiceUrl}\",\"ApiKey\":\"{ArtemisApiKey}\"}}}}");
+        Board.Release();
         builder.UseEnvironment("Production");
         foreach (var (key, value) in Settings())
             builder.UseSetting(key, value);

@@ -367,6 +367,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         {
             if (disposing)
             {
+                StopErrorTimer();
                 SetBrivazoGreenLed(false);
                 SetBrivazoRedLed(true);
 

@@ -88,10 +88,12 @@ public class RemoteAlarmService : IRemoteAlarmService
         lock (_alarms)
             _alarms.RemoveAll(a => a.ChannelAlarmInfo.OpId == opId);
 
-        if (_state.RelayOneAction != RelayActionType.Ignore && _state.OpId == opId)
+        // the relays the OP closed are opened again
+        if (_state.OpId == opId)
+        {
             _state.RelayOneAction = ReleaseRelayAction(_state.RelayOneAction);
-        if (_state.RelayTwoAction != RelayActionType.Ignore && _state.OpId == opId)
             _state.RelayTwoAction = ReleaseRelayAction(_state.RelayTwoAction);
+        }
 
         AddToLog(LogLevel.Info, $"Remote alarms of OP id:{opId} removed");
         await StopIfNoAlarm();
@@ -283,7 +285,7 @@ public class RemoteAlarmService : IRemoteAlarmService
     {
         lock (_alarms)
         {
-            if (_alarms.Count > 0 && _alarms.Any(a => a.IsPlaying))
+            if (_alarms.Any(a => a.IsPlaying))
                 return;
         }
 

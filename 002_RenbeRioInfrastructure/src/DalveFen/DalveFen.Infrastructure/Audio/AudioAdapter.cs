@@ -73,6 +73,7 @@ namespace DalveFen.Infrastructure.Audio
                     }
                     catch (IOException) { } // stopped while playing
                 });
+                await process.WaitForExitAsync(); // the alarm loop goes on when the file ends or is stopped
                 return true;
             }
             catch (Exception ex)

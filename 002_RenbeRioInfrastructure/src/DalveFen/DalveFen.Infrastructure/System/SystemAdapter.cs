@@ -339,7 +339,7 @@ namespace DalveFen.Infrastructure.System
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, "Remove folder command output " + standardOutput);
 
-                _process = StartBashProcess("unzip", $"/tmp/dalvefen.zip -o -d /tmp", out var standardOutput1);
+                _process = StartBashProcess("unzip", $"-o /tmp/dalvefen.zip -d /tmp", out var standardOutput1);
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, "Unzip command output " + standardOutput1);
             }
