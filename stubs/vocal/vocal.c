@@ -679,6 +679,9 @@ static int command(const char *cmd, char *outp, size_t outsz)
     } else if (!strcmp(verb, "register") && na && nb) {
         if (a < MAXCH) g.reg_flags[a] = b;
         status = STATUS_SIP_REGISTRATION, ch = a, val = b;
+    } else if (!strcmp(verb, "set-param") && na && nb && nc) {   /* a measured status, e.g. audio level dBm * 256 */
+        pset_uint(a, b, (unsigned)c);
+        op(&o, "OK");
     } else if (!strcmp(verb, "get-control") && na) op(&o, "%d", tget(&g.controls, a, 0, 0));
     else if (!strcmp(verb, "get-gain") && na) op(&o, "%d", tget(&g.gains, a, 0, 0));
     else if (!strcmp(verb, "get-led") && na && nb) op(&o, "%d", tget(&g.leds, a, b, 0));

@@ -7,12 +7,15 @@ namespace DalveFen.Tests;
 /// <summary>The Artemis stand-in (stubs/artemis, built with the solution) started on a loopback port; read back through its tester calls.</summary>
 public sealed class ArtemisStandIn : IDisposable
 {
-    public static readonly string Url = $"http://127.0.0.1:{FreePort()}";
+    /// <summary>A new port for each stand-in: the hub connection of an earlier test's program, which retries for ever, never joins this one.</summary>
+    public static string Url { get; private set; }
     private readonly Process _process;
-    private readonly HttpClient _client = new() { BaseAddress = new Uri(Url) };
+    private readonly HttpClient _client;
 
     public ArtemisStandIn()
     {
+        Url = $"http://127.0.0.1:{FreePort()}";
+        _client = new() { BaseAddress = new Uri(Url) };
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "DalveFen.sln"))) root = Path.GetDirectoryName(root);
         var dll = Directory.GetFiles(Path.Combine(root, "stubs/artemis/bin"), "Artemis.Stub.dll", SearchOption.AllDirectories).First();

@@ -68,7 +68,7 @@ namespace DalveFen.Core.Services.RecordingService
                 if (channelType == RecordingChannelType.Ata)
                 {
                     var result = await _brivazoAdapter.EnableChannelRecording(channelType, firstChannel, channelCount,
-                        $"/root/{Environment.MachineName}-ata-{firstChannel}-{channelCount}-{DateTime.UtcNow:yyyy-MM-dd-hh-mm-ss-fff}.pcm", maxSampleCount);
+                        $"/root/{Environment.MachineName}-ata-{firstChannel}-{channelCount}-{DateTime.UtcNow:yyyy-MM-dd-HH-mm-ss-fff}.pcm", maxSampleCount);
                     return result == ErrorType.Success;
                 }
                 else if (channelType == RecordingChannelType.Agc)

@@ -162,7 +162,7 @@ namespace DalveFen.Infrastructure.Vocal
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    bool rslt = SetVocalConfigParameter($"ata_record_sample_enable", "0");
+                    bool rslt = SetVocalConfigParameter(channelType == RecordingChannelType.Agc ? "voip_agc_sample_record_enable" : channelType == RecordingChannelType.Lec ? "voip_lec_sample_record_enable" : $"ata_record_sample_enable", "0");
                     if (rslt)
                     {
                         if (channelType == RecordingChannelType.Ata)
