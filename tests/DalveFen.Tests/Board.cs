@@ -29,9 +29,16 @@ public static class Board
     [DllImport("libc")]
     private static extern int setenv(string name, string value, int overwrite);
 
-    /// <summary>The tests' board serves its tester socket apart from a board a person runs.</summary>
+    /// <summary>Where stubs/bin logs the OS commands the tests' programs issue.</summary>
+    public static readonly string CommandsLog = Path.Combine(Path.GetTempPath(), $"dalvefen-test-{Environment.ProcessId}-commands.log");
+
+    /// <summary>The tests' board serves its tester socket, and stubs/bin logs, apart from a board a person runs.</summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
-    internal static void UseOwnSocket() => setenv("VOCAL_STUB_SOCKET", $"/tmp/vocal-stub-test-{Environment.ProcessId}.sock", 1);
+    internal static void UseOwnSocketAndLog()
+    {
+        setenv("VOCAL_STUB_SOCKET", $"/tmp/vocal-stub-test-{Environment.ProcessId}.sock", 1);
+        Environment.SetEnvironmentVariable("STUBS_BIN_LOG", CommandsLog);
+    }
 
     public static string Command(string cmd)
     {

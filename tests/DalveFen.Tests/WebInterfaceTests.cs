@@ -106,9 +106,7 @@ public class WebInterfaceTests(ProgramFixture program)
     [Fact]
     public async Task CaCertificateIsWrittenAndReadThenTheDeviceReboots()
     {
-        var commandsLog = Path.Combine(RepoRoot(), "stubs", "bin", "commands.log");
-        int Reboots() => File.Exists(commandsLog) ? File.ReadLines(commandsLog).Count(l => l.StartsWith("reboot")) : 0;
-        var rebootsBefore = Reboots();
+        var rebootsBefore = Logged("reboot");
         const string certificate = "-----BEGIN CERTIFICATE-----\nMIIBtest\n-----END CERTIFICATE-----\n";
 
         var client = await LoggedInClient();
@@ -117,7 +115,42 @@ public class WebInterfaceTests(ProgramFixture program)
         Assert.Equal(certificate, File.ReadAllText(program.CaCertificatePath));
         var read = JsonNode.Parse(await client.GetStringAsync("api/v1/settings/ca-certificate"))!;
         Assert.Equal(certificate, read["caCertificateContent"]!.GetValue<string>());
-        Assert.Equal(rebootsBefore + 1, Reboots());
+        Assert.Equal(rebootsBefore + 1, Logged("reboot"));
+    }
+
+    private static int Logged(string command) =>
+        File.Exists(Board.CommandsLog) ? File.ReadLines(Board.CommandsLog).Count(l => l.StartsWith(command + " ")) : 0;
+
+    [Theory]
+    [InlineData("reboot", "reboot")]
+    [InlineData("shutdown", "poweroff")]
+    public async Task RebootAndShutdownReleaseTheBoardAndIssueTheOsCommand(string route, string command)
+    {
+        var brivazoService = program.Services.GetRequiredService<IBrivazoService>();
+        Assert.True(await brivazoService.Initialize(new InitInfo()));
+        var before = Logged(command);
+
+        var response = await (await LoggedInClient()).PostAsync($"api/v1/authenticate/{route}", null);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.StartsWith("{\"started\":0", Board.Command("state"));
+        Assert.Equal(before + 1, Logged(command));
+    }
+
+    [Fact]
+    public async Task UpdateAppRunsTheUploadedPackageThenReboots()
+    {
+        var package = Path.Combine(RepoRoot(), "stubs", "artemis", "data", "updates", "BRIVAZO", "dalvefen.zip");
+        var reboots = Logged("reboot");
+        File.Delete("/tmp/dalvefen/version.txt");
+
+        var client = await LoggedInClient();
+        var response = await client.PostAsync("api/v1/settings/update-app", new ByteArrayContent(File.ReadAllBytes(package)));
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.True(File.Exists("/tmp/dalvefen/version.txt"));   // the package was unpacked for its update script
+        Assert.Equal(reboots + 1, Logged("reboot"));
+        Assert.Equal("true", await (await client.PutAsync("api/v1/settings/update-os", null)).Content.ReadAsStringAsync());
     }
 
     [Fact]
