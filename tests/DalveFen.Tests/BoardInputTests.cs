@@ -243,8 +243,8 @@ public class BoardInputTests(BoardInputFixture board) : IClassFixture<BoardInput
             }));
 
             Board.Command("register 1 2248");   // registered: dialled
-            await BrivazoArtemisFixture.Until(() => Task.FromResult(DeviceState() == "16"));
-            Assert.Equal("3002", Board.Command($"get-param {(int)Symlist.parm__api_dial_string} 1"));
+            await BrivazoArtemisFixture.Until(() => Task.FromResult(
+                DeviceState() == "16" && Board.Command($"get-param {(int)Symlist.parm__api_dial_string} 1") == "3002"));
 
             Board.Command($"register 1 {0x8000 | 0x800 | 200}");   // unregistered: hung up
             await BrivazoArtemisFixture.Until(() => Task.FromResult(DeviceState() == "0"));
