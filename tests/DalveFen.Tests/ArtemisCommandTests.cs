@@ -40,8 +40,7 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
         await Until(() => Alarms.GetAlarms().Any(a => a.Id == 32)); // SIP 2's alert rings
 
         await Transition(22, "RingingIn", "Answering");
-        await Until(() => HookState(1) == OffHook);
-        Assert.Equal("3002", Board.Command($"get-param {DialString} 1"));
+        await Until(() => HookState(1) == OffHook && Board.Command($"get-param {DialString} 1") == "3002");
         Assert.DoesNotContain(Alarms.GetAlarms(), a => a.Id == 32);
 
         await Transition(22, "Answering", "Idle");
@@ -218,6 +217,7 @@ public class ArtemisCommandTestsOfTheProcess(ArtemisStandIn artemis) : IClassFix
         public int ExitCode()
         {
             Assert.True(_process.WaitForExit(30000), "the program did not exit");
+            _process.WaitForExit(); // and its output is read to the end
             return _process.ExitCode;
         }
 

@@ -13,14 +13,14 @@ public static class Board
     private static extern void vocal_system_shutdown();
 
     /// <summary>
-    /// Releases the board before another program (a new BrivazoAdapter) takes it in this process, as a restart does:
-    /// a new VocalWrapper clears the static callback that a running SDK's tick thread calls. Waits until no other host
-    /// (e.g. the shared one after its failed start-up) starts it again.
+    /// Stops the SDK after the programs' own release, and waits until none (e.g. one whose start-up failed just now and
+    /// shows it on the board) starts it again.
     /// </summary>
-    public static void Release()
+    public static void Release(Action unInitialize)
     {
         for (var i = 0; i < 20 && (i == 0 || !Command("state").StartsWith("{\"started\":0")); i++)
         {
+            unInitialize();
             vocal_system_shutdown();
             Thread.Sleep(300);
         }

@@ -13,7 +13,7 @@ public class InfrastructureTests(ProgramFixture program)
 {
     private async Task<BrivazoAdapter> StartBoard(bool isOpra)
     {
-        Board.Release();
+        ProgramFixture.ReleaseBoard();
         Board.Command("reset");
         var adapter = new BrivazoAdapter(program.Services.GetRequiredService<ILoggingService>());
         adapter.SetBoardInfo(new BoardInfo { IsOpra = isOpra });

@@ -1,5 +1,7 @@
+using DalveFen.Infrastructure.Vocal;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace DalveFen.Tests;
 
@@ -17,6 +19,19 @@ public class ProgramFixture : WebApplicationFactory<Program>
     public string VariablesPath => Path.Combine(TempDir, "variables.json");
     public string CaCertificatePath => Path.Combine(TempDir, "customer-ca.crt");
     public string AudioDirectory => TempDir + "/";
+
+    private static readonly List<ProgramFixture> Running = new();
+
+    /// <summary>
+    /// The running programs release the board (un-initialized, as on stopping) before another program or adapter takes it
+    /// in this process: their timers would otherwise go on driving its LEDs, and a new VocalWrapper clears the static
+    /// callback that a running SDK calls.
+    /// </summary>
+    public static void ReleaseBoard()
+    {
+        lock (Running)
+            Board.Release(() => Running.ForEach(p => p.Services.GetRequiredService<IBrivazoAdapter>().UnInitialize().Wait()));
+    }
 
     public virtual string ArtemisServiceUrl => "http://127.0.0.1:5999";
     public virtual string ArtemisApiKey => "artemis-stub-key";
@@ -37,7 +52,8 @@ public class ProgramFixture : WebApplicationFactory<Program>
     {
         // the Artemis section lives in the local settings file, as the web interface writes it there
         File.WriteAllText(LocalSettingsPath, $"{{\"Artemis\":{{\"ServiceUrl\":\"{ArtemisServiceUrl}\",\"ApiKey\":\"{ArtemisApiKey}\"}}}}");
-        Board.Release();
+        ReleaseBoard();
+        lock (Running) Running.Add(this);
         builder.UseEnvironment("Production");
         foreach (var (key, value) in Settings())
             builder.UseSetting(key, value);
@@ -45,6 +61,7 @@ public class ProgramFixture : WebApplicationFactory<Program>
 
     protected override void Dispose(bool disposing)
     {
+        lock (Running) Running.Remove(this);
         base.Dispose(disposing);
         try { Directory.Delete(TempDir, true); } catch (IOException) { }
     }
