@@ -1,5 +1,5 @@
 /* Stand-in for the board's Vocal SDK (libvocal.so, a device), written from its callers
- * (006 VocalWrapper.Native.cs / VocalWrapper.cs and 002 BrivazoAdapter); see /work/coord/VOCAL_CONTRACT.md.
+ * (006 VocalWrapper.Native.cs / VocalWrapper.cs and 002 BrivazoAdapter).
  * It keeps the board's state (config, channel parameters, controls, gains, LEDs, routes, conference ports, I2C, LCD),
  * calls the registered callbacks (10 ms timer tick, channel startup complete, control changed, connect/disconnect,
  * SIP registration) and lets a tester drive inputs and read outputs through a Unix socket ($VOCAL_STUB_SOCKET,
@@ -123,28 +123,38 @@ static cfg_t *cfind(const char *name, int create)
     c->val[0] = 0;
     return c;
 }
-/* ATA sample recording: samples are taken from "ata_record_sample_enable" 1 to 0, then written (8 kHz 16-bit, silence,
- * up to "ata_record_sample_limit" samples when not 0) to the file "ata_record_sample_filename" names */
-static int ata_record_start;
-static void ata_record(int was_on, int on)
+/* Sample recordings: samples are taken while "<kind>_sample_record_enable" is 1, then written (8 kHz 16-bit, silence) when it
+ * goes to 0: ATA to the file "ata_record_sample_filename" names (up to "ata_record_sample_limit" samples when not 0), VoIP AGC
+ * and LEC to the SDK's fixed names in the working folder (agc_rx.pcm; lec_rx.pcm and lec_tx.pcm) */
+static const char *const record_enable[] = { "ata_record_sample_enable", "voip_agc_sample_record_enable", "voip_lec_sample_record_enable" };
+static int record_start[3];
+static void write_samples(const char *name, long n)
 {
-    if (!was_on && on) ata_record_start = g.ticks;
-    cfg_t *f = cfind("ata_record_sample_filename", 0), *l = cfind("ata_record_sample_limit", 0);
-    if (!was_on || on || !f || !f->val[0]) return;
-    long n = (g.ticks - ata_record_start + 1) * 80L, limit = l ? atol(l->val) : 0;
-    if (limit > 0 && n > limit) n = limit;
-    FILE *out = fopen(f->val, "wb");
+    FILE *out = fopen(name, "wb");
     if (!out) return;
     static const short silence[80];
     for (; n > 0; n -= 80) fwrite(silence, sizeof silence[0], (size_t)(n < 80 ? n : 80), out);
     fclose(out);
 }
+static void sample_record(int kind, int was_on, int on)
+{
+    if (!was_on && on) record_start[kind] = g.ticks;
+    if (!was_on || on) return;
+    long n = (g.ticks - record_start[kind] + 1) * 80L;
+    cfg_t *f = cfind("ata_record_sample_filename", 0), *l = cfind("ata_record_sample_limit", 0);
+    long limit = l ? atol(l->val) : 0;
+    if (kind == 1) write_samples("agc_rx.pcm", n);
+    else if (kind == 2) { write_samples("lec_rx.pcm", n); write_samples("lec_tx.pcm", n); }
+    else if (f && f->val[0]) write_samples(f->val, limit > 0 && n > limit ? limit : n);
+}
 static void cset(const char *name, const char *val)
 {
     cfg_t *c = cfind(name, 1);
-    int is_ata = !strcmp(name, "ata_record_sample_enable"), was_on = is_ata && c && !strcmp(c->val, "1");
+    int kind = 0;
+    while (kind < 3 && strcmp(name, record_enable[kind])) kind++;
+    int was_on = kind < 3 && c && !strcmp(c->val, "1");
     if (c) snprintf(c->val, sizeof c->val, "%s", val ? val : "");
-    if (is_ata) ata_record(was_on, val && !strcmp(val, "1"));
+    if (kind < 3) sample_record(kind, was_on, val && !strcmp(val, "1"));
 }
 
 static void lcd_clear(void)

@@ -51,21 +51,26 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
     public async Task CallRecording_FollowsTheCallAndIsUploadedAsType6()
     {
         var service = brivazo.Program.Services.GetRequiredService<IBrivazoService>();
-        await service.UpdateDebugInfo(new DebugInfo { IsAtaSampleRecordingEnabled = true }); // as PUT settings/debug-settings
+        await service.UpdateDebugInfo(new DebugInfo { IsAtaSampleRecordingEnabled = true, IsLecSampleRecordingEnabled = true }); // as PUT settings/debug-settings
         try
         {
             await Transition(21, "PickingUp", "OnCall");
             await Until(() => HookState(0) == OffHook);
             Board.Command("connect 0 0"); // the conference call is up
-            await Until(() => Board.Command("get-cfg ata_record_sample_enable") == "1");
+            await Until(() => Board.Command("get-cfg ata_record_sample_enable") == "1" && Board.Command("get-cfg voip_lec_sample_record_enable") == "1");
 
             await Transition(21, "OnCall", "Idle");
             Board.Command("disconnect 0 0");
-            var uploaded = (await brivazo.Artemis.WaitFor("uploads", u => u.GetProperty("uploaded").GetProperty("typeId").GetInt32() == 6)).GetProperty("uploaded");
-            var name = uploaded.GetProperty("originalFilename").GetString();
-            Assert.Contains("-ata-0-2-", name);
-            Assert.True(uploaded.GetProperty("size").GetInt64() > 0);
-            Assert.True(File.Exists(Path.Combine(brivazo.Program.TempDir, "recordings", name))); // kept on the board's SD card folder
+            foreach (var kind in new[] { "-ata-0-2-", "-lec-rx-0-0-", "-lec-tx-0-0-" })
+            {
+                var uploaded = (await brivazo.Artemis.WaitFor("uploads", u => u.GetProperty("uploaded").GetProperty("typeId").GetInt32() == 6
+                    && u.GetProperty("uploaded").GetProperty("originalFilename").GetString().Contains(kind))).GetProperty("uploaded");
+                var name = uploaded.GetProperty("originalFilename").GetString();
+                var time = DateTime.ParseExact(name[^27..^4], "yyyy-MM-dd-HH-mm-ss-fff", null);
+                Assert.True((DateTime.UtcNow - time).Duration() < TimeSpan.FromMinutes(1), name); // on the 24-hour clock
+                Assert.True(uploaded.GetProperty("size").GetInt64() > 0);
+                Assert.True(File.Exists(Path.Combine(brivazo.Program.TempDir, "recordings", name))); // kept on the board's SD card folder
+            }
         }
         finally
         {
@@ -200,7 +205,7 @@ public class ArtemisCommandTestsOfTheProcess(ArtemisStandIn artemis) : IClassFix
             var localSettings = Path.Combine(program._dir, "appsettings.local.json");
             File.WriteAllText(localSettings, $"{{\"Artemis\":{{\"ServiceUrl\":\"{ArtemisStandIn.Url}\",\"ApiKey\":\"artemis-stub-key\"}}}}");
             var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:0 --LocalSettings:FilePath={localSettings} " +
-                $"--LocalSettings:VariablesPath={program.VariablesPath} --System:Audio:AlertAudioDirectory={program._dir}/")
+                $"--LocalSettings:VariablesPath={program.VariablesPath} --System:Audio:AlertAudioDirectory={program._dir}/ --System:Audio:AlsaDevice=null")
             {
                 WorkingDirectory = Path.GetDirectoryName(dll), RedirectStandardOutput = true
             };

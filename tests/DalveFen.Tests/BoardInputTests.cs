@@ -204,11 +204,11 @@ public class BoardInputTests(BoardInputFixture board) : IClassFixture<BoardInput
     [Fact]
     public async Task AudioPowerLevels_ArePushedToTheHub()
     {
-        Board.Command($"set-param {(int)Symlist.stat__tx_level_dbm} 0 {-20.5 * 256}");   // selected, in dBm * 256
-        Board.Command($"set-param {(int)Symlist.stat__rx_level_dbm} 1 {10.25 * 256}");   // unselected
+        Board.Command($"set-param {(int)Symlist.stat__tx_level_dbm} 0 -5248");   // selected: high byte -21, low byte 128
+        Board.Command($"set-param {(int)Symlist.stat__rx_level_dbm} 1 2624");    // unselected: high byte 10, low byte 64
 
-        var level = await board.Pushed(0, HubMethodName.AudioLevelChanged, s => s.GetProperty("selectedTxDbm").GetSingle() == -20.5f);
-        Assert.Equal(10.25f, level.GetProperty("unselectedRxDbm").GetSingle());
+        var level = await board.Pushed(0, HubMethodName.AudioLevelChanged, s => s.GetProperty("selectedTxDbm").GetSingle() == -21.5f);
+        Assert.Equal(10.75f, level.GetProperty("unselectedRxDbm").GetSingle());
     }
 
     /// <summary>Job 14 on a board whose radio channels stay conferenced (System:IsRadioSipConferencingForever).</summary>

@@ -116,6 +116,12 @@ public class WebInterfaceTests(ProgramFixture program)
         var read = JsonNode.Parse(await client.GetStringAsync("api/v1/settings/ca-certificate"))!;
         Assert.Equal(certificate, read["caCertificateContent"]!.GetValue<string>());
         Assert.Equal(rebootsBefore + 1, Logged("reboot"));
+
+        await client.PutAsJsonAsync("api/v1/settings/ca-certificate", new CaCertificateDto { CaCertificateContent = "", DeleteCaCertificate = true });
+
+        Assert.False(File.Exists(program.CaCertificatePath));
+        read = JsonNode.Parse(await client.GetStringAsync("api/v1/settings/ca-certificate"))!;
+        Assert.Equal("", read["caCertificateContent"]!.GetValue<string>());
     }
 
     private static int Logged(string command) =>
@@ -142,7 +148,7 @@ public class WebInterfaceTests(ProgramFixture program)
     {
         var package = Path.Combine(RepoRoot(), "stubs", "artemis", "data", "updates", "BRIVAZO", "dalvefen.zip");
         var reboots = Logged("reboot");
-        File.Delete("/tmp/dalvefen/version.txt");
+        if (Directory.Exists("/tmp/dalvefen")) Directory.Delete("/tmp/dalvefen", true);
 
         var client = await LoggedInClient();
         var response = await client.PostAsync("api/v1/settings/update-app", new ByteArrayContent(File.ReadAllBytes(package)));

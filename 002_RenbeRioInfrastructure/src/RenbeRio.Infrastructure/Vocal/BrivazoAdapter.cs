@@ -216,7 +216,9 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
 
     private float? GetFloatDbValue(short pm)
     {
-        var floatValue = (pm / 256f).ToString(CultureInfo.InvariantCulture);
+        var digits = pm >> 8;
+        var decimalValue = 100 - ((pm & 0x00FF) * 100) / 256;
+        var floatValue = $"{digits}.{decimalValue}";
         if (float.TryParse(floatValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
             return value;
         return null;

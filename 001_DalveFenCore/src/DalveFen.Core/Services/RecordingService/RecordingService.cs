@@ -73,12 +73,12 @@ namespace DalveFen.Core.Services.RecordingService
                 }
                 else if (channelType == RecordingChannelType.Agc)
                 {
-                    _agcRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-hh-mm-ss-fff");
+                    _agcRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-HH-mm-ss-fff");
                     _agcRecordingChannelId = firstChannel;
                 }
                 else if (channelType == RecordingChannelType.Lec)
                 {
-                    _lecRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-hh-mm-ss-fff");
+                    _lecRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-HH-mm-ss-fff");
                     _lecRecordingChannelId = firstChannel;
                 }
                 var res = await _brivazoAdapter.EnableChannelRecording(channelType, firstChannel, channelCount,
@@ -116,7 +116,7 @@ namespace DalveFen.Core.Services.RecordingService
                         if (File.Exists(recordingFilename))
                         {
                             if (string.IsNullOrEmpty(_agcRecordingStartTimeStamp))
-                                _agcRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-hh-mm-ss-fff");
+                                _agcRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-HH-mm-ss-fff");
                             var tempAgcFilename =
                                 $"{Environment.MachineName}-agc-{_agcRecordingChannelId}-0-{_agcRecordingStartTimeStamp}.pcm";
                             File.Copy(recordingFilename, tempAgcFilename);
@@ -140,7 +140,7 @@ namespace DalveFen.Core.Services.RecordingService
                             {
                                 if (string.IsNullOrEmpty(_lecRecordingStartTimeStamp))
                                     _lecRecordingStartTimeStamp =
-                                        DateTime.UtcNow.ToString("yyyy-MM-dd-hh-mm-ss-fff");
+                                        DateTime.UtcNow.ToString("yyyy-MM-dd-HH-mm-ss-fff");
                                 var tempLecFilename =
                                     $"{Environment.MachineName}-lec-{(file.Contains("rx") ? "rx" : "tx")}-{_lecRecordingChannelId}-0-{_lecRecordingStartTimeStamp}.pcm";
                                 File.Copy(file, tempLecFilename);

@@ -55,6 +55,10 @@ namespace DalveFen.Infrastructure.System
                         File.Delete(f);
                     }
                 }
+                else if (type == CaCertificateType.CustomerCaCertificate)
+                {
+                    File.Delete(_customerCaCertificateFilePath);
+                }
             }
             catch (Exception ex)
             {

@@ -396,7 +396,8 @@ namespace DalveFen.Infrastructure.Vocal
 
         public int RandomBits(byte[] bytes)
         {
-            return 0;
+            global::System.Security.Cryptography.RandomNumberGenerator.Fill(bytes);
+            return bytes.Length;
         }
 
         #endregion
