@@ -202,6 +202,10 @@ namespace DalveFen.Core.Services.BrivazoService
             
             AddToLog(LogLevel.Trace, $"Sip registration for channel {channelId} changed. status:{eventType}");
             
+            var sipServerInfo = _initInfo.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channelId);
+            if (sipServerInfo != null)
+                sipServerInfo.SipRegistrationStatus = eventType;
+
             if (_isRadioSipConferencingForever)
             {
                 if (eventType == SipRegistrationEventType.Registered)
@@ -210,9 +214,6 @@ namespace DalveFen.Core.Services.BrivazoService
                     Task.Run(async () => await HangupRadioChannel(channelId));
             }
             
-            var sipServerInfo = _initInfo.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channelId);
-            if (sipServerInfo != null)
-                sipServerInfo.SipRegistrationStatus = eventType;
             Task.Run(() => _messageHubService.SendBrivazoSipChannelsStatus(GetSipChannelsStatus()));
         }
 
