@@ -59,6 +59,12 @@ public class WebInterfaceTests(ProgramFixture program)
         }
 
         Assert.Equal(HttpStatusCode.OK, (await (await LoggedInClient()).GetAsync(route)).StatusCode);
+
+        // without a readable session timeout, a login still gives a token that is valid for a while
+        var configuration = program.Services.GetRequiredService<IConfiguration>();
+        configuration["WebInterface:SessionTimeoutInHours"] = "eight";
+        try { Assert.Equal(HttpStatusCode.OK, (await (await LoggedInClient()).GetAsync(route)).StatusCode); }
+        finally { configuration["WebInterface:SessionTimeoutInHours"] = "8"; }
     }
 
     [Fact]
@@ -81,6 +87,17 @@ public class WebInterfaceTests(ProgramFixture program)
         Assert.Equal("Debug", settings!["debugLogLevel"]!.GetValue<string>());
         Assert.Equal("127.0.0.9", settings["adminIpAddress"]!.GetValue<string>());
         Assert.Equal(program.ArtemisServiceUrl, settings["artemisServerUrl"]!.GetValue<string>());
+
+        // settings that cannot be saved are refused, and the saved ones stay readable
+        var badIp = await client.PutAsJsonAsync("api/v1/settings/app-settings", new SettingsDto
+        {
+            ArtemisServerUrl = program.ArtemisServiceUrl, ArtemisServerApiKey = program.ArtemisApiKey, AdminIpAddress = "10.0.0.300", AppMode = AppModes.Admin
+        });
+        Assert.Equal(HttpStatusCode.BadRequest, badIp.StatusCode);
+        var noUrl = await client.PutAsJsonAsync("api/v1/settings/app-settings", new SettingsDto { ArtemisServerApiKey = "key", AppMode = AppModes.Production });
+        Assert.Equal(HttpStatusCode.InternalServerError, noUrl.StatusCode);
+        Assert.Equal("127.0.0.9", JsonNode.Parse(File.ReadAllText(program.LocalSettingsPath))!["Debug"]!["AllowedIpAddress"]!.GetValue<string>());
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("api/v1/settings/app-settings")).StatusCode);
     }
 
     [Fact]

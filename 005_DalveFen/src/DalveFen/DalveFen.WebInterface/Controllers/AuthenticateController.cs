@@ -30,7 +30,7 @@ namespace DalveFen.WebInterface.Controllers
 		private readonly string _username;
 		private readonly string _passwordHash;
 		private readonly string _jwtSecret;
-		private readonly int _webInterfaceSessionTimeoutInHours;
+		private readonly int _webInterfaceSessionTimeoutInHours = 8;
 
 		public AuthenticateController(ILoggingService loggingService, IConfiguration configuration, ISystemAdapter systemAdapter, IBrivazoService brivazoService, IFrontPanelService frontPanelService)
 		{
@@ -62,7 +62,7 @@ namespace DalveFen.WebInterface.Controllers
 			if (loginRequest.Username != _username || !BCrypt.Verify(loginRequest.Password, _passwordHash, hashType: HashType.SHA384))
 				return Unauthorized();
 
-			var rsa = CryptoHelper.GetRsaFromXml(_configuration);
+			using var rsa = CryptoHelper.GetRsaFromXml(_configuration);
 			var token = JwtBuilder.Create()
 								  .WithAlgorithm(new RS256Algorithm(rsa, rsa))
 								  .WithSecret(_jwtSecret)
@@ -78,21 +78,21 @@ namespace DalveFen.WebInterface.Controllers
 
 		[Authorize]
 		[HttpPost("reboot")]
-		public ActionResult Reboot()
+		public async Task<ActionResult> Reboot()
 		{
 			AddToLog(LogLevel.Info, "Web Interface reboot requested");
-			_brivazoService.UnInitialize();
-			_systemAdapter.Reboot();
+			await _brivazoService.UnInitialize();
+			await _systemAdapter.Reboot();
 			return new OkResult();
 		}
 
 		[Authorize]
 		[HttpPost("restart")]
-		public ActionResult Restart()
+		public async Task<ActionResult> Restart()
 		{
-			_frontPanelService.AppRestarting(isConfigUpdate: false);
+			await _frontPanelService.AppRestarting(isConfigUpdate: false);
 			AddToLog(LogLevel.Info, "Web Interface restart requested");
-			_brivazoService.UnInitialize();
+			await _brivazoService.UnInitialize();
 			Task.Run(() =>
 			{
 				//Give the device time to properly close the page

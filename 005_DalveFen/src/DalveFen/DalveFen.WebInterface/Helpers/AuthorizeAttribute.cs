@@ -23,7 +23,7 @@ namespace DalveFen.WebInterface.Helpers
 			try
 			{
 				var configuration = context.HttpContext.RequestServices.GetRequiredService<IConfiguration>();
-				var rsa = CryptoHelper.GetRsaFromXml(configuration);
+				using var rsa = CryptoHelper.GetRsaFromXml(configuration);
 				JwtBuilder.Create()
 						  .WithAlgorithm(new RS256Algorithm(rsa))
 						  .MustVerifySignature()

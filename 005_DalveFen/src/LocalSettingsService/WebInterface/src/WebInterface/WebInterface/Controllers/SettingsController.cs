@@ -91,6 +91,11 @@ public class SettingsController : ControllerBase
             {
                 settings.AdminIpAddress = "0.0.0.0";
             }
+
+            if (settings.AdminIpAddress != null && !IPAddress.TryParse(settings.AdminIpAddress.Trim(), out _))
+            {
+                return new BadRequestResult();
+            }
             
             var jsonSettings = new JsonSerializerSettings
             {
@@ -126,6 +131,7 @@ public class SettingsController : ControllerBase
         catch (Exception e)
         {
             AddToLog(LogLevel.Error, "Failed to update settings err:" + e.StackTrace);
+            return new StatusCodeResult(StatusCodes.Status500InternalServerError);
         }
         
         return new JsonResult(settings);
@@ -166,6 +172,7 @@ public class SettingsController : ControllerBase
         catch (Exception e)
         {
             AddToLog(LogLevel.Error, "Failed to update settings err:" + e.StackTrace);
+            return new StatusCodeResult(StatusCodes.Status500InternalServerError);
         }
         
         return new OkResult();
@@ -196,7 +203,7 @@ public class SettingsController : ControllerBase
                 if (!success)
                 {
                     AddToLog(LogLevel.Error, "Failed to update CA certificates");
-                    return new JsonResult(certificate);
+                    return new JsonResult(certificate) { StatusCode = StatusCodes.Status500InternalServerError };
                 }
                 // reload CA certificates
                 success = await _systemAdapter.ReloadCaCertificates();
@@ -211,6 +218,7 @@ public class SettingsController : ControllerBase
         catch (Exception e)
         {
             AddToLog(LogLevel.Error, "Failed to update certificate err:" + e.StackTrace);
+            return new JsonResult(certificate) { StatusCode = StatusCodes.Status500InternalServerError };
         }
         
         return new JsonResult(certificate);
