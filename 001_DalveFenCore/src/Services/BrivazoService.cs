@@ -193,10 +193,8 @@ public partial class BrivazoService : IBrivazoService
         if (info == null)
             return false;
 
-        if (_boardInfo.IsOpra) await InitializeOpra(info);
-        else await InitializeBrivazo(info);
-
-        return true;
+        if (_boardInfo.IsOpra) return await InitializeOpra(info);
+        else return await InitializeBrivazo(info);
     }
 
     private async Task<bool> InitializeBrivazo(InitInfo info)
