@@ -48,6 +48,24 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
     }
 
     [Fact]
+    public async Task OpResourcesTransitioned_CallHeldThenTakenElsewhere_StaysInTheConference()
+    {
+        await Transition(21, "Idle", "OnCall");
+        await Until(() => HookState(0) == OffHook);
+        await Transition(21, "OnCall", "OnCallHold");
+        await Transition(21, "OnCallHold", "OnCallElsewhere");
+        await Transition(21, "OnCallElsewhere", "Idle");
+        await Until(() => HookState(0) == 0);
+
+        // channel 0's commands since its previous hang-up: dialled once (3: off hook), then hung up (4: on hook)
+        var events = JsonDocument.Parse(Board.Command("state")).RootElement.GetProperty("events").EnumerateArray()
+            .Where(e => e[1].GetInt32() == 0).Select(e => e[0].GetInt32()).ToList();
+        var hungUp = events.LastIndexOf(4);
+        var before = events.LastIndexOf(4, hungUp - 1);
+        Assert.Equal(1, events.Skip(before + 1).Take(hungUp - before - 1).Count(e => e == 3));
+    }
+
+    [Fact]
     public async Task CallRecording_FollowsTheCallAndIsUploadedAsType6()
     {
         var service = brivazo.Program.Services.GetRequiredService<IBrivazoService>();

@@ -46,7 +46,7 @@ public partial class BrivazoService : IBrivazoService
     {
         var channel = _initInfo?.SipServerInfos.FirstOrDefault(ch => ch.ChannelId == channelId);
         if (channel != null)
-            channel.IsUnselected = false;
+            channel.IsSelected = false;
         return _brivazoAdapter.SetChannelUnselected(channelId);
     }
 
