@@ -415,20 +415,20 @@ namespace DalveFen.Core.Services.BrivazoService
             _brivazoAdapter.SetSelectedGreenLed( false);
             if (ledStatus.Color == LedColor.Red)
             {
-                _ledStatus.SelectedRedLed = true;
+                _ledStatus.SelectedRedLed = ledStatus.On;
                 _brivazoAdapter.SetSelectedRedLed(ledStatus.On);
             }
 
             if (ledStatus.Color == LedColor.Green)
             {
-                _ledStatus.SelectedGreenLed = true;
+                _ledStatus.SelectedGreenLed = ledStatus.On;
                 _brivazoAdapter.SetSelectedGreenLed(ledStatus.On);
             }
             
             if (ledStatus.Color == LedColor.Orange)
             {
-                _ledStatus.SelectedRedLed = true;
-                _ledStatus.SelectedGreenLed = true;
+                _ledStatus.SelectedRedLed = ledStatus.On;
+                _ledStatus.SelectedGreenLed = ledStatus.On;
                 _brivazoAdapter.SetSelectedRedLed(ledStatus.On);
                 _brivazoAdapter.SetSelectedGreenLed(ledStatus.On);
             }
@@ -444,20 +444,20 @@ namespace DalveFen.Core.Services.BrivazoService
             _brivazoAdapter.SetUnselectedGreenLed( false);
             if (ledStatus.Color == LedColor.Red)
             {
-                _ledStatus.UnselectedRedLed = true;
+                _ledStatus.UnselectedRedLed = ledStatus.On;
                 _brivazoAdapter.SetUnselectedRedLed(ledStatus.On);
             }
 
             if (ledStatus.Color == LedColor.Green)
             {
-                _ledStatus.UnselectedGreenLed = true;
+                _ledStatus.UnselectedGreenLed = ledStatus.On;
                 _brivazoAdapter.SetUnselectedGreenLed(ledStatus.On);
             }
             
             if (ledStatus.Color == LedColor.Orange)
             {
-                _ledStatus.UnselectedRedLed = true;
-                _ledStatus.UnselectedGreenLed = true;
+                _ledStatus.UnselectedRedLed = ledStatus.On;
+                _ledStatus.UnselectedGreenLed = ledStatus.On;
                 _brivazoAdapter.SetUnselectedRedLed(ledStatus.On);
                 _brivazoAdapter.SetUnselectedGreenLed(ledStatus.On);
             }
@@ -473,20 +473,20 @@ namespace DalveFen.Core.Services.BrivazoService
             _brivazoAdapter.SetAuxGreenLed( false);
             if (ledStatus.Color == LedColor.Red)
             {
-                _ledStatus.AuxRedLed = true;
+                _ledStatus.AuxRedLed = ledStatus.On;
                 _brivazoAdapter.SetAuxRedLed(ledStatus.On);
             }
 
             if (ledStatus.Color == LedColor.Green)
             {
-                _ledStatus.AuxGreenLed = true;
+                _ledStatus.AuxGreenLed = ledStatus.On;
                 _brivazoAdapter.SetAuxGreenLed(ledStatus.On);
             }
             
             if (ledStatus.Color == LedColor.Orange)
             {
-                _ledStatus.AuxRedLed = true;
-                _ledStatus.AuxGreenLed = true;
+                _ledStatus.AuxRedLed = ledStatus.On;
+                _ledStatus.AuxGreenLed = ledStatus.On;
                 _brivazoAdapter.SetAuxRedLed(ledStatus.On);
                 _brivazoAdapter.SetAuxGreenLed(ledStatus.On);
             }
