@@ -79,11 +79,14 @@ public partial class BrivazoService : IBrivazoService
         }
 
         if (_brivazoAudioGain.CodecAuxMicrophone != gain.CodecAuxMicrophone ||
-            _brivazoAudioGain.CodecAuxMicrophoneMuted != gain.CodecAuxMicrophoneMuted)
+            _brivazoAudioGain.CodecAuxMicrophoneMuted != gain.CodecAuxMicrophoneMuted ||
+            initialize)
         {
             var result =
                 await _brivazoAdapter.SetCodecGain(7, gain.CodecAuxMicrophone,
                     gain.CodecAuxMicrophoneMuted);
+            if (result != ErrorType.Success)
+                return result;
             result = await _brivazoAdapter.MuteCodecAuxMic3L();
             if (result != ErrorType.Success)
                 return result;

@@ -337,6 +337,8 @@ public partial class BrivazoService : IBrivazoService
         _brivazoAudioGain.CodecAuxMicrophoneMuted = mute;
         var result = await _brivazoAdapter.SetCodecGain(7, _brivazoAudioGain.CodecAuxMicrophone,
             _brivazoAudioGain.CodecAuxMicrophoneMuted);
+        if (result != ErrorType.Success)
+            return false;
         result = await _brivazoAdapter.MuteCodecAuxMic3L();
         return result == ErrorType.Success;
     }
