@@ -158,6 +158,7 @@ namespace DalveFen.Core.Services.BrivazoService
 
         public void StartDebugTimer(int intervalInSeconds)
         {
+            StopDebugTimer();
             _debugTimer = new Timer();
             _debugTimer.Elapsed += OnDebugTimedEvent;
             _debugTimer.Interval = intervalInSeconds * 1000;

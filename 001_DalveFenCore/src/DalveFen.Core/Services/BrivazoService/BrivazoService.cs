@@ -123,6 +123,7 @@ namespace DalveFen.Core.Services.BrivazoService
             catch (Exception ex)
             {
                 AddToLog(LogLevel.Error, $"Failed to un-initialize BRIVAZO service:{ex.StackTrace}");
+                return false;
             }
             finally
             {
