@@ -10,6 +10,7 @@ using DalveFen.Infrastructure.Vocal.Dtos;
 using DalveFen.Logger.Core.Services;
 using System;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
@@ -201,8 +202,15 @@ namespace DalveFen.Core.Services.FrontPanelService
         public async Task<bool> AppRestarting(bool isConfigUpdate = false)
         {
             await SetFrontPanelLed(MasterLed.LedColor.Red, true);
-            await SetSelectedSpeakerLed(MasterLed.LedColor.Red, true);
-            await SetUnselectedSpeakerLed(MasterLed.LedColor.Red, true);
+            if(_boardInfo.IsOpra)
+            {
+                await SetAuxSpeakerLed(MasterLed.LedColor.Red, true);
+            }
+            else
+            {
+                await SetSelectedSpeakerLed(MasterLed.LedColor.Red, true);
+                await SetUnselectedSpeakerLed(MasterLed.LedColor.Red, true);
+            }
 
             if (_lcdInfo?.IsInitilialized == true)
             {
@@ -479,6 +487,7 @@ namespace DalveFen.Core.Services.FrontPanelService
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void StartLcdSleepTimer(int intervalInMilliseconds)
         {
             StopLcdSleepTimer();
@@ -489,13 +498,17 @@ namespace DalveFen.Core.Services.FrontPanelService
             _lcdSleepTimer.Enabled = true;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void StopLcdSleepTimer()
         {
             _lcdSleepTimer?.Stop();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnLcdSleepTimedEvent(Object source, System.Timers.ElapsedEventArgs e)
         {
+            if (source != _lcdSleepTimer)
+                return;
             _brivazoAdapter.SetLcdBackLight(false);
             OnBrivazoLcdBackLightChanged?.Invoke(false);
             StopLcdSleepTimer();
