@@ -15,6 +15,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
             {
                 var sipResource = _initInfo?.SipServerInfos.FirstOrDefault(r => r.ChannelId == channelId);
                 if (sipResource is null) return Task.FromResult(Exit(ErrorType.WrongParameter));
+                mute ??= isSelected ? sipResource.IsSelectedVolumeMuted : sipResource.IsUnselectedVolumeMuted;
 
                 if (isSelected)
                 {
@@ -180,7 +181,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
                 if (sipResource is null) return Task.FromResult(Exit(ErrorType.WrongParameter));
                 sipResource.IsSelected = true;
 
-                if (_conferenceSelectedChannel >= 0)
+                if (_conferenceSelectedChannel >= 0 && _conferenceSelectedChannel != channelId)
                 {
                     var previousResource =
                         _initInfo?.SipServerInfos.FirstOrDefault(r => r.ChannelId == _conferenceSelectedChannel);
