@@ -209,6 +209,13 @@ public class BoardInputTests(BoardInputFixture board) : IClassFixture<BoardInput
 
         var level = await board.Pushed(0, HubMethodName.AudioLevelChanged, s => s.GetProperty("selectedTxDbm").GetSingle() == -21.5f);
         Assert.Equal(10.75f, level.GetProperty("unselectedRxDbm").GetSingle());
+
+        var (pushed, selectedRx) = (board.PushCount, level.GetProperty("selectedRxDbm").GetSingle());
+        Board.Command($"set-param {(int)Symlist.stat__rx_level_dbm} 1 2560");    // high byte 10, low byte 0
+        Board.Command($"set-param {(int)Symlist.stat__tx_level_dbm} 1 -5136");   // high byte -21, low byte 240: 7 hundredths
+        Board.Command($"set-param {(int)Symlist.stat__rx_level_dbm} 0 -5120");   // high byte -20, low byte 0: a whole step (set last, read first)
+        level = await board.Pushed(pushed, HubMethodName.AudioLevelChanged, s => s.GetProperty("selectedRxDbm").GetSingle() != selectedRx);
+        Assert.Equal(new[] { -21f, -21.07f, 11f }, new[] { "selectedRxDbm", "unselectedTxDbm", "unselectedRxDbm" }.Select(p => level.GetProperty(p).GetSingle()));
     }
 
     /// <summary>Job 14 on a board whose radio channels stay conferenced (System:IsRadioSipConferencingForever).</summary>

@@ -218,7 +218,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
     {
         var digits = pm >> 8;
         var decimalValue = 100 - ((pm & 0x00FF) * 100) / 256;
-        var floatValue = $"{digits}.{decimalValue}";
+        var floatValue = (digits + (digits < 0 ? -decimalValue : decimalValue) / 100m).ToString(CultureInfo.InvariantCulture);
         if (float.TryParse(floatValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
             return value;
         return null;
