@@ -95,7 +95,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         {
             _primaryHandsetPttDebouncedStatus = primaryHandsetPttDebounce;
             AddToLog(LogLevel.Info, $"Primary handset ptt:{_primaryHandsetPttDebouncedStatus}");
-            Task.Run(()=>OnPrimaryHandsetPttChanged(_primaryHandsetPttDebouncedStatus));
+            Task.Run(()=>OnPrimaryHandsetPttChanged(primaryHandsetPttDebounce));
         }
     }
 
@@ -106,7 +106,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         {
             _secondaryHandsetPttDebouncedStatus = secondaryHandsetPttDebounce;
             AddToLog(LogLevel.Info, $"Secondary handset ptt:{_secondaryHandsetPttDebouncedStatus}");
-            Task.Run(()=>OnSecondaryHandsetPttChanged(_secondaryHandsetPttDebouncedStatus));
+            Task.Run(()=>OnSecondaryHandsetPttChanged(secondaryHandsetPttDebounce));
         }
     }
 
@@ -117,7 +117,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         {
             _auxPttDebouncedStatus = auxPttDebounce;
             AddToLog(LogLevel.Info, $"Aux ptt:{_auxPttDebouncedStatus}");
-            Task.Run(()=>OnAuxPttChanged(_auxPttDebouncedStatus));
+            Task.Run(()=>OnAuxPttChanged(auxPttDebounce));
         }
     }
 
@@ -128,7 +128,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         {
             _footPedalPttDebouncedStatus = footPedalPttDebounce;
             AddToLog(LogLevel.Info, $"Foot pedal ptt:{_footPedalPttDebouncedStatus}");
-            Task.Run(()=>OnFootPedalPttChanged(_footPedalPttDebouncedStatus));
+            Task.Run(()=>OnFootPedalPttChanged(footPedalPttDebounce));
         }
     }
 
