@@ -1,4 +1,5 @@
 using DalveFen.Infrastructure.Audio;
+using DalveFen.Infrastructure.System;
 using DalveFen.Infrastructure.System.Dtos;
 using DalveFen.Infrastructure.Vocal;
 using DalveFen.Infrastructure.Vocal.Dtos;
@@ -61,6 +62,19 @@ public class InfrastructureTests(ProgramFixture program)
         Assert.Equal("1", Board.Command("get-led 4099 -1"));
         Assert.Equal("12", Board.Command("get-gain 532"));
         Assert.Equal("1", Board.Command("get-control 2071"));
+    }
+
+    [Fact]
+    public async Task RecordingFileMove_KeepsTheRecordingWhenTheCopyFails()
+    {
+        var (folder, source) = (Path.Combine(program.TempDir, "recordings"), Path.Combine(program.TempDir, "call.pcm"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "call.pcm"), "earlier");   // a file of that name is already there
+        File.WriteAllText(source, "samples");
+        var system = program.Services.GetRequiredService<ISystemAdapter>();
+
+        Assert.False(await system.MoveLocalRecordingFileToSdCard(source));
+        Assert.Equal("samples", File.ReadAllText(source));
     }
 
     [Fact]

@@ -301,6 +301,7 @@ namespace DalveFen.Infrastructure.System
 
         public Task<bool> MoveLocalRecordingFileToSdCard(string recordingFilePath)
         {
+            var isCopied = false;
             try
             {
                 if (!File.Exists(recordingFilePath) || string.IsNullOrEmpty(_recordingTempFolder))
@@ -315,6 +316,7 @@ namespace DalveFen.Infrastructure.System
                 var filePath = Path.Combine(_recordingTempFolder, fileName);
 
                 File.Copy(recordingFilePath, filePath);
+                isCopied = true;
                 AddToLog(LogLevel.Info, $"Sample recording file moved to {filePath}");
             }
             catch (Exception ex)
@@ -324,7 +326,7 @@ namespace DalveFen.Infrastructure.System
             }
             finally
             {
-                if (File.Exists(recordingFilePath)) File.Delete(recordingFilePath);
+                if (isCopied && File.Exists(recordingFilePath)) File.Delete(recordingFilePath);
             }
             return Task.FromResult(true);
         }
