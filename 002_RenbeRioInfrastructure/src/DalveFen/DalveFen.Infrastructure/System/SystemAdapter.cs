@@ -499,6 +499,7 @@ namespace DalveFen.Infrastructure.System
         private Process? StartBashProcess(string filename, string command, out string standardOutput, bool waitForExit = true, bool isEscapedArgs = true)
         {
             standardOutput = "";
+            _process?.Dispose();
             try
             {
                 var escapedArgs = isEscapedArgs ? command.Replace("\"", "\\\"") : command;
