@@ -89,6 +89,7 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
                 Assert.True(uploaded.GetProperty("size").GetInt64() > 0);
                 Assert.True(File.Exists(Path.Combine(brivazo.Program.TempDir, "recordings", name))); // kept on the board's SD card folder
             }
+            Assert.Equal("0-1", Board.Command("get-cfg ata_record_sample_channel_list")); // the two channels the debug settings ask for
         }
         finally
         {

@@ -113,6 +113,7 @@ namespace DalveFen.Infrastructure.Vocal
                         rslt = SetVocalConfigParameter($"ata_record_sample_enable", "1");
                         rslt &= SetVocalConfigParameter($"ata_record_sample_filename", filename);
                         rslt &= SetVocalConfigParameter($"ata_record_sample_limit", limit.ToString());
+                        rslt &= UpdateRecordChannelCount(firstChannel, channelCount);
 
                     }
                     else if (channelType == RecordingChannelType.Agc)
