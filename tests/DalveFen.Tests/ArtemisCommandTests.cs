@@ -87,7 +87,7 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
                 var time = DateTime.ParseExact(name[^27..^4], "yyyy-MM-dd-HH-mm-ss-fff", null);
                 Assert.True((DateTime.UtcNow - time).Duration() < TimeSpan.FromMinutes(1), name); // on the 24-hour clock
                 Assert.True(uploaded.GetProperty("size").GetInt64() > 0);
-                Assert.True(File.Exists(Path.Combine(brivazo.Program.TempDir, "recordings", name))); // kept on the board's SD card folder
+                await Until(() => File.Exists(Path.Combine(brivazo.Program.TempDir, "recordings", name))); // kept on the board's SD card folder (moved after the upload)
             }
             Assert.Equal("0-1", Board.Command("get-cfg ata_record_sample_channel_list")); // the two channels the debug settings ask for
         }
