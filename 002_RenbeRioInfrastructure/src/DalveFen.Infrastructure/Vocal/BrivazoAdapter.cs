@@ -198,6 +198,7 @@ namespace DalveFen.Infrastructure.Vocal
 
                     var result = I2CWrite8(1, 0x18, register, dataBuffer, 1);
                     AddToLog(LogLevel.Trace, $"Mute aux mic audio {(mute ? "(mute)" : "(un-mute)")} value:0x{value:x2} route: (reg): {register}, result: {result}");
+                    if (result < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
 
                     return Task.FromResult(Exit(ErrorType.Success));
                 }
@@ -230,10 +231,12 @@ namespace DalveFen.Infrastructure.Vocal
                     var register = 18;
                     var result = I2CRead8(1, 0x18, register, data, 1);
                     AddToLog(LogLevel.Trace, $"Read aux mic codec value:0x{data[0]:x2} reg: {register}, result: {result}");
+                    if (result < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
 
                     data[0] |= 0xf0;
                     result = I2CWrite8(1, 0x18, register, data, 1);
                     AddToLog(LogLevel.Trace, $"Write aux mic audio value:0x{data[0]:x2} reg: {register}, result: {result}");
+                    if (result < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
 
                     return Task.FromResult(Exit(ErrorType.Success));
                 }
@@ -267,11 +270,13 @@ namespace DalveFen.Infrastructure.Vocal
 
                     var result = I2CRead8(1, 0x18, register, data, 1);
                     AddToLog(LogLevel.Trace, $"Read codec output driver reg value:0x{data[0]:x2} reg: {register}, result: {result}");
+                    if (result < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
 
 
                     data[0] |= 0x40;
                     result = I2CWrite8(1, 0x18, register, data, 1);
                     AddToLog(LogLevel.Trace, $"Write codec output driver reg value:0x{data[0]:x2} reg: {register}, result: {result}");
+                    if (result < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
 
 
                     return Task.FromResult(Exit(ErrorType.Success));
@@ -305,11 +310,13 @@ namespace DalveFen.Infrastructure.Vocal
                     var register = 17;
                     var result = I2CWrite8(1, 0x18, register, data, 1);
                     AddToLog(LogLevel.Trace, $"Reset aux mic audio route: (reg): {register}, result: {result}");
+                    if (result < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
 
                     data = new byte[] { 0xff };
                     register = 18;
                     result = I2CWrite8(1, 0x18, register, data, 1);
                     AddToLog(LogLevel.Trace, $"Reset aux mic audio route: (reg): {register}, result: {result}");
+                    if (result < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
                     return Task.FromResult(Exit(ErrorType.Success));
                 }
                 else
