@@ -114,6 +114,7 @@ namespace DalveFen.Infrastructure.Audio
             }
             AddToLog(process.ExitCode == 0 ? LogLevel.Info : LogLevel.Error, $"Playback finished id:{id}, aplay exit code:{process.ExitCode}");
             Task.Run(() => OnPlaybackFinished(id));
+            process.Dispose(); // ended, not stopped: Stop can no longer take it
         }
 
         // Scales the PCM samples (8 or 16 bit) of the WAV "data" chunk by volume (0-100 %)
