@@ -29,7 +29,8 @@ public class MessageHub : Hub
             ClientId = headers?["X-Client-Id"].ToString(),
             ClientIp = headers?["X-Client-Ip"].ToString(),
             ClientVersion = headers?["X-Client-Version"].ToString(),
-            OsImageVersion = headers?["X-Os-Image-Version"].ToString()
+            OsImageVersion = headers?["X-Os-Image-Version"].ToString(),
+            Context = Context
         });
         return base.OnConnectedAsync();
     }

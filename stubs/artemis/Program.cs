@@ -3,7 +3,8 @@
 // - REST under /api/ (header X-Api-Key must equal the setting ApiKey, else 401): configurations, status, files, updates,
 //   served from the data folder; uploads saved to the upload folder;
 // - the SignalR hub /message-hub (MessageHub.cs);
-// - for a tester: POST /tester/send (a message to device groups) and GET /tester/log (what devices did).
+// - for a tester: POST /tester/send (a message to device groups), POST /tester/close (the server closes the groups'
+//   hub connections) and GET /tester/log (what devices did).
 // State is kept in memory (uploads on disk). Settings: appsettings.json, overridable with --Name value.
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -99,6 +100,9 @@ app.MapPost("/tester/send", async (HttpRequest request, IHubContext<MessageHub> 
     await hub.Clients.Groups(groups).SendAsync("ReceiveMessage", json);
     return Results.Json(new { groups, connections = state.MembersOf(groups) });
 });
+
+// Tester: the server closes the hub connections of each ?group= (as a server that drops a device); the device starts it again.
+app.MapPost("/tester/close", (HttpRequest request) => Results.Json(new { closed = state.Close(request.Query["group"].ToList()) }));
 
 app.MapGet("/tester/log", () => Results.Json(state.Snapshot()));
 

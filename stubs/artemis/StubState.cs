@@ -24,6 +24,7 @@ public class StubState
         public HashSet<string> Groups { get; set; } = new();
         public DateTime ConnectedAt { get; set; } = DateTime.UtcNow;
         public DateTime? DisconnectedAt { get; set; }
+        public Microsoft.AspNetCore.SignalR.HubCallerContext Context { get; set; }
     }
 
     public void AddRequest(string method, string path, int status) =>
@@ -73,6 +74,16 @@ public class StubState
     {
         lock (_lock)
             return _connections.Values.Count(c => c.DisconnectedAt == null && c.Groups.Overlaps(groups));
+    }
+
+    // The server closes the live connections that belong to any of the groups (their clients do not reconnect by themselves).
+    public int Close(IEnumerable<string> groups)
+    {
+        List<Connection> closed;
+        lock (_lock)
+            closed = _connections.Values.Where(c => c.DisconnectedAt == null && c.Groups.Overlaps(groups)).ToList();
+        closed.ForEach(c => c.Context.Abort());
+        return closed.Count;
     }
 
     public object Snapshot()

@@ -10,7 +10,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace DalveFen.Tests;
 
 /// <summary>
-/// Jobs 16, 18-20, 23 and 28: Artemis's and the OP's commands, sent from the Artemis stand-in to the running Brivazo program
+/// Jobs 16, 18-20, 23 and 28: Artemis's and the OP's commands, sent from the Artemis stand-in to the running Brivazo program,
+/// and its hub connection when Artemis closes it
 /// (brivazo.json: Brivazo 5 of OP 9, OP resources 21/22 on channels 0/1, conferences 3001/3002, email alert 33).
 /// VolumeChanged and StartAlert/StopAlert are in BrivazoServiceArtemisTests, the Opra remote alerts in CoreServicesTests.
 /// </summary>
@@ -136,6 +137,17 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
         Assert.Contains((await brivazo.Artemis.Log()).GetProperty("requests").EnumerateArray(),
             r => r.GetProperty("path").GetString() == "/api/brivazo" && r.GetProperty("time").GetDateTime() > sent);
         Assert.Equal(configured, Board.Command("get-gain 539"));
+    }
+
+    [Fact]
+    public async Task HubConnectionClosedByArtemis_IsStartedAgainAndRejoinsTheGroups()
+    {
+        var closed = DateTime.UtcNow;
+        await brivazo.Artemis.Close("client.id.5");
+
+        var join = await brivazo.Artemis.WaitFor("groupChanges", g => g.GetProperty("time").GetDateTime() > closed && g.GetProperty("clientId").GetString() == "5");
+        Assert.Contains("client.id.5", join.GetProperty("groups").EnumerateArray().Select(g => g.GetString()));
+        Assert.Equal("1", Board.Command("get-led 4102 -1")); // the front panel shows Artemis joined
     }
 
     [Fact]

@@ -56,6 +56,9 @@ public sealed class ArtemisStandIn : IDisposable
 
     public Task Send(string group, object message) => _client.PostAsJsonAsync($"/tester/send?group={group}", message);
 
+    /// <summary>The server closes the hub connections of the group's devices.</summary>
+    public Task Close(string group) => _client.PostAsync($"/tester/close?group={group}", null);
+
     public void Dispose()
     {
         _process.Kill(true);

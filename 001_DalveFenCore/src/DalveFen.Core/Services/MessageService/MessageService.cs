@@ -87,9 +87,25 @@ public class MessageService : IMessageService
         _connection.Closed += async (_) =>
         {
             _loggingService.AddToLog(this, LogLevel.Error, "SignalR disconnected start connecting again...");
-            await Task.Delay(new Random().Next(0, 5) * 1000);
-            await _connection.StartAsync();
-            await _frontPanelService.SignalrConnected(false);
+            while (true)
+            {
+                await Task.Delay(new Random().Next(0, 5) * 1000);
+                try
+                {
+                    await _connection.StartAsync();
+                    break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return; // closed by Disconnect
+                }
+                catch (Exception e)
+                {
+                    AddToLog(LogLevel.Error, $"Error connecting to SignalR hub: {e.Message}");
+                    await _frontPanelService.SignalrConnected(false);
+                }
+            }
+            await JoinGroups(_signalRGroupNames);
         };
 
         _connection.Reconnecting += async (_) =>
