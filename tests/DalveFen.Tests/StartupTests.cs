@@ -1,5 +1,6 @@
 using System.Text.Json;
 using DalveFen.Core.Services.Artemis;
+using DalveFen.Core.Services.MessageService;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DalveFen.Tests;
@@ -50,6 +51,7 @@ public class StartupTests(ArtemisStandIn artemis) : IClassFixture<ArtemisStandIn
         // the budget is used up: a second failure keeps the count and arms no restart
         Assert.False(await artemisService.Connect());
         Assert.Equal(1, RestartCount(program));
+        Assert.False(await program.Services.GetRequiredService<IMessageService>().Connect()); // the hub was never set up
     }
 
     private static int RestartCount(ProgramFixture program)

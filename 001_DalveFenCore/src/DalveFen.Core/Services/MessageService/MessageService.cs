@@ -342,13 +342,12 @@ public class MessageService : IMessageService
 
     public async Task<bool> Connect()
     {
-        _connection.On<string>("ReceiveMessage", async (message) => { await ReceiveMessage(message); });
-
         try
         {
             if (_connection == null)
                 return false;
 
+            _connection.On<string>("ReceiveMessage", async (message) => { await ReceiveMessage(message); });
             await _connection.StartAsync();
 
             return true;
@@ -418,7 +417,7 @@ public class MessageService : IMessageService
         catch (Exception ex)
         {
             AddToLog(LogLevel.Error, "Error sending SignalR message: " + ex.Message);
-            return true;
+            return false;
         }
     }
 

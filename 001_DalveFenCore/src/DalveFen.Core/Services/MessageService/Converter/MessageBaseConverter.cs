@@ -31,7 +31,7 @@ namespace DalveFen.Core.Services.MessageService.Converter
             if (!Enum.TryParse(jsonObject["typeId"]?.ToString(), true, out MessageType messageType))
                 return null;
 
-            return messageType;
+            return jsonObject.ToObject(objectType);
         }
 
         public override bool CanConvert(Type objectType)
