@@ -71,6 +71,8 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
     {
         var service = brivazo.Program.Services.GetRequiredService<IBrivazoService>();
         await service.UpdateDebugInfo(new DebugInfo { IsAtaSampleRecordingEnabled = true, IsLecSampleRecordingEnabled = true }); // as PUT settings/debug-settings
+        var installFolder = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = brivazo.Program.TempDir; // a working folder other than the install folder: the SDK writes its LEC samples there
         try
         {
             await Transition(21, "PickingUp", "OnCall");
@@ -94,6 +96,7 @@ public class ArtemisCommandTests(BrivazoArtemisFixture brivazo) : IClassFixture<
         }
         finally
         {
+            Environment.CurrentDirectory = installFolder;
             await service.UpdateDebugInfo(new DebugInfo());
         }
     }

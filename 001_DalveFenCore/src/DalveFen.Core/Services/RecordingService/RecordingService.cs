@@ -119,7 +119,7 @@ namespace DalveFen.Core.Services.RecordingService
                                 _agcRecordingStartTimeStamp = DateTime.UtcNow.ToString("yyyy-MM-dd-HH-mm-ss-fff");
                             var tempAgcFilename =
                                 $"{Environment.MachineName}-agc-{_agcRecordingChannelId}-0-{_agcRecordingStartTimeStamp}.pcm";
-                            File.Copy(recordingFilename, tempAgcFilename);
+                            File.Copy(recordingFilename, Path.Combine(AppContext.BaseDirectory, tempAgcFilename));
                             recordingFiles.Add(Path.Combine(AppContext.BaseDirectory, tempAgcFilename));
                             tempAgcFilename = null;
                         }
@@ -143,7 +143,7 @@ namespace DalveFen.Core.Services.RecordingService
                                         DateTime.UtcNow.ToString("yyyy-MM-dd-HH-mm-ss-fff");
                                 var tempLecFilename =
                                     $"{Environment.MachineName}-lec-{(file.Contains("rx") ? "rx" : "tx")}-{_lecRecordingChannelId}-0-{_lecRecordingStartTimeStamp}.pcm";
-                                File.Copy(file, tempLecFilename);
+                                File.Copy(file, Path.Combine(AppContext.BaseDirectory, tempLecFilename));
                                 recordingFiles.Add(Path.Combine(AppContext.BaseDirectory, tempLecFilename));
                                 tempLecFilename = null;
                             }
