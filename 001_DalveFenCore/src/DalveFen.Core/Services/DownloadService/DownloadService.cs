@@ -76,6 +76,7 @@ public class DownloadService : IDownloadService {
             return true;
         }
         catch (Exception ex) {
+            AddToLog(LogLevel.Error, $"Failed to download alarm files:{ex.StackTrace}");
             return false;
         };
     }

@@ -41,6 +41,8 @@ public class DownloadFileByIdHandler : HandlerBase, IBaseHandler<bool, DownloadF
         }
         catch (Exception ex) {
             AddToLog(NLog.LogLevel.Error, $"Failed to download file by id:{fileRequest.FileId} ex:{ex.StackTrace}");
+            // a partly written file would pass for the downloaded one on the next request
+            if (File.Exists(fileRequest.Path)) File.Delete(fileRequest.Path);
             return false;
         }
     }
