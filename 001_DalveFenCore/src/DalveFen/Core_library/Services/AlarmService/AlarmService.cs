@@ -242,7 +242,7 @@ public class AlarmService : IAlarmService
         AddToLog(LogLevel.Info, "Alarm file started to play. filename:" + alarmFileName + " original filename:" + info.OriginalFilename);
 
         if (info.InitialDelayInMs > 0)
-            await Task.Delay(info.InitialDelayInMs, token);
+            await Task.Delay(info.InitialDelayInMs, token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
 
         AddToLog(LogLevel.Info, "Alarm file initial delay ended. filename:" + alarmFileName);
         
@@ -298,7 +298,12 @@ public class AlarmService : IAlarmService
 
         var alarm = _alarms.FirstOrDefault(a => a.Id == alarmId);
         if (alarm == null)
+        {
+            // the alarm that played was removed: the remaining ones go on
+            if (_alarms.Count > 0)
+                await Alarm(_alarms.First(), token);
             return;
+        }
 
         if (alarm.RepeatDelayInMs > 0)
             await Task.Delay(alarm.RepeatDelayInMs, token);
@@ -336,9 +341,9 @@ public class AlarmService : IAlarmService
         OnAlarmStopped?.Invoke();
         _isAlarming = false;
         AddToLog(LogLevel.Info, $"Alarm finished playing. id:{alarmId}");
-        Task.Run(() => NextAlarm(alarmId, _isSelectedMode ? 
-            _notifyCancellationTokenSource.Token : 
-            _alarmCancellationTokenSource.Token));
+        var tokenSource = _isSelectedMode ? _notifyCancellationTokenSource : _alarmCancellationTokenSource;
+        if (tokenSource != null)
+            Task.Run(() => NextAlarm(alarmId, tokenSource.Token));
     }
 
     private void AddToLog(LogLevel level, string message)
