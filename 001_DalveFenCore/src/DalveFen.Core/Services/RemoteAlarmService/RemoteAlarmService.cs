@@ -254,6 +254,10 @@ public class RemoteAlarmService : IRemoteAlarmService
                 alarm.IsPlaying = false;
                 return;
             }
+            catch (Exception ex)
+            {
+                AddToLog(LogLevel.Error, $"Failed to play remote alarm instance:{alarm.AlertInstanceId}, ex:{ex.Message}");
+            }
 
             alarm.IsPlaying = false;
             if (token.IsCancellationRequested)

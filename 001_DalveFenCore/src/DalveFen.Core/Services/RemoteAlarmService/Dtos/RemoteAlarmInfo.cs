@@ -15,6 +15,8 @@ public class RemoteAlarmInfo
     public RemoteAlarmInfo(int opId)
     {
         _opId = opId;
+        // the initializers above ran before the op id was set
+        ChannelAlarmInfo.OpId = RelayOneAction.OpId = RelayTwoAction.OpId = opId;
     }
 
     public bool IsPlaying { get; set; }
