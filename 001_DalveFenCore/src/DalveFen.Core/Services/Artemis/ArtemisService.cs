@@ -199,6 +199,10 @@ namespace DalveFen.Core.Services.Artemis
                     _isAppUpdating = false;
                     Environment.Exit(1); //App restart
                 }
+
+                AddToLog(LogLevel.Error, "Failed updating app restarting app");
+                _isAppUpdating = false;
+                Environment.Exit(1); //App restart
             }
             catch (Exception ex)
             {
@@ -567,7 +571,7 @@ namespace DalveFen.Core.Services.Artemis
             AddToLog(LogLevel.Info, $"Error timeout expired. Active session {isConnected}");
             if (!isConnected)
             {
-                _frontPanelService.AppRestarting(false);
+                _frontPanelService.AppRestarting(false).Wait();
                 Environment.Exit(1); 
             }
 
