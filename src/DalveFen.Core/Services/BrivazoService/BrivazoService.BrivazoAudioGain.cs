@@ -17,7 +17,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(1,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.VolumeControlLeft,
                     gain.CodecVolumeControlLeft, gain.CodecVolumeControlLeftMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -28,7 +28,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(2,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.VolumeControlRight,
                     gain.CodecVolumeControlRight, gain.CodecVolumeControlRightMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -39,7 +39,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(3, gain.CodecPgaLeft,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.PgaLeft, gain.CodecPgaLeft,
                     gain.CodecPgaLeftMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -50,7 +50,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(4, gain.CodecPgaRight,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.PgaRight, gain.CodecPgaRight,
                     gain.CodecPgaRightMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -61,7 +61,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(5, gain.CodecPrimaryMicrophone,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.PrimaryMicrophone, gain.CodecPrimaryMicrophone,
                     gain.CodecPrimaryMicrophoneMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -72,7 +72,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(6,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.SecondaryMicrophone,
                     gain.CodecSecondaryMicrophone, gain.CodecSecondaryMicrophoneMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -83,7 +83,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(7, gain.CodecAuxMicrophone,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.AuxMicrophone, gain.CodecAuxMicrophone,
                     gain.CodecAuxMicrophoneMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -97,7 +97,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(8,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.LdacToPrimaryHandset,
                     gain.CodecLdacToPrimaryHandset, gain.CodecLdacToPrimaryHandsetMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -107,7 +107,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecLpcToPrimaryHandsetMuted != gain.CodecLpcToPrimaryHandsetMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(9, gain.CodecLpcToPrimaryHandset,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.LpcToPrimaryHandset, gain.CodecLpcToPrimaryHandset,
                     gain.CodecLpcToPrimaryHandsetMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -118,7 +118,7 @@ public partial class BrivazoService : IBrivazoService
             initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(10,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.LdacToSecondaryHandset,
                     gain.CodecLdacToSecondaryHandset, gain.CodecLdacToSecondaryHandsetMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -128,7 +128,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecLpcToSecondaryHandsetMuted != gain.CodecLpcToSecondaryHandsetMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(11,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.LpcToSecondaryHandset,
                     gain.CodecLpcToSecondaryHandset, gain.CodecLpcToSecondaryHandsetMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -138,7 +138,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecLeftPgaToPcOutputMuted != gain.CodecLeftPgaToPcOutputMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(12, gain.CodecLeftPgaToPcOutput,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.LeftPgaToPcOutput, gain.CodecLeftPgaToPcOutput,
                     gain.CodecLeftPgaToPcOutputMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -148,7 +148,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecRightPgaToPcOutputMuted != gain.CodecRightPgaToPcOutputMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(13,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.RightPgaToPcOutput,
                     gain.CodecRightPgaToPcOutput,
                     gain.CodecRightPgaToPcOutputMuted);
             if (result != ErrorType.Success)
@@ -159,7 +159,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecLdacToSelectedSpeakerMuted != gain.CodecLdacToSelectedSpeakerMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(14,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.LdacToSelectedSpeaker,
                     gain.CodecLdacToSelectedSpeaker, gain.CodecLdacToSelectedSpeakerMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -169,7 +169,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecLpcToSelectedSpeakerMuted != gain.CodecLpcToSelectedSpeakerMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(15,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.LpcToSelectedSpeaker,
                     gain.CodecLpcToSelectedSpeaker, gain.CodecLpcToSelectedSpeakerMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -179,7 +179,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecRdacToUnselectedSpeakerMuted != gain.CodecRdacToUnselectedSpeakerMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(16,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.RdacToUnselectedSpeaker,
                     gain.CodecRdacToUnselectedSpeaker, gain.CodecRdacToUnselectedSpeakerMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -189,7 +189,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecRpcToUnselectedSpeakerMuted != gain.CodecRpcToUnselectedSpeakerMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(17,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.RpcToUnselectedSpeaker,
                     gain.CodecRpcToUnselectedSpeaker, gain.CodecRpcToUnselectedSpeakerMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -199,7 +199,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecPrimaryHandsetOutputMuted != gain.CodecPrimaryHandsetOutputMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(18,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.PrimaryHandsetOutput,
                     gain.CodecPrimaryHandsetOutput, gain.CodecPrimaryHandsetOutputMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -209,7 +209,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecSecondaryHandsetOutputMuted != gain.CodecSecondaryHandsetOutputMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(19,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.SecondaryHandsetOutput,
                     gain.CodecSecondaryHandsetOutput, gain.CodecSecondaryHandsetOutputMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -219,7 +219,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecLineOutputMuted != gain.CodecLineOutputMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(20, gain.CodecLineOutput,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.CodecLineOutput, gain.CodecLineOutput,
                     gain.CodecLineOutputMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -229,7 +229,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecSelectedSpeakerOutputMuted != gain.CodecSelectedSpeakerOutputMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(21,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.SelectedSpeakerOutput,
                     gain.CodecSelectedSpeakerOutput, gain.CodecSelectedSpeakerOutputMuted);
             if (result != ErrorType.Success)
                 return result;
@@ -239,7 +239,7 @@ public partial class BrivazoService : IBrivazoService
             _brivazoAudioGain.CodecUnselectedSpeakerOutputMuted != gain.CodecUnselectedSpeakerOutputMuted || initialize)
         {
             var result =
-                await _brivazoAdapter.SetCodecGain(22,
+                await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.UnselectedSpeakerOutput,
                     gain.CodecUnselectedSpeakerOutput, gain.CodecUnselectedSpeakerOutputMuted);
             if (result != ErrorType.Success)
                 return result;

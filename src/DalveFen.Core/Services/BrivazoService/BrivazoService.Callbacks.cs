@@ -252,11 +252,11 @@ namespace DalveFen.Core.Services.BrivazoService
             {
                 if (info.CimResourceTypeId == 2) // Radio
                 {
-                    var selectedChannelState = _brivazoAdapter.GetChannelStatus(channelId);
+                    var channelState = _brivazoAdapter.GetChannelStatus(channelId);
 
-                    if(selectedChannelState != ChannelState.Hangup && info.SipRegistrationStatus == SipRegistrationEventType.Registered)
+                    if(channelState != ChannelState.Hangup && info.SipRegistrationStatus == SipRegistrationEventType.Registered)
                     {
-                        AddToLog(LogLevel.Info, $"Redial channel:{channelId} status: {selectedChannelState} registration: {info.SipRegistrationStatus}");
+                        AddToLog(LogLevel.Info, $"Redial channel:{channelId} status: {channelState} registration: {info.SipRegistrationStatus}");
                         
                         AddToLog(LogLevel.Info, $"Hangup channel {channelId}. Resource: {info.DisplayName}");
                         var hangupResult = await HangupConference(info.ChannelId);
@@ -339,7 +339,7 @@ namespace DalveFen.Core.Services.BrivazoService
             {
                 _messageHubService.SendBrivazoLcdCenterButtonStatus(on);
 
-                if (_systemAdapter.GetAppMode() == 2)
+                if (_systemAdapter.GetAppMode() == (int)AppModes.Ate)
                     Task.Run(async () => await _frontPanelService.ShowAteMode(on));
             }
 

@@ -193,8 +193,7 @@ namespace DalveFen.Core.Services.BrivazoService
         /// </summary>
         private async Task HandleOpVolumeChange(List<VolumeInfo> volumeInfos)
         {
-            var masterVolumeChange = JsonConvert.SerializeObject(volumeInfos, Formatting.Indented);
-            AddToLog(LogLevel.Info, masterVolumeChange);
+            AddToLog(LogLevel.Info, JsonConvert.SerializeObject(volumeInfos, Formatting.Indented));
             foreach (var volumeInfo in volumeInfos)
             {
                 if (volumeInfo.TypeId == VolumeType.MasterActive)
@@ -228,7 +227,7 @@ namespace DalveFen.Core.Services.BrivazoService
                 _selectedMasterVolume.VolumeOnOpChange(volume);
                 if (!_alarmService.IsAlarming())
                 {
-                    var selectedMasterGain = _selectedMasterGain.VolumeOnOpChange(volume);
+                    var selectedMasterGain = _selectedMasterGain.GainOnOpChange(volume);
                     await _brivazoAdapter.SetMax9768SelectedSpeakerGain(selectedMasterGain);
                 }
                 else
@@ -236,7 +235,7 @@ namespace DalveFen.Core.Services.BrivazoService
                 if (_isTrackingHandsetOutputGainsBasedOnMasterVolumeSettingEnabled)
                     await Task.Run(() => UpdateHandsetGains(volume));
                 AddToLog(LogLevel.Info, $"Selected volume changed [OP]. master volume:{volume}");
-                await _messageHubService.SendBrivazoSelectedVolume((int)volume);
+                await _messageHubService.SendBrivazoSelectedVolume(volume);
             }
             if (volumeInfo.IsMuted != null)
             {
@@ -260,10 +259,10 @@ namespace DalveFen.Core.Services.BrivazoService
                     AddToLog(LogLevel.Error, $"Unselected volume minimum allowed [OP]. master volume:{volume}");
                 }
                 _unselectedMasterVolume.VolumeOnOpChange(volume);
-                var unselectedMasterGain = _unselectedMasterGain.VolumeOnOpChange(volume);
+                var unselectedMasterGain = _unselectedMasterGain.GainOnOpChange(volume);
                 await _brivazoAdapter.SetMax9768UnselectedSpeakerGain(unselectedMasterGain);
                 AddToLog(LogLevel.Info, $"Unselected volume changed [OP]. master volume:{volume}, master gain:{unselectedMasterGain}");
-                await _messageHubService.SendBrivazoUnselectedVolume((int)volume);
+                await _messageHubService.SendBrivazoUnselectedVolume(volume);
             }
             if (volumeInfo.IsMuted != null)
             {

@@ -100,8 +100,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetSelectedButtonStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetSelectedButtonStatus(out status);
+        var result = _brivazoAdapter.GetSelectedButtonStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoSelectedButtonStatus(status));
         return result;
@@ -109,8 +108,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetUnselectedButtonStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetUnselectedButtonStatus(out status);
+        var result = _brivazoAdapter.GetUnselectedButtonStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoUnselectedButtonStatus(status));
         return result;
@@ -118,8 +116,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetFootPedalStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetFootPedalStatus(out status);
+        var result = _brivazoAdapter.GetFootPedalStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoFootPedalStatus(status));
         return result;
@@ -127,8 +124,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetFootPedalPttStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetFootPedalPttStatus(out status);
+        var result = _brivazoAdapter.GetFootPedalPttStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoFootPedalPttStatus(status));
         return result;
@@ -136,8 +132,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetAuxPttStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetAuxPttStatus(out status);
+        var result = _brivazoAdapter.GetAuxPttStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoAuxPttStatus(status));
         return result;
@@ -145,8 +140,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetPrimaryHandsetPttStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetPrimaryHandsetPttStatus(out status);
+        var result = _brivazoAdapter.GetPrimaryHandsetPttStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoPrimaryHandsetPttStatus(status));
         return result;
@@ -154,8 +148,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetSecondaryHandsetPttStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetSecondaryHandsetPttStatus(out status);
+        var result = _brivazoAdapter.GetSecondaryHandsetPttStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoSecondaryHandsetPttStatus(status));
         return result;
@@ -163,8 +156,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetPrimaryHandsetHookStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetPrimaryHandsetHookStatus(out status);
+        var result = _brivazoAdapter.GetPrimaryHandsetHookStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoPrimaryHandsetHookStatus(status));
         return result;
@@ -172,8 +164,7 @@ public partial class BrivazoService : IBrivazoService
 
     private Task<ErrorType> GetSecondaryHandsetHookStatus()
     {
-        var status = false;
-        var result = _brivazoAdapter.GetSecondaryHandsetHookStatus(out status);
+        var result = _brivazoAdapter.GetSecondaryHandsetHookStatus(out var status);
         if (!result.IsCompletedSuccessfully || result.Result != ErrorType.Success) return result;
         Task.Run(() => _messageHubService.SendBrivazoSecondaryHandsetHookStatus(status));
         return result;
@@ -335,7 +326,7 @@ public partial class BrivazoService : IBrivazoService
     private async Task<bool> MuteAuxMicrophone(bool mute)
     {
         _brivazoAudioGain.CodecAuxMicrophoneMuted = mute;
-        var result = await _brivazoAdapter.SetCodecGain(7, _brivazoAudioGain.CodecAuxMicrophone,
+        var result = await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.AuxMicrophone, _brivazoAudioGain.CodecAuxMicrophone,
             _brivazoAudioGain.CodecAuxMicrophoneMuted);
         if (result != ErrorType.Success)
             return false;
@@ -346,7 +337,7 @@ public partial class BrivazoService : IBrivazoService
     private async Task<bool> MutePrimaryHandsetMicrophone(bool mute)
     {
         _brivazoAudioGain.CodecPrimaryMicrophoneMuted = mute;
-        var result = await _brivazoAdapter.SetCodecGain(5, _brivazoAudioGain.CodecPrimaryMicrophone,
+        var result = await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.PrimaryMicrophone, _brivazoAudioGain.CodecPrimaryMicrophone,
             _brivazoAudioGain.CodecPrimaryMicrophoneMuted);
         return result == ErrorType.Success;
     }
@@ -354,7 +345,7 @@ public partial class BrivazoService : IBrivazoService
     private async Task<bool> MuteSecondaryHandsetMicrophone(bool mute)
     {
         _brivazoAudioGain.CodecSecondaryMicrophoneMuted = mute;
-        var result = await _brivazoAdapter.SetCodecGain(6, _brivazoAudioGain.CodecSecondaryMicrophone,
+        var result = await _brivazoAdapter.SetCodecGain((int) BrivazoCodecGain.SecondaryMicrophone, _brivazoAudioGain.CodecSecondaryMicrophone,
             _brivazoAudioGain.CodecSecondaryMicrophoneMuted);
         return result == ErrorType.Success;
     }
@@ -363,10 +354,10 @@ public partial class BrivazoService : IBrivazoService
     {
         _outputStatus.SelectedOutputMute = mute;
         _brivazoAdapter.SetSelectedOutputMute(mute);
-        var selectedLedColor = mute
+        var selectedLedStatus = mute
             ? _selectedMasterLed.SetLed(LedColor.Red, on: true)
             : _selectedMasterLed.SetLed(LedColor.Green, on: true);
-        UpdateSelectedLed(selectedLedColor);
+        UpdateSelectedLed(selectedLedStatus);
         if (!isMutedByOp)
         {
             var masterVolumeChange = new MasterVolumeChange
@@ -382,17 +373,17 @@ public partial class BrivazoService : IBrivazoService
 
         Task.Run(() => _messageHubService.SendBrivazoOutputStatus(_outputStatus));
         _selectedMasterVolume.SetMute(mute);
-        AddToLog(LogLevel.Info,"Selected led status changed. status:" + JsonConvert.SerializeObject(selectedLedColor));
+        AddToLog(LogLevel.Info,"Selected led status changed. status:" + JsonConvert.SerializeObject(selectedLedStatus));
     }
 
     private void MuteUnselectedSpeaker(bool mute, bool isMutedByOp = false)
     {
         _outputStatus.UnselectedOutputMute = mute;
         _brivazoAdapter.SetUnselectedOutputMute(mute);
-        var unSelectedLedColor = mute
+        var unselectedLedStatus = mute
             ? _unselectedMasterLed.SetLed(LedColor.Red, on: true)
             : _unselectedMasterLed.SetLed(LedColor.Green, on: true);
-        UpdateUnselectedLed(unSelectedLedColor);
+        UpdateUnselectedLed(unselectedLedStatus);
         if (!isMutedByOp)
         {
             var masterVolumeChange = new MasterVolumeChange
@@ -407,20 +398,20 @@ public partial class BrivazoService : IBrivazoService
         }
         Task.Run(() => _messageHubService.SendBrivazoOutputStatus(_outputStatus));
         _unselectedMasterVolume.SetMute(mute);
-        AddToLog(LogLevel.Info,"Unselected led status changed. status:" + JsonConvert.SerializeObject(unSelectedLedColor));
+        AddToLog(LogLevel.Info,"Unselected led status changed. status:" + JsonConvert.SerializeObject(unselectedLedStatus));
     }
 
     private void MuteAuxSpeaker(bool mute, bool isMutedByOp = false)
     {
         _outputStatus.AuxOutputMute = mute;
         _brivazoAdapter.SetAuxOutputMute(mute);
-        var auxLedColor = mute
+        var auxLedStatus = mute
             ? _auxMasterLed.SetLed(LedColor.Red, on: true)
             : _auxMasterLed.SetLed(LedColor.Green, on: true);
-        UpdateAuxLed(auxLedColor);
+        UpdateAuxLed(auxLedStatus);
         Task.Run(() => _messageHubService.SendOpraOutputStatus(_outputStatus));
         _auxMasterVolume.SetMute(mute);
-        AddToLog(LogLevel.Info,"Aux led status changed. status:" + JsonConvert.SerializeObject(auxLedColor));
+        AddToLog(LogLevel.Info,"Aux led status changed. status:" + JsonConvert.SerializeObject(auxLedStatus));
     }
 
     private void MutePrimaryHandset(bool mute)

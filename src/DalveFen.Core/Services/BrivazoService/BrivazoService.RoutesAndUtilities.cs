@@ -17,7 +17,7 @@ namespace DalveFen.Core.Services.BrivazoService
     {
         private AudioRouteBrivazo[] CreateBrivazoAudioRoutes()
         {
-            var brivazoRoutes = new[]
+            return new[]
             {
                 new AudioRouteBrivazo
                 {
@@ -96,12 +96,11 @@ namespace DalveFen.Core.Services.BrivazoService
                     }
                 }
             };
-            return brivazoRoutes;
         }
         
         private AudioRouteOpra[] CreateOpraAudioRoutes()
         {
-            var opraRoutes = new[]
+            return new[]
             {
                 new AudioRouteOpra
                 {
@@ -142,7 +141,6 @@ namespace DalveFen.Core.Services.BrivazoService
                     }
                 },
             };
-            return opraRoutes;
         }
 
         private int GetMicrophoneBiasValue(MicBiasVoltage voltage)

@@ -479,9 +479,7 @@ namespace DalveFen.Core.Services.BrivazoService
 
         public SipStatus[] GetSipChannelsStatusArray()
         {
-            var res = GetSipChannelsStatus();
-
-            return res?.ToArray();
+            return GetSipChannelsStatus()?.ToArray();
         }
     }
 }

@@ -26,8 +26,7 @@ namespace DalveFen.Core.Services.BrivazoService
             return;
          }
 
-         var transitionsJson = JsonConvert.SerializeObject(transitions, Formatting.Indented);
-         AddToLog(LogLevel.Info, transitionsJson);
+         AddToLog(LogLevel.Info, JsonConvert.SerializeObject(transitions, Formatting.Indented));
 
          foreach (var transition in transitions)
          {

@@ -21,7 +21,7 @@ public class HandsetGain
         if (!volume.HasValue) return GainInDb;
 
         var gainInDbLinear = MinGainInDbLinear + GainCoefficientLinear * volume;
-        GainInDb = (int)(MaxGainInDb * Math.Log10((double)gainInDbLinear!)); // Gain (dB) = 20log10(MinGainInDbLinear + Diff * volume) 
+        GainInDb = (int)(20 * Math.Log10((double)gainInDbLinear)); // Gain (dB) = 20log10(MinGainInDbLinear + Diff * volume) 
         return GainInDb;
     }
 }

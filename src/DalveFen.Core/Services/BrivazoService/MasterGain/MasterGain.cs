@@ -13,8 +13,8 @@ public class MasterGain
 
     public MasterGain() {
         MinGainInDbLinear =
-            Math.Pow(MaxGainInDb, -0.85); // increase to -0.9 to get lower volume at Brivazo change midpoint
-        MaxGainInDbLinear = Math.Pow(MaxGainInDb, 0.5);
+            Math.Pow(10, -0.85); // increase to -0.9 to get lower volume at Brivazo change midpoint
+        MaxGainInDbLinear = Math.Pow(10, 0.5);
         GainCoefficientLinear = (MaxGainInDbLinear - MinGainInDbLinear) / 100;
     }
     
@@ -23,7 +23,7 @@ public class MasterGain
 
         var gainInDbLinear = MinGainInDbLinear + GainCoefficientLinear * volume;
         GainInDb = (int)(20 *
-                         Math.Log10((double)gainInDbLinear!)); // Gain (dB) = 20log10(MinGainInDbLinear + Diff * volume) 
+                         Math.Log10((double)gainInDbLinear)); // Gain (dB) = 20log10(MinGainInDbLinear + Diff * volume) 
         return GainInDb;
     }
 
@@ -36,8 +36,7 @@ public class MasterGain
     public int Gain(int volume)
     {
         var gainInDbLinear = MinGainInDbLinear + GainCoefficientLinear * volume;
-        var gainInDb = (int)(20 *
-                             Math.Log10((double)gainInDbLinear!)); // Gain (dB) = 20log10(MinGainInDbLinear + Diff * volume) 
-        return gainInDb;
+        return (int)(20 *
+                     Math.Log10(gainInDbLinear)); // Gain (dB) = 20log10(MinGainInDbLinear + Diff * volume) 
     }
 }

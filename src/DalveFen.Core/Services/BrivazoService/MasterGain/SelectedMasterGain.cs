@@ -7,7 +7,7 @@ public class SelectedMasterGain : MasterGain
         return Get(volume);
     }
 
-    public int VolumeOnOpChange(int volume) {
+    public int GainOnOpChange(int volume) {
         return Get(volume);
     }
 

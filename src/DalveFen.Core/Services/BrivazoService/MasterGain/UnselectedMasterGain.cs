@@ -7,7 +7,7 @@ public class UnselectedMasterGain : MasterGain
         return Get(volume);
     }
 
-    public int VolumeOnOpChange(int volume) {
+    public int GainOnOpChange(int volume) {
         return Get(volume);
     }
 
