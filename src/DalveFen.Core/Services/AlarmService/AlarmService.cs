@@ -77,13 +77,12 @@ public class AlarmService : IAlarmService
     public List<AlarmFile> GetAlarmFiles()
     {
         var files = _audioAdapter.GetAudioFiles();
-        var extractMaps = files.Select((fileName, index) => new AlarmFile
+        var alarmFiles = files.Select((fileName, index) => new AlarmFile
         {
             FileName = Path.GetFileName(fileName),
             Id = index + 1
         });
-        var result = extractMaps.ToList();
-        return result;
+        return alarmFiles.ToList();
     }
 
     public async Task<bool> PlayStartupSound()
@@ -124,8 +123,7 @@ public class AlarmService : IAlarmService
         if (info == null || info.Id == 0)
             return false;
 
-        var result = await StartAlarm(info);
-        return result;
+        return await StartAlarm(info);
     }
 
     public async Task<bool> RemoveAlarm(AlarmInfo info)
@@ -332,8 +330,7 @@ public class AlarmService : IAlarmService
     
     private static string GetAlarmWaveFile(string originalFilename)
     {
-        var waveFile = Path.ChangeExtension(originalFilename, "wav");
-        return waveFile;
+        return Path.ChangeExtension(originalFilename, "wav");
     }
 
     private void HandlePlaybackFinished(int alarmId)

@@ -46,7 +46,7 @@ namespace DalveFen.Core.Services.Artemis
         private int _restartCount;
 
         private readonly string _artemisServiceUrl;
-        private readonly string _variables;
+        private readonly string _variablesPath;
         private readonly BoardInfo _boardInfo;
 
         public ArtemisService(IConfigService configService, IBrivazoService brivazoService, IMessageService messageService, ILoggingService loggingService, IConfiguration configuration, ISystemAdapter systemAdapter, IFrontPanelService frontPanelService, IMessageHubService messageHubService)
@@ -72,7 +72,7 @@ namespace DalveFen.Core.Services.Artemis
                 _maxRestartCount = parsedInt;
             
             _artemisServiceUrl = _configuration["Artemis:ServiceUrl"];
-            _variables = _configuration["LocalSettings:VariablesPath"];
+            _variablesPath = _configuration["LocalSettings:VariablesPath"];
 
             _boardInfo = systemAdapter.GetBoardInfo();
         }
@@ -121,7 +121,7 @@ namespace DalveFen.Core.Services.Artemis
             await _frontPanelService.AppRestarting(true);
             await _brivazoService.UnInitialize();
             await Task.Delay(TimeSpan.FromSeconds(1));
-            var updatedTime = await _systemAdapter.UpdateDateTime(_artemisServiceUrl);
+            await _systemAdapter.UpdateDateTime(_artemisServiceUrl);
 
             AddToLog(LogLevel.Info, "Connecting to Artemis service");
             var initInfo = await _configService.GetConfig();
@@ -328,7 +328,7 @@ namespace DalveFen.Core.Services.Artemis
             if (!alsaRes) AddToLog(LogLevel.Error, "Error updating ALSA rec file");
 
             //Time needs to be set before connecting to SignalR or it will fail
-            var updatedTime = await _systemAdapter.UpdateDateTime(_artemisServiceUrl);
+            await _systemAdapter.UpdateDateTime(_artemisServiceUrl);
 
             AddToLog(LogLevel.Info, "Connecting to Artemis service");
             var initInfo = await _configService.GetConfig();
@@ -362,8 +362,8 @@ namespace DalveFen.Core.Services.Artemis
 
             var clientId = _boardInfo.IsOpra ? _opraId : _brivazoId;
             
-            var signal = await _messageService.Initialize(clientId);
-            if (!signal)
+            var isInitialized = await _messageService.Initialize(clientId);
+            if (!isInitialized)
             {
                 AddToLog(LogLevel.Error, "Error initializing signalR");
                 return false;
@@ -418,17 +418,17 @@ namespace DalveFen.Core.Services.Artemis
         {
             try
             {
-                if (string.IsNullOrEmpty(_variables))
+                if (string.IsNullOrEmpty(_variablesPath))
                 {
                     AddToLog(LogLevel.Error, "Variables path does not exist");
                     return false;
                 }
 
                 var variables = new AppVariables();
-                if (File.Exists(_variables))
+                if (File.Exists(_variablesPath))
                 {
                     //Read
-                    var json = await File.ReadAllTextAsync(_variables);
+                    var json = await File.ReadAllTextAsync(_variablesPath);
                     variables = JsonConvert.DeserializeObject<AppVariables>(json);
                 }
 
@@ -436,7 +436,7 @@ namespace DalveFen.Core.Services.Artemis
 
                 //save
                 string newJson = JsonConvert.SerializeObject(variables);
-                await File.WriteAllTextAsync(_variables, newJson);
+                await File.WriteAllTextAsync(_variablesPath, newJson);
                 AddToLog(LogLevel.Info, $"Reset variable set to {set}");
                 
                 return true;
@@ -452,16 +452,16 @@ namespace DalveFen.Core.Services.Artemis
         {
             try
             {
-                if (string.IsNullOrEmpty(_variables))
+                if (string.IsNullOrEmpty(_variablesPath))
                 {
                     AddToLog(LogLevel.Error, "Variables path does not exist");
                     return false;
                 }
 
-                if (File.Exists(_variables))
+                if (File.Exists(_variablesPath))
                 {
                     //Read
-                    var json = await File.ReadAllTextAsync(_variables);
+                    var json = await File.ReadAllTextAsync(_variablesPath);
                     var variables = JsonConvert.DeserializeObject<AppVariables>(json);
                     return variables?.IsResetting ?? false;
                 }
@@ -479,17 +479,17 @@ namespace DalveFen.Core.Services.Artemis
         {
             try
             {
-                if (string.IsNullOrEmpty(_variables))
+                if (string.IsNullOrEmpty(_variablesPath))
                 {
                     AddToLog(LogLevel.Error, "Variables path does not exist");
                     return false;
                 }
 
                 var variables = new AppVariables();
-                if (File.Exists(_variables))
+                if (File.Exists(_variablesPath))
                 {
                     //Read
-                    var json = await File.ReadAllTextAsync(_variables);
+                    var json = await File.ReadAllTextAsync(_variablesPath);
                     variables = JsonConvert.DeserializeObject<AppVariables>(json);
                 }
 
@@ -497,7 +497,7 @@ namespace DalveFen.Core.Services.Artemis
 
                 //save
                 string newJson = JsonConvert.SerializeObject(variables);
-                await File.WriteAllTextAsync(_variables, newJson);
+                await File.WriteAllTextAsync(_variablesPath, newJson);
                 AddToLog(LogLevel.Info, $"Restart count variable set to {count}");
                 
                 return true;
@@ -513,16 +513,16 @@ namespace DalveFen.Core.Services.Artemis
         {
             try
             {
-                if (string.IsNullOrEmpty(_variables))
+                if (string.IsNullOrEmpty(_variablesPath))
                 {
                     AddToLog(LogLevel.Error, "Variables path does not exist");
                     return -1;
                 }
 
-                if (File.Exists(_variables))
+                if (File.Exists(_variablesPath))
                 {
                     //Read
-                    var json = await File.ReadAllTextAsync(_variables);
+                    var json = await File.ReadAllTextAsync(_variablesPath);
                     var variables = JsonConvert.DeserializeObject<AppVariables>(json);
                     return variables?.RestartCount ?? -1;
                 }

@@ -69,7 +69,7 @@ namespace DalveFen.Core.Services.ConfigService
                         return null;
                     }
 
-                    info = _mapper.Map<DalveFen.Infrastructure.Vocal.Dtos.InitInfo>(opraResponse);
+                    info = _mapper.Map<InitInfo>(opraResponse);
                 }
                 else
                 {
@@ -82,7 +82,7 @@ namespace DalveFen.Core.Services.ConfigService
                         return null;
                     }
 
-                    info = _mapper.Map<DalveFen.Infrastructure.Vocal.Dtos.InitInfo>(response);
+                    info = _mapper.Map<InitInfo>(response);
                 }
 
                 if (info == null) return null;
@@ -168,7 +168,7 @@ namespace DalveFen.Core.Services.ConfigService
                 AddToLog(LogLevel.Info,
                     $"Server version for client type {package.ClientType} is {serverClientVersion} and brivazo version {package.CurrentVersion}");
 
-                if (String.Compare(serverClientVersion, package.CurrentVersion, System.StringComparison.OrdinalIgnoreCase) == 0)
+                if (String.Compare(serverClientVersion, package.CurrentVersion, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     AddToLog(LogLevel.Error, "Current version is same as server version");
                     result.Error = UpdatePackageError.SameRevision;
@@ -260,7 +260,7 @@ namespace DalveFen.Core.Services.ConfigService
 
         private async Task<InitInfo> GetDebugInitInfo()
         {
-            var debugInitInfo = new DalveFen.Infrastructure.Vocal.Dtos.InitInfo();
+            var debugInitInfo = new InitInfo();
             if (int.TryParse(_configuration["Debug:SipServer:Port:Local"], out int localSipPort))
                 debugInitInfo.LocalSipPort = localSipPort;
 
@@ -307,8 +307,8 @@ namespace DalveFen.Core.Services.ConfigService
             {
                 if (_boardInfo.IsOpra)
                 {
-                    if (int.TryParse(_configuration["Debug:OpraId"], out int brivazoId))
-                        debugInitInfo.OpraId = brivazoId;
+                    if (int.TryParse(_configuration["Debug:OpraId"], out int opraId))
+                        debugInitInfo.OpraId = opraId;
                 }
                 else
                 {
@@ -369,8 +369,8 @@ namespace DalveFen.Core.Services.ConfigService
 
             if (opraResponse == null)
             {
-                if (int.TryParse(_configuration["Debug:OpraId"], out int brivazoId))
-                    return brivazoId;
+                if (int.TryParse(_configuration["Debug:OpraId"], out int opraId))
+                    return opraId;
 
                 return 0;
             }

@@ -32,7 +32,7 @@ public class DownloadService : IDownloadService {
         if (initInfo == null) return false;
         try {
             var filePreamble = fileType.GetFilePreamble();
-            if (initInfo.EmailAlert != null && initInfo.EmailAlert.UploadedFileId != null) {
+            if (initInfo.EmailAlert != null) {
                 AddToLog(LogLevel.Info, $"Requesting email alert file id:{initInfo.EmailAlert.UploadedFileId}. Url {_artemisRestClient.Options.BaseUrl} ");
                 var fileId = initInfo.EmailAlert.UploadedFileId;
                 var fileName = filePreamble + initInfo.EmailAlert.SaveFilename + ".wav";
@@ -45,11 +45,11 @@ public class DownloadService : IDownloadService {
                     if (!success) AddToLog(LogLevel.Error, "Failed to download file:" + fileRequest.Path);
                 }
             }
-            foreach (var s in initInfo.SipServerInfos) {
-                if (s == null || s.Alarm == null) continue;
-                AddToLog(LogLevel.Info, $"Requesting alert file id:{s.Alarm.UploadedFileId}. Url {_artemisRestClient.Options.BaseUrl} ");
-                var fileId = s.Alarm.UploadedFileId;
-                var fileName = filePreamble + s.Alarm.SaveFilename + ".wav";
+            foreach (var sipServerInfo in initInfo.SipServerInfos) {
+                if (sipServerInfo == null || sipServerInfo.Alarm == null) continue;
+                AddToLog(LogLevel.Info, $"Requesting alert file id:{sipServerInfo.Alarm.UploadedFileId}. Url {_artemisRestClient.Options.BaseUrl} ");
+                var fileId = sipServerInfo.Alarm.UploadedFileId;
+                var fileName = filePreamble + sipServerInfo.Alarm.SaveFilename + ".wav";
                 if (fileId != 0 && IsPlainFileName(fileName)) {
                     var fileRequest = new DownloadFileByIdRequest() {
                         FileId = fileId,
@@ -59,11 +59,11 @@ public class DownloadService : IDownloadService {
                     if (!success) AddToLog(LogLevel.Error, "Failed to download file:" + fileRequest.Path);
                 }
             }
-            foreach (var r in initInfo.RemoteAlarms) {
-                if (r == null) continue;
-                AddToLog(LogLevel.Info, $"Requesting remote alert file id:{r.UploadedFileId}. Url {_artemisRestClient.Options.BaseUrl} ");
-                var fileId = r.UploadedFileId;
-                var fileName = filePreamble + r.SaveFilename + ".wav";
+            foreach (var remoteAlarm in initInfo.RemoteAlarms) {
+                if (remoteAlarm == null) continue;
+                AddToLog(LogLevel.Info, $"Requesting remote alert file id:{remoteAlarm.UploadedFileId}. Url {_artemisRestClient.Options.BaseUrl} ");
+                var fileId = remoteAlarm.UploadedFileId;
+                var fileName = filePreamble + remoteAlarm.SaveFilename + ".wav";
                 if (fileId != 0 && IsPlainFileName(fileName)) {
                     var fileRequest = new DownloadFileByIdRequest() {
                         FileId = fileId,

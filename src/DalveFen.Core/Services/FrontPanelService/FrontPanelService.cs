@@ -81,7 +81,7 @@ namespace DalveFen.Core.Services.FrontPanelService
             return false;
         }
 
-        public async Task<bool> SignalrConnected(bool status)
+        public async Task<bool> SignalRConnected(bool status)
         {
             if (_isSignalRConnected != status)
             {
@@ -493,7 +493,7 @@ namespace DalveFen.Core.Services.FrontPanelService
             StopLcdSleepTimer();
 
             _lcdSleepTimer = new System.Timers.Timer();
-            _lcdSleepTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnLcdSleepTimedEvent);
+            _lcdSleepTimer.Elapsed += OnLcdSleepTimedEvent;
             _lcdSleepTimer.Interval = intervalInMilliseconds;
             _lcdSleepTimer.Enabled = true;
         }

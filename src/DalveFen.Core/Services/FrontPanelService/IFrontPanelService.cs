@@ -6,7 +6,7 @@ namespace DalveFen.Core.Services.FrontPanelService;
 public interface IFrontPanelService
 {
     Task<bool> BrivazoServiceInitialized(bool status);
-    Task<bool> SignalrConnected(bool status);
+    Task<bool> SignalRConnected(bool status);
     Task<bool> SystemRestarting();
     Task<bool> SystemOsUpdating();
     Task<bool> AppUpdating();

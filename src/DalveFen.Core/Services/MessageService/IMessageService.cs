@@ -20,7 +20,7 @@ public delegate Task OnStartAlertHandler(int opResourceId, int alertId, StartAle
 public delegate Task OnStopAlertHandler(int opResourceId, int alertId, StopAlertReasonType reason);
 public delegate Task OnStartRemoteAlertReceivedHandler(RemoteAlert alert);
 public delegate Task OnStopRemoteAlertReceivedHandler(RemoteAlert alert);
-public delegate Task OnChangeRelayStateReceivedHandler(System.Nullable<int> opId, System.Nullable<bool> isRelay1Closed, System.Nullable<bool> isRelay2Closed);
+public delegate Task OnChangeRelayStateReceivedHandler(int? opId, bool? isRelay1Closed, bool? isRelay2Closed);
 public delegate Task OnConnectedHandler();
 
 public interface IMessageService

@@ -14,7 +14,6 @@ using DalveFen.Core.Services.BrivazoService.Dtos;
 using DalveFen.Core.Services.RemoteAlarmService.Dtos;
 using DalveFen.Infrastructure.System;
 using AutoMapper;
-using IMapperBase = AutoMapper.IMapperBase;
 
 namespace DalveFen.Core.Services.MessageService;
 
@@ -102,7 +101,7 @@ public class MessageService : IMessageService
                 catch (Exception e)
                 {
                     AddToLog(LogLevel.Error, $"Error connecting to SignalR hub: {e.Message}");
-                    await _frontPanelService.SignalrConnected(false);
+                    await _frontPanelService.SignalRConnected(false);
                 }
             }
             await JoinGroups(_signalRGroupNames);
@@ -111,7 +110,7 @@ public class MessageService : IMessageService
         _connection.Reconnecting += async (_) =>
         {
             await Task.Run(() => AddToLog(LogLevel.Info, "SignalR re-connecting"));
-            await _frontPanelService.SignalrConnected(false);
+            await _frontPanelService.SignalRConnected(false);
         };
 
         _connection.Reconnected += async (_) =>
@@ -141,13 +140,13 @@ public class MessageService : IMessageService
                 return;
             }
 
-            var messageOpVolumeChangedChanged = JsonConvert.DeserializeObject<OpVolumeChanged>(jsonMessage,
+            var messageOpVolumeChanged = JsonConvert.DeserializeObject<OpVolumeChanged>(jsonMessage,
                     new MessageBaseConverter());
 
-            if (messageOpVolumeChangedChanged != null && messageOpVolumeChangedChanged.TypeId == MessageType.VolumeChanged)
+            if (messageOpVolumeChanged != null && messageOpVolumeChanged.TypeId == MessageType.VolumeChanged)
             {
-                if (messageOpVolumeChangedChanged.Volumes != null && OnOpVolumeChangedReceived != null)
-                    await OnOpVolumeChangedReceived(messageOpVolumeChangedChanged.Volumes);
+                if (messageOpVolumeChanged.Volumes != null && OnOpVolumeChangedReceived != null)
+                    await OnOpVolumeChangedReceived(messageOpVolumeChanged.Volumes);
 
                 return;
             }
@@ -369,7 +368,7 @@ public class MessageService : IMessageService
 
             await _connection.InvokeAsync("JoinGroups", request);
 
-            await _frontPanelService.SignalrConnected(true);
+            await _frontPanelService.SignalRConnected(true);
 
             if (OnConnected != null)
                 await OnConnected();

@@ -82,7 +82,7 @@ namespace DalveFen.Core.Services.RecordingService
                     _lecRecordingChannelId = firstChannel;
                 }
                 var res = await _brivazoAdapter.EnableChannelRecording(channelType, firstChannel, channelCount,
-                    $"", 0);
+                    "", 0);
 
                 return res == ErrorType.Success;
             }
@@ -121,7 +121,6 @@ namespace DalveFen.Core.Services.RecordingService
                                 $"{Environment.MachineName}-agc-{_agcRecordingChannelId}-0-{_agcRecordingStartTimeStamp}.pcm";
                             File.Copy(recordingFilename, Path.Combine(AppContext.BaseDirectory, tempAgcFilename));
                             recordingFiles.Add(Path.Combine(AppContext.BaseDirectory, tempAgcFilename));
-                            tempAgcFilename = null;
                         }
                         else
                         {
@@ -133,7 +132,6 @@ namespace DalveFen.Core.Services.RecordingService
                     else if (channelType == RecordingChannelType.Lec)
                     {
                         var files = recordingFilename.Split(";");
-                        var fileExtCount = 0;
                         foreach (var file in files)
                         {
                             if (File.Exists(file))
@@ -145,7 +143,6 @@ namespace DalveFen.Core.Services.RecordingService
                                     $"{Environment.MachineName}-lec-{(file.Contains("rx") ? "rx" : "tx")}-{_lecRecordingChannelId}-0-{_lecRecordingStartTimeStamp}.pcm";
                                 File.Copy(file, Path.Combine(AppContext.BaseDirectory, tempLecFilename));
                                 recordingFiles.Add(Path.Combine(AppContext.BaseDirectory, tempLecFilename));
-                                tempLecFilename = null;
                             }
                             else
                             {

@@ -132,12 +132,12 @@ public class RemoteAlarmService : IRemoteAlarmService
     public List<AlarmFile> GetAlarmFiles()
     {
         var files = _audioAdapter.GetAudioFiles();
-        var extractMaps = files.Select((fileName, index) => new AlarmFile
+        var alarmFiles = files.Select((fileName, index) => new AlarmFile
         {
             FileName = Path.GetFileName(fileName),
             Id = index + 1
         });
-        return extractMaps.ToList();
+        return alarmFiles.ToList();
     }
 
     #endregion
@@ -247,7 +247,7 @@ public class RemoteAlarmService : IRemoteAlarmService
                 await _audioAdapter.Play(alarmFileName, alarm.ChannelAlarmInfo.Id, alarm.ChannelAlarmInfo.SystemVolume);
 
                 // the playback end is awaited at most the wave file duration
-                await Task.WhenAny(_playbackFinished.Task, Task.Delay(alarm.GetWaveFileTimeoutDurationInSeconds(), token));
+                await Task.WhenAny(_playbackFinished.Task, Task.Delay(alarm.GetWaveFileTimeoutDuration(), token));
             }
             catch (TaskCanceledException)
             {

@@ -27,22 +27,22 @@ namespace DalveFen.Core.Services.ConfigService.Handlers
                     return Task.FromResult(string.Empty);
 
                 var request = new RestRequest($"updates/{fileRequest.ClientType}/{fileRequest.FileName}",Method.Get);
-                var downloadDirectory = $"{fileRequest.PackageDownloadDirectory}/{fileRequest.FileName}";
+                var downloadFilePath = $"{fileRequest.PackageDownloadDirectory}/{fileRequest.FileName}";
 
                 // deleta o arquivo já existente com o mesmo nome
-                if (File.Exists(downloadDirectory))
-                    File.Delete(downloadDirectory);
+                if (File.Exists(downloadFilePath))
+                    File.Delete(downloadFilePath);
 
                 using var streamResponse = _client.DownloadStream(request);
 
                 // cria o arquivo na pasta definida e copia o conteúdo do stream para salvar no arquivo atual.
                 if (streamResponse is not null)
                 {
-                    using (var fileStream = File.Create(downloadDirectory))
+                    using (var fileStream = File.Create(downloadFilePath))
                         streamResponse.CopyTo(fileStream);
                 }
 
-                using var file = File.OpenRead(downloadDirectory);
+                using var file = File.OpenRead(downloadFilePath);
 
                 // caso o arquivo baixado esteja em 0 bytes retorna null indicando que o mesmo está inválido.
                 if (file.Length <= 0)
@@ -58,7 +58,7 @@ namespace DalveFen.Core.Services.ConfigService.Handlers
                     return Task.FromResult<string>(null);
                 }
 
-                return Task.FromResult(downloadDirectory);
+                return Task.FromResult(downloadFilePath);
 
             }
             catch (Exception)

@@ -28,15 +28,15 @@ namespace DalveFen.Core.Services.ConfigService.Handlers
                         $"updates/{fileHashRequest.ClientType}/{fileHashRequest.FileName}.sha256");
 
                 // leitura do arquivo sendo tratado como bytes
-                var versionDataBytes = _client.DownloadData(request);
+                var hashDataBytes = _client.DownloadData(request);
 
                 // caso o arquivo baixado esteja em 0 bytes retorna null indicando que o mesmo está inválido
-                if(versionDataBytes.Length == 0)
+                if(hashDataBytes.Length == 0)
                 {
                     return Task.FromResult<string>(null);
                 }
 
-                return Task.FromResult(Encoding.UTF8.GetString(versionDataBytes).Trim());
+                return Task.FromResult(Encoding.UTF8.GetString(hashDataBytes).Trim());
             }
             catch (Exception)
             {

@@ -1,6 +1,6 @@
 namespace DalveFen.Core.Services.ConfigService.Shared;
 
-public interface IBaseHandler<T, in T1>
+public interface IBaseHandler<TResult, in TRequest>
 {
-    Task<T> Handle(T1 request);
+    Task<TResult> Handle(TRequest request);
 }

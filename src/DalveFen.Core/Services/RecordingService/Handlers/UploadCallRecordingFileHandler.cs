@@ -19,11 +19,11 @@ public class UploadCallRecordingFileHandler : HandlerBase, IBaseHandler<UploadCa
         _loggingService = loggingService;
     }
 
-    public async Task<UploadCallRecordingFileResponse> Handle(UploadCallRecordingFileRequest callRecordingFileRequestFile)
+    public async Task<UploadCallRecordingFileResponse> Handle(UploadCallRecordingFileRequest callRecordingFileRequest)
     {
         try
         {
-            string fileName = callRecordingFileRequestFile.Path;
+            string fileName = callRecordingFileRequest.Path;
             if (!File.Exists(fileName))
             {
                 AddToLog(NLog.LogLevel.Info, $"Call recording file does not exist {fileName}");

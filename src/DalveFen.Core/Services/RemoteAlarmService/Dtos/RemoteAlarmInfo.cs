@@ -23,7 +23,7 @@ public class RemoteAlarmInfo
     public Guid AlertInstanceId { get; set; }
     public int RepeatCount { get; set; }
     
-    public TimeSpan GetWaveFileTimeoutDurationInSeconds()
+    public TimeSpan GetWaveFileTimeoutDuration()
     {
         return TimeSpan.FromSeconds(
             CalculateDsZeroWaveFileDurationTimeoutInSeconds(ChannelAlarmInfo.UploadedFileSize));

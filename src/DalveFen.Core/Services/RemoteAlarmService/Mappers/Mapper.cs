@@ -21,7 +21,6 @@ namespace DalveFen.Core.Services.RemoteAlarmService.Mappers
                     opt.Condition(info => info.ChannelAlarmInfo?.Name != null);
                     opt.MapFrom(info => info.ChannelAlarmInfo.Name);
                 })
-                .ForMember(dto => dto.InstanceId, opt => opt.MapFrom(info => info.AlertInstanceId))
                 .IgnoreAllPropertiesWithAnInaccessibleSetter();
 
         }
