@@ -15,7 +15,7 @@ namespace DalveFen.Infrastructure.System
         Task<string> GetCurrentOsVersion();
         Task<string> GetOsVersion();
         Task<bool> ExecuteOsUpdate();
-        Task<bool> UpdateAlsaSoundRecFile();
+        Task<bool> UpdateAsoundrcFile();
         string GetIpAddress();
         Task<bool> RecycleNetworkInterface();
         int GetAppMode();

@@ -35,7 +35,7 @@ namespace DalveFen.Infrastructure.System
 
         public Task<bool> ReloadCaCertificates()
         {
-            _process = StartBashProcess("/opt/telranor/scripts/reload-ca-certificates.sh", "", out var standardOutput, true, true);
+            _process = StartProcess("/opt/telranor/scripts/reload-ca-certificates.sh", "", out var standardOutput, true, true);
             AddToLog(LogLevel.Info, "Reload CA certificate command output " + standardOutput);
             return Task.FromResult(_process != null);
         }
@@ -96,7 +96,7 @@ namespace DalveFen.Infrastructure.System
 
         public Task<bool> Reboot()
         {
-            _process = StartBashProcess("reboot", "", out var standardOutput);
+            _process = StartProcess("reboot", "", out var standardOutput);
             AddToLog(LogLevel.Info, "Reboot command output " + standardOutput);
             return Task.FromResult(_process != null);
         }
@@ -110,7 +110,7 @@ namespace DalveFen.Infrastructure.System
 
         public Task<bool> Shutdown()
         {
-            _process = StartBashProcess("poweroff", "", out var standardOutput);
+            _process = StartProcess("poweroff", "", out var standardOutput);
             AddToLog(LogLevel.Info, "Power off command output " + standardOutput);
             return Task.FromResult(_process != null);
         }
@@ -134,12 +134,12 @@ namespace DalveFen.Infrastructure.System
 
         public Task<string> GetCurrentOsVersion()
         {
-            _process = StartBashProcess("/etc/init.d/S94mount-sd-card", "start", out var standardOutput);
+            _process = StartProcess("/etc/init.d/S94mount-sd-card", "start", out var standardOutput);
             if (_process == null) return Task.FromResult(string.Empty);
             AddToLog(LogLevel.Info, $"Mount command output {standardOutput}");
             AddToLog(LogLevel.Info, $"{standardOutput?.Trim(new []{'\n', '\r'})}");
             
-            _process = StartBashProcess("grep", "VERSION= /etc/os-release", out var output);
+            _process = StartProcess("grep", "VERSION= /etc/os-release", out var output);
             if (_process == null) return Task.FromResult(string.Empty);
             AddToLog(LogLevel.Info, $"Os version command output {output}");
 
@@ -148,7 +148,7 @@ namespace DalveFen.Infrastructure.System
 
         public Task<string> GetOsVersion()
         {
-            _process = StartBashProcess("grep", "VERSION= /etc/os-release", out var output);
+            _process = StartProcess("grep", "VERSION= /etc/os-release", out var output);
             if (_process == null) return Task.FromResult(string.Empty);
             AddToLog(LogLevel.Info, "Os version command output " + output);
 
@@ -169,22 +169,20 @@ namespace DalveFen.Infrastructure.System
         public async Task<bool> ExecuteOsUpdate()
         {
             const string updateShellCommand = "/opt/telranor/artemis/dalvefen/Scripts/extract-and-update-os.sh";
-            var isUpdateShellFileExist = File.Exists(updateShellCommand);
-            if (!isUpdateShellFileExist) AddToLog(LogLevel.Error, $"Update shell file does not exist");
-            _process = StartBashProcess("chmod", $"755 {updateShellCommand}", out var standardOutputChmod);
+            if (!File.Exists(updateShellCommand)) AddToLog(LogLevel.Error, $"Update shell file does not exist");
+            _process = StartProcess("chmod", $"755 {updateShellCommand}", out var standardOutputChmod);
             if (_process == null) return false;
             AddToLog(LogLevel.Info, $"Update shell command output {standardOutputChmod}");
 
             await Task.Delay(500);
             
-            _process = StartBashProcess(updateShellCommand, "", out var standardOutput);
+            _process = StartProcess(updateShellCommand, "", out var standardOutput);
             if (_process == null) return false;
             AddToLog(LogLevel.Info, $"Os update command output {standardOutput}");
 
             await Task.Delay(500);
 
-            var output = standardOutput;
-            if (!string.IsNullOrEmpty(output)) AddToLog(LogLevel.Info, output);
+            if (!string.IsNullOrEmpty(standardOutput)) AddToLog(LogLevel.Info, standardOutput);
 
             if (File.Exists("/opt/update/run/emmc-updater.run"))
             {
@@ -195,11 +193,11 @@ namespace DalveFen.Infrastructure.System
 
             return false;
         }
-        public Task<bool> UpdateAlsaSoundRecFile()
+        public Task<bool> UpdateAsoundrcFile()
         {
             try
             {
-                _process = StartBashProcess("cp", "/opt/telranor/artemis/dalvefen/Audio/Files/Alsa/.asoundrc /.asoundrc", out var standardOutput);
+                _process = StartProcess("cp", "/opt/telranor/artemis/dalvefen/Audio/Files/Alsa/.asoundrc /.asoundrc", out var standardOutput);
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, "Sound rec command output " + standardOutput);
             }
@@ -233,15 +231,15 @@ namespace DalveFen.Infrastructure.System
 
         public Task<bool> RecycleNetworkInterface()
         {
-            _process = StartBashProcess("ifconfig", "eth0 down", out var standardOutput);
+            _process = StartProcess("ifconfig", "eth0 down", out var standardOutput);
             if (_process == null) return Task.FromResult(false);
             AddToLog(LogLevel.Info, "Network interface down " + standardOutput);
 
-            _process = StartBashProcess("ifconfig", "eth0 up", out var standardOutput2);
+            _process = StartProcess("ifconfig", "eth0 up", out var standardOutput2);
             if (_process == null) return Task.FromResult(false);
             AddToLog(LogLevel.Info, "Network interface up " + standardOutput2);
             
-            _process = StartBashProcess("ifconfig", "", out var standardOutput3);
+            _process = StartProcess("ifconfig", "", out var standardOutput3);
             if (_process == null) return Task.FromResult(false);
             AddToLog(LogLevel.Info, "Network interface down " + standardOutput3);
             return Task.FromResult(true);
@@ -262,19 +260,18 @@ namespace DalveFen.Infrastructure.System
         {
             try
             {
-                string result = "production";
+                string environmentName = "production";
                 if (appMode == 2)
-                    result = "ate";
-                const string updateShellCommand = "/opt/telranor/artemis/dalvefen/Scripts/set-environment.sh";
+                    environmentName = "ate";
+                const string setEnvironmentScript = "/opt/telranor/artemis/dalvefen/Scripts/set-environment.sh";
 
-                var isUpdateShellFileExist = File.Exists(updateShellCommand);
-                if (!isUpdateShellFileExist) AddToLog(LogLevel.Error, $"Environment shell file does not exist");
-                _process = StartBashProcess("chmod", $"755 {updateShellCommand}", out var standardOutputChmod);
+                if (!File.Exists(setEnvironmentScript)) AddToLog(LogLevel.Error, $"Environment shell file does not exist");
+                _process = StartProcess("chmod", $"755 {setEnvironmentScript}", out var standardOutputChmod);
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, $"Environment shell command output {standardOutputChmod}");
-                _process = StartBashProcess(updateShellCommand, result, out var standardOutput);
+                _process = StartProcess(setEnvironmentScript, environmentName, out var standardOutput);
                 if (_process == null) return Task.FromResult(false);
-                AddToLog(LogLevel.Info, $"Set app mode {result}, output:{standardOutput}");
+                AddToLog(LogLevel.Info, $"Set app mode {environmentName}, output:{standardOutput}");
             }
             catch (Exception ex)
             {
@@ -290,10 +287,9 @@ namespace DalveFen.Infrastructure.System
                 AddToLog(LogLevel.Error, "Invalid log archive file path");
                 return Task.FromResult(false);
             }
-            var fileExists = File.Exists(targetFilePath);
-            if (fileExists) File.Delete(targetFilePath);
+            if (File.Exists(targetFilePath)) File.Delete(targetFilePath);
             var excludeSdRecordings = "/mnt/data/backups/recordings";
-            _process = StartBashProcess("tar", $"--exclude={excludeSdRecordings} -czvf {targetFilePath} /var/log/braneza/artemis/dalvefen /mnt/data/backups", out var standardOutput);
+            _process = StartProcess("tar", $"--exclude={excludeSdRecordings} -czvf {targetFilePath} /var/log/braneza/artemis/dalvefen /mnt/data/backups", out var standardOutput);
             if (_process == null) return Task.FromResult(false);
             AddToLog(LogLevel.Trace, $"Log files compress to {targetFilePath}, output:{standardOutput}");
             return Task.FromResult(true);
@@ -333,19 +329,18 @@ namespace DalveFen.Infrastructure.System
 
         public BoardInfo GetBoardInfo()
         {
-            var board = new Board();
-            return board.GetBoardInfo();
+            return new Board().GetBoardInfo();
         }
 
         private Task<bool> GetUpdatePackage()
         {
             try
             {
-                _process = StartBashProcess("rm", "-rf /tmp/dalvefen", out var standardOutput);
+                _process = StartProcess("rm", "-rf /tmp/dalvefen", out var standardOutput);
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, "Remove folder command output " + standardOutput);
 
-                _process = StartBashProcess("unzip", $"-o /tmp/dalvefen.zip -d /tmp", out var standardOutput1);
+                _process = StartProcess("unzip", $"-o /tmp/dalvefen.zip -d /tmp", out var standardOutput1);
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, "Unzip command output " + standardOutput1);
             }
@@ -362,13 +357,12 @@ namespace DalveFen.Infrastructure.System
             try
             {
                 const string updateShellCommand = "/tmp/dalvefen/Scripts/extract-and-update.sh";
-                var isUpdateShellFileExist = File.Exists(updateShellCommand);
-                if(!isUpdateShellFileExist)AddToLog(LogLevel.Error, $"Update shell file does not exist");
-                _process = StartBashProcess("chmod", $"755 /tmp/dalvefen/Scripts/extract-and-update.sh", out var standardOutput);
+                if(!File.Exists(updateShellCommand))AddToLog(LogLevel.Error, $"Update shell file does not exist");
+                _process = StartProcess("chmod", $"755 /tmp/dalvefen/Scripts/extract-and-update.sh", out var standardOutput);
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, "Update shell command output " + standardOutput);
 
-                _process = StartBashProcess( updateShellCommand, "", out var standardOutput1);
+                _process = StartProcess( updateShellCommand, "", out var standardOutput1);
                 if (_process == null) return Task.FromResult(false);
                 AddToLog(LogLevel.Info, "Update shell command output " + standardOutput1);
             }
@@ -382,7 +376,7 @@ namespace DalveFen.Infrastructure.System
 
         public async Task<bool> UpdateDateTime(string artemisServiceUrl)
         {
-            _process = StartBashProcess("/etc/init.d/S48sntp", "start", out var standardOutput);
+            _process = StartProcess("/etc/init.d/S48sntp", "start", out var standardOutput);
             AddToLog(LogLevel.Info, "Updated datetime using SNTP: " + standardOutput?.Trim());
             if (!string.IsNullOrEmpty(standardOutput) && standardOutput.Contains("FAIL"))
             {
@@ -430,7 +424,7 @@ namespace DalveFen.Infrastructure.System
         private Task<bool> IsCurrentSntpServerUrlSame(string url)
         {
             if (string.IsNullOrEmpty(url)) return Task.FromResult(false);
-            _process = StartBashProcess("grep", "\"^SNTP_SERVERS\" /etc/init.d/S48sntp", out var standardOutput, true, false);
+            _process = StartProcess("grep", "\"^SNTP_SERVERS\" /etc/init.d/S48sntp", out var standardOutput, true, false);
             var sntpServerUrlChanged = standardOutput?.Trim() != $"SNTP_SERVERS=\"{url}\"";
             AddToLog(LogLevel.Info, $"NTP server (current: {standardOutput?.Trim()}, url: {url}, diff:{sntpServerUrlChanged})");
             return Task.FromResult(!sntpServerUrlChanged);
@@ -444,9 +438,9 @@ namespace DalveFen.Infrastructure.System
                 AddToLog(LogLevel.Error, "Invalid SNTP server " + url);
                 return Task.FromResult(false);
             }
-            _process = StartBashProcess("sed", "-i \"s/^SNTP_SERVERS.*/SNTP_SERVERS=\\\"" + url + "\\\"/\" /etc/init.d/S48sntp", out var standardOutput, true, false);
+            _process = StartProcess("sed", "-i \"s/^SNTP_SERVERS.*/SNTP_SERVERS=\\\"" + url + "\\\"/\" /etc/init.d/S48sntp", out var standardOutput, true, false);
             AddToLog(LogLevel.Info, $"Updated SNTP server url to {url}: " + standardOutput?.Trim());
-            _process = StartBashProcess("/etc/init.d/S48sntp", "start", out var standardOutput2);
+            _process = StartProcess("/etc/init.d/S48sntp", "start", out var standardOutput2);
             AddToLog(LogLevel.Info, $"Updated datetime using SNTP with {url}: " + standardOutput2?.Trim());
 
             return Task.FromResult(true);
@@ -496,20 +490,20 @@ namespace DalveFen.Infrastructure.System
                            ((x & 0xff000000) >> 24));
         }
 
-        private Process? StartBashProcess(string filename, string command, out string standardOutput, bool waitForExit = true, bool isEscapedArgs = true)
+        private Process? StartProcess(string filename, string arguments, out string standardOutput, bool waitForExit = true, bool escapeQuotes = true)
         {
             standardOutput = "";
             _process?.Dispose();
             try
             {
-                var escapedArgs = isEscapedArgs ? command.Replace("\"", "\\\"") : command;
-                var proc = new ProcessStartInfo { RedirectStandardOutput = true, FileName = filename, UseShellExecute = false};
-                if(!string.IsNullOrEmpty(escapedArgs ?? "")) proc.Arguments = escapedArgs ?? "";
-                AddToLog(LogLevel.Info, "Start bash command " + filename + " " + proc.Arguments);
-                var process = new Process { StartInfo = proc };
+                var escapedArgs = escapeQuotes ? arguments.Replace("\"", "\\\"") : arguments;
+                var startInfo = new ProcessStartInfo { RedirectStandardOutput = true, FileName = filename, UseShellExecute = false};
+                if(!string.IsNullOrEmpty(escapedArgs ?? "")) startInfo.Arguments = escapedArgs ?? "";
+                AddToLog(LogLevel.Info, "Start bash arguments " + filename + " " + startInfo.Arguments);
+                var process = new Process { StartInfo = startInfo };
                 if (!process.Start())
                 {
-                    AddToLog(LogLevel.Error, "Failed to bash command " + escapedArgs);
+                    AddToLog(LogLevel.Error, "Failed to bash arguments " + escapedArgs);
                     return null;
                 }
 
@@ -522,7 +516,7 @@ namespace DalveFen.Infrastructure.System
             }
             catch (Exception ex)
             {
-                AddToLog(LogLevel.Error, "Failed to run bash command:" + ex.StackTrace);
+                AddToLog(LogLevel.Error, "Failed to run bash arguments:" + ex.StackTrace);
                 return null;
             }
         }

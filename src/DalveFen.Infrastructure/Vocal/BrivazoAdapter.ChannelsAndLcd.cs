@@ -94,8 +94,6 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
                 var sipResource = _initInfo?.SipServerInfos.FirstOrDefault(r => r.ChannelId == channelId);
                 if (sipResource is null) return Task.FromResult(Exit(ErrorType.WrongParameter));
 
-                var rtpEncodeGainValue = _rtpEncodeGainValue;
-
                 if (mute is true)
                 {
                     if (!SetChannelRtpEncodeGain((ushort)channelId, VocalSdkMuteValue))
@@ -109,7 +107,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
                 }
 
                 SetChannelRtpEncodeGain((ushort)channelId, _rtpEncodeGainValue);
-                AddToLog(NLog.LogLevel.Trace, $"Setting rtp gain channel:{channelId}, encode:{rtpEncodeGainValue}");
+                AddToLog(NLog.LogLevel.Trace, $"Setting rtp gain channel:{channelId}, encode:{_rtpEncodeGainValue}");
                 return Task.FromResult(Exit(ErrorType.Success));
             }
             else
@@ -146,12 +144,12 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
             Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
             if (lockTaken)
             {
-                if (!SetChannelVoiceGains(0, activeVoiceTx, activeVoiceRx))
+                if (!SetChannelVoiceGains((ushort)ClientChannel.RadioChannel, activeVoiceTx, activeVoiceRx))
                     AddToLog(NLog.LogLevel.Error,
-                        $"Cannot set voice gain channel:{0}");
-                if (!SetChannelVoiceGains(1, inactiveVoiceRx, inactiveVoiceRx))
+                        $"Cannot set voice gain channel:{(int)ClientChannel.RadioChannel}");
+                if (!SetChannelVoiceGains((ushort)ClientChannel.PhoneChannel, inactiveVoiceRx, inactiveVoiceRx))
                     AddToLog(NLog.LogLevel.Error,
-                        $"Cannot set voice gain channel:{1}");
+                        $"Cannot set voice gain channel:{(int)ClientChannel.PhoneChannel}");
                 return Task.FromResult(Exit(ErrorType.Success));
             }
             else
@@ -262,10 +260,10 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
     {
         if (_initInfo != null)
         {
-            var ch = _initInfo?.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channelId);
-            if (ch != null)
+            var sipResource = _initInfo?.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channelId);
+            if (sipResource != null)
             {
-                return ch.ChannelStatus;
+                return sipResource.ChannelStatus;
             }
         }
         return ChannelState.Invalid;
@@ -317,8 +315,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
 
     private bool BoardIsBRIVAZO()
     {
-        var boardVersion = GetCfgParameter("system_board_id");
-        if (boardVersion.Equals("2"))
+        if (GetCfgParameter("system_board_id").Equals("2"))
         {
             return true;
         }
@@ -426,12 +423,12 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
             {
                 if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
                 text.FitToDisplay(true);
-                var rows = 0;
+                var rowIndex = 0;
                 foreach (var row in text.Rows)
                 {
-                    if (LcdSetCursorPos(rows, 0) < 0)
+                    if (LcdSetCursorPos(rowIndex, 0) < 0)
                     {
-                        AddToLog(NLog.LogLevel.Error, $"Cannot set cursor position to {rows},0");
+                        AddToLog(NLog.LogLevel.Error, $"Cannot set cursor position to {rowIndex},0");
                         return Task.FromResult(Exit(ErrorType.VocalSdkError));
                     }
 
@@ -444,8 +441,8 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
                         }
                     }
 
-                    AddToLog(NLog.LogLevel.Info, $"LCD row{rows}:{row}");
-                    rows++;
+                    AddToLog(NLog.LogLevel.Info, $"LCD row{rowIndex}:{row}");
+                    rowIndex++;
                 }
                 return Task.FromResult(Exit(ErrorType.Success));
             }

@@ -12,11 +12,11 @@ namespace DalveFen.Infrastructure.Vocal
     {
         public Task<ErrorType> SetTpa0712PrimaryHandsetGain(int? value, bool? mute)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);   
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);   
+                if (lockTaken)
                 {
                    
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
@@ -52,7 +52,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -61,11 +61,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> SetTpa0712SecondaryHandsetGain(int? value, bool? mute)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized)); 
 
@@ -102,7 +102,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -111,11 +111,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> ClearAllCodecAudioRoutesAndTurnOffAmplifiers()
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized)); 
 
@@ -136,7 +136,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -145,11 +145,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> AddCodecAudioRoute(int? inputRoute, int? outputRoute)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
                     
@@ -175,7 +175,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -184,11 +184,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> MuteCodecAuxMicAudio(bool mute)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
 
@@ -210,7 +210,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -220,11 +220,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> MuteCodecAuxMic3L()
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
                     var data = new byte[1];
@@ -248,20 +248,20 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
             }
         }
 
-        public Task<ErrorType> EnableCodecRigthDac()
+        public Task<ErrorType> EnableCodecRightDac()
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
                     var data = new byte[1];
@@ -289,7 +289,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -298,11 +298,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> SetCodecAuxMicAudioRoute()
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
 
@@ -327,7 +327,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -336,11 +336,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> SetSelectedAudioLoopback(bool? set)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
                     
@@ -361,7 +361,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -370,11 +370,11 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> SetUnselectedAudioLoopback(bool? set)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
 
@@ -395,7 +395,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -404,21 +404,21 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> DialConference(int channelId)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     var conferenceInfo = _initInfo?.SipServerInfos.FirstOrDefault(r => r.ChannelId == channelId);
                     if (conferenceInfo == null) return Task.FromResult(Exit(ErrorType.WrongParameter));
 
-                    var state = GetIntParameter(Symlist.stat__ipbx_sub_state, channelId) & 0xFF00;
-                    AddToLog(LogLevel.Info, $"Channel {channelId} sub state: 0x{state:X4}");
+                    var subState = GetIntParameter(Symlist.stat__ipbx_sub_state, channelId) & 0xFF00;
+                    AddToLog(LogLevel.Info, $"Channel {channelId} sub subState: 0x{subState:X4}");
 
-                    if (state == 0x0400)
+                    if (subState == 0x0400)
                     {
-                        AddToLog(LogLevel.Info, $"Channel {channelId} sub state: CONNECTED");
+                        AddToLog(LogLevel.Info, $"Channel {channelId} sub subState: CONNECTED");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
 
@@ -427,7 +427,7 @@ namespace DalveFen.Infrastructure.Vocal
                     AddToLog(LogLevel.Info, $"Dialing conference number:{conferenceInfo.ConferenceAddress} from channel:{channelId}");
 
 
-                    SetEvent(EVENT__DEV_CMD_OFF_HOOK, (ushort) channelId); 
+                    SetEvent(EVENT__DEV_CMD_OFF_HOOK, channelId); 
 
 
                     var attempts = 0;
@@ -435,17 +435,17 @@ namespace DalveFen.Infrastructure.Vocal
                     {
                         Thread.Sleep(50);
 
-                        var state2 = GetIntParameter(Symlist.stat__ipbx_device_state, channelId);
-                        AddToLog(LogLevel.Info, $"Channel {channelId} device state: 0x{state2:X4}");
-                        if ((state2 & 0x10) == 0)
-                            AddToLog(LogLevel.Warn, $"Channel {channelId} device state: ON HOOK");
+                        var deviceState = GetIntParameter(Symlist.stat__ipbx_device_state, channelId);
+                        AddToLog(LogLevel.Info, $"Channel {channelId} device subState: 0x{deviceState:X4}");
+                        if ((deviceState & 0x10) == 0)
+                            AddToLog(LogLevel.Warn, $"Channel {channelId} device subState: ON HOOK");
                         else
                             break;
 
                         attempts++;
                     } while (attempts < 5);
 
-                    if (attempts >= 5) AddToLog(LogLevel.Error, $"Channel {channelId} failed to set device state: OFF HOOK");
+                    if (attempts >= 5) AddToLog(LogLevel.Error, $"Channel {channelId} failed to set device subState: OFF HOOK");
 
                    
 
@@ -464,7 +464,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }
@@ -473,18 +473,18 @@ namespace DalveFen.Infrastructure.Vocal
 
         public Task<ErrorType> HangupConference(int channelId)
         {
-            var lockCaptured = false;
+            var lockTaken = false;
             try
             {
-                Monitor.TryEnter(_lockObj, _timeout, ref lockCaptured);
-                if (lockCaptured)
+                Monitor.TryEnter(_lockObj, _timeout, ref lockTaken);
+                if (lockTaken)
                 {
                     var conferenceInfo = _initInfo?.SipServerInfos.FirstOrDefault(r => r.ChannelId == channelId);
                     if (conferenceInfo == null) return Task.FromResult(Exit(ErrorType.WrongParameter));
 
                     AddToLog(LogLevel.Info, $"Hanging up conference number:{conferenceInfo.ConferenceAddress} from channel:{channelId}");
                     
-                    SetEvent(EVENT__DEV_CMD_ON_HOOK, (ushort) channelId);
+                    SetEvent(EVENT__DEV_CMD_ON_HOOK, channelId);
 
                     return Task.FromResult(Exit(ErrorType.Success));
                 }
@@ -496,7 +496,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
             finally
             {
-                if (lockCaptured)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lockObj);
                 }

@@ -25,11 +25,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if(!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int SELECTED_STATUS = 1027;
-                    var result = GetControl(SELECTED_STATUS, out var currentDoor);
+                    var result = GetControl((int)Control.PUSH_BUTTON_A, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current selected button status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -68,11 +67,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int UNSELECTED_STATUS = 1028;
-                    var result = GetControl(UNSELECTED_STATUS, out var currentDoor);
+                    var result = GetControl((int)Control.PUSH_BUTTON_B, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current selected button status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -111,11 +109,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int FOOT_PEDAL_STATUS = 1029;
-                    var result = GetControl(FOOT_PEDAL_STATUS, out var currentDoor);
+                    var result = GetControl((int)Control.EXTERNAL_SENSE, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current foot pedal status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -154,11 +151,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int PPT_FOOT_PEDAL = 1030;
-                    var result = GetControl(PPT_FOOT_PEDAL, out var currentDoor);
+                    var result = GetControl((int)Control.FOOT_PEDAL_SELECTED_PTT_SENSE, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current foot pedal ptt status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -197,11 +193,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int AUX_PTT = 1031;
-                    var result = GetControl(AUX_PTT, out var currentDoor);
+                    var result = GetControl((int)Control.FLYING_PEDALS_PTT, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current aux ptt status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -240,11 +235,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int PRIMARY_HANDSET = 1032;
-                    var result = GetControl(PRIMARY_HANDSET, out var currentDoor);
+                    var result = GetControl((int)Control.PRIMARY_HANDSET_PTT, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current primary handset ptt status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -283,11 +277,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int SECONDARY_HANDSET = 1033;
-                    var result = GetControl(SECONDARY_HANDSET, out var currentDoor);
+                    var result = GetControl((int)Control.SECONDARY_HANDSET_PTT, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current secondary handset ptt status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -326,11 +319,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int PRIMARY_HANDSET_HOOK = 1034;
-                    var result = GetControl(PRIMARY_HANDSET_HOOK, out var currentDoor);
+                    var result = GetControl((int)Control.PHONE_OFFHOOK_STATUS, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current primary handset hook status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
@@ -369,11 +361,10 @@ namespace DalveFen.Infrastructure.Vocal{
                     if (!_isSdkInitialized)
                         return Task.FromResult(Exit(ErrorType.Uninitialized));
 
-                    const int SECONDARY_HANDSET_HOOK = 1035;
-                    var result = GetControl(SECONDARY_HANDSET_HOOK, out var currentDoor);
+                    var result = GetControl((int)Control.EXTERNAL_PHONE_OFFHOOK_STATUS, out var controlValue);
                     if (result >= 0)
                     {
-                        status = currentDoor > 0;
+                        status = controlValue > 0;
                         AddToLog(LogLevel.Trace, $"Current secondary handset hook status {status}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }

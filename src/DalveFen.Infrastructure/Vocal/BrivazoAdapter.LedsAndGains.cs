@@ -260,23 +260,23 @@ namespace DalveFen.Infrastructure.Vocal
                 if (lockTaken)
                 {
                     if (!_isSdkInitialized) return Task.FromResult(Exit(ErrorType.Uninitialized));
-                    var codec = gain + 512;
-                    if (codec <= 512 || codec > BRIVAZO_GAIN__AIC3106_UNSELECTED_OUT) return Task.FromResult(Exit(ErrorType.WrongParameter));
+                    var gainId = gain + 512;
+                    if (gainId <= 512 || gainId > BRIVAZO_GAIN__AIC3106_UNSELECTED_OUT) return Task.FromResult(Exit(ErrorType.WrongParameter));
 
                     if (mute.HasValue && mute.Value)
                     {
-                        if (SetGain(codec, VocalSdkMuteValue) < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
-                        AddToLog(LogLevel.Trace, $"Set AIC3106 0x{codec:x2} muted {VocalSdkMuteValue}");
+                        if (SetGain(gainId, VocalSdkMuteValue) < 0) return Task.FromResult(Exit(ErrorType.VocalSdkError));
+                        AddToLog(LogLevel.Trace, $"Set AIC3106 0x{gainId:x2} muted {VocalSdkMuteValue}");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
 
                     if (!value.HasValue) return Task.FromResult(Exit(ErrorType.Success));
-                    if (SetGain(codec, value.Value) < 0)
+                    if (SetGain(gainId, value.Value) < 0)
                     {
-                        AddToLog(LogLevel.Error, $"Failed to SetCodecGain codec gain:{codec} value:{value}");
+                        AddToLog(LogLevel.Error, $"Failed to SetCodecGain gainId gain:{gainId} value:{value}");
                         return Task.FromResult(Exit(ErrorType.VocalSdkError));
                     }
-                    AddToLog(LogLevel.Trace, $"Set AIC3106 0x{codec:x2} gain {value}");
+                    AddToLog(LogLevel.Trace, $"Set AIC3106 0x{gainId:x2} gain {value}");
                     return Task.FromResult(Exit(ErrorType.Success));
                 }
                 AddToLog(LogLevel.Error, "ReEntering detected");

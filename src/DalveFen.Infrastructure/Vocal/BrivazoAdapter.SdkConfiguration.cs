@@ -16,11 +16,11 @@ namespace DalveFen.Infrastructure.Vocal
         private bool ConfigureAudioSettings(InitInfo info)
         {
             AddToLog(LogLevel.Trace, $"Voip Agc enable {info?.IsVoipAgcEnabled} center shift:{info?.VoipAgcCenterShiftLevel}, exponent max:{info?.VoipAgcExponentMaxValue}, silence threshold:{info?.VoipAgcSilenceThresholdValue}, silence hangover:{info?.VoipAgcSilenceHangoverValue}");
-            var result = SetVocalConfigParameter($"{(int)Clientchannel.RadioChannel}_voip_agc_enable", info?.IsVoipAgcEnabled == true ? "1" : "0");
-            result &= SetVocalConfigParameter($"{(int)Clientchannel.RadioChannel}_voip_agc_center_shift", info?.VoipAgcCenterShiftLevel.ToString());
-            result &= SetVocalConfigParameter($"{(int)Clientchannel.RadioChannel}_voip_agc_exponent_max", info?.VoipAgcExponentMaxValue.ToString());
-            result &= SetVocalConfigParameter($"{(int)Clientchannel.RadioChannel}_voip_agc_silence_threshold", info?.VoipAgcSilenceThresholdValue.ToString());
-            result &= SetVocalConfigParameter($"{(int)Clientchannel.RadioChannel}_voip_agc_silence_hangover", info?.VoipAgcSilenceHangoverValue.ToString());
+            var result = SetVocalConfigParameter($"{(int)ClientChannel.RadioChannel}_voip_agc_enable", info?.IsVoipAgcEnabled == true ? "1" : "0");
+            result &= SetVocalConfigParameter($"{(int)ClientChannel.RadioChannel}_voip_agc_center_shift", info?.VoipAgcCenterShiftLevel.ToString());
+            result &= SetVocalConfigParameter($"{(int)ClientChannel.RadioChannel}_voip_agc_exponent_max", info?.VoipAgcExponentMaxValue.ToString());
+            result &= SetVocalConfigParameter($"{(int)ClientChannel.RadioChannel}_voip_agc_silence_threshold", info?.VoipAgcSilenceThresholdValue.ToString());
+            result &= SetVocalConfigParameter($"{(int)ClientChannel.RadioChannel}_voip_agc_silence_hangover", info?.VoipAgcSilenceHangoverValue.ToString());
 
             result &= SetVocalConfigParameter("ipbx_initial_dial_tone", "0 0 0");
             result &= SetVocalConfigParameter("ipbx_tone_gain", "-100");
@@ -51,12 +51,12 @@ namespace DalveFen.Infrastructure.Vocal
             try
             {
                 SetCfgParameter(name, value);
-                var tmpvalue = GetCfgParameter(name);
-                if (!string.IsNullOrEmpty(tmpvalue))
+                var readValue = GetCfgParameter(name);
+                if (!string.IsNullOrEmpty(readValue))
                 {
-                    if (value?.ToLower() != tmpvalue?.ToLower() && isComparable)
+                    if (value?.ToLower() != readValue?.ToLower() && isComparable)
                     {
-                        AddToLog(LogLevel.Error, $"Error setting Vocal config parameter:{name}, value:{value}, read:{tmpvalue}, error");
+                        AddToLog(LogLevel.Error, $"Error setting Vocal config parameter:{name}, value:{value}, read:{readValue}, error");
                         return false;
                     }
                 }
@@ -77,18 +77,18 @@ namespace DalveFen.Infrastructure.Vocal
             if (!SetDeviceDefaults())
                 return false;
 
-            if (!SetChannelDeviceType((ushort)Clientchannel.RadioChannel))
+            if (!SetChannelDeviceType((ushort)ClientChannel.RadioChannel))
             {
-                AddToLog(LogLevel.Error, $"Cannot set device type channel:{(int)Clientchannel.RadioChannel}");
+                AddToLog(LogLevel.Error, $"Cannot set device type channel:{(int)ClientChannel.RadioChannel}");
                 return false;
             }
-            SetEvent(EVENT__DEV_CMD_RECONFIGURE, (int)Clientchannel.RadioChannel);
-            if (!SetChannelDeviceType((ushort)Clientchannel.PhoneChannel))
+            SetEvent(EVENT__DEV_CMD_RECONFIGURE, (int)ClientChannel.RadioChannel);
+            if (!SetChannelDeviceType((ushort)ClientChannel.PhoneChannel))
             {
-                AddToLog(LogLevel.Error, $"Cannot set device type channel:{(int)Clientchannel.PhoneChannel}");
+                AddToLog(LogLevel.Error, $"Cannot set device type channel:{(int)ClientChannel.PhoneChannel}");
                 return false;
             }
-            SetEvent(EVENT__DEV_CMD_RECONFIGURE, (int)Clientchannel.PhoneChannel);
+            SetEvent(EVENT__DEV_CMD_RECONFIGURE, (int)ClientChannel.PhoneChannel);
 
             return true;
         }
@@ -256,7 +256,7 @@ namespace DalveFen.Infrastructure.Vocal
                 return false;   // Radio channel, 3dB steps, zero is max attenuation.
             if (SetControl((int)Control.XFORMER_4WIRE_GAIN, 1) < 0)
                 return false;   // Radio channel, 3dB steps, zero is max attenuation.
-            if (SetControl((int)Control.RING_DEETCT_BALANCE, 1) < 0)
+            if (SetControl((int)Control.RING_DETECT_BALANCE, 1) < 0)
                 return false;   // Phone channel, 3dB steps, zero is max attenuation.
             if (SetControl((int)Control.VOLUME_CONTROL, 1) < 0)
                 return false;   // Phone channel, 3dB steps, zero is max attenuation.
@@ -297,8 +297,7 @@ namespace DalveFen.Infrastructure.Vocal
 
         private DeviceType GetChannelDeviceType(ushort channelNumber)
         {
-            ushort result = GetIntParameter(Symlist.stat__ipbx_device_type, channelNumber);
-            return (DeviceType)(result & 0xFF);
+            return (DeviceType)(GetIntParameter(Symlist.stat__ipbx_device_type, channelNumber) & 0xFF);
         }
 
         private void HandleOpraControlChanged(int control)
@@ -387,24 +386,24 @@ namespace DalveFen.Infrastructure.Vocal
 
         private void HandleChannelStartupCompleteEvent(int channel, int value)
         {
-            var channelType = GetChannelDeviceType((ushort)channel);
-            AddToLog(LogLevel.Trace, $"Channel {channel} startup completed ({value}). Device type {channelType}");
+            var deviceType = GetChannelDeviceType((ushort)channel);
+            AddToLog(LogLevel.Trace, $"Channel {channel} startup completed ({value}). Device type {deviceType}");
 
-            if (channel == (int)Clientchannel.RadioChannel)
+            if (channel == (int)ClientChannel.RadioChannel)
             {
-                if (!SetHardwareGainCorrection((ushort)Clientchannel.RadioChannel, 6491, 5785))
-                    AddToLog(LogLevel.Error, $"Cannot set hardware gain channel:{(int)Clientchannel.RadioChannel}");
+                if (!SetHardwareGainCorrection((ushort)ClientChannel.RadioChannel, 6491, 5785))
+                    AddToLog(LogLevel.Error, $"Cannot set hardware gain channel:{(int)ClientChannel.RadioChannel}");
 
-                if (!SetChannelVoiceGains((ushort)Clientchannel.RadioChannel, _initInfo.ActiveIpbxVoiceTxGain, _initInfo.ActiveIpbxVoiceRxGain))
-                    AddToLog(LogLevel.Error, $"Cannot set voice gain channel:{(int)Clientchannel.RadioChannel}");
+                if (!SetChannelVoiceGains((ushort)ClientChannel.RadioChannel, _initInfo.ActiveIpbxVoiceTxGain, _initInfo.ActiveIpbxVoiceRxGain))
+                    AddToLog(LogLevel.Error, $"Cannot set voice gain channel:{(int)ClientChannel.RadioChannel}");
             }
-            if (channel == (int)Clientchannel.PhoneChannel)
+            if (channel == (int)ClientChannel.PhoneChannel)
             {
-                if (!SetHardwareGainCorrection((ushort)Clientchannel.PhoneChannel, 6491, 5785))
-                    AddToLog(LogLevel.Error, $"Cannot set hardware gain channel:{(int)Clientchannel.PhoneChannel}");
+                if (!SetHardwareGainCorrection((ushort)ClientChannel.PhoneChannel, 6491, 5785))
+                    AddToLog(LogLevel.Error, $"Cannot set hardware gain channel:{(int)ClientChannel.PhoneChannel}");
 
-                if (!SetChannelVoiceGains((ushort)Clientchannel.PhoneChannel, 0, _initInfo.InactiveIpbxVoiceRxGain))
-                    AddToLog(LogLevel.Error, $"Cannot set voice gain channel:{(int)Clientchannel.PhoneChannel}");
+                if (!SetChannelVoiceGains((ushort)ClientChannel.PhoneChannel, 0, _initInfo.InactiveIpbxVoiceRxGain))
+                    AddToLog(LogLevel.Error, $"Cannot set voice gain channel:{(int)ClientChannel.PhoneChannel}");
             }
         }
 
@@ -412,11 +411,11 @@ namespace DalveFen.Infrastructure.Vocal
         {
             if (_initInfo != null)
             {
-                var selectedChannel = _initInfo.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channel);
-                if (selectedChannel != null)
+                var sipResource = _initInfo.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channel);
+                if (sipResource != null)
                 {
-                    selectedChannel.IsInConference = false;
-                    selectedChannel.ChannelStatus = ChannelState.Idle;
+                    sipResource.IsInConference = false;
+                    sipResource.ChannelStatus = ChannelState.Idle;
                 }
             }
             _ = Task.Run(() => OnChannelDisconnect(channel));
@@ -427,11 +426,11 @@ namespace DalveFen.Infrastructure.Vocal
         {
             if (_initInfo != null)
             {
-                var selectedChannel = _initInfo.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channel);
-                if (selectedChannel != null)
+                var sipResource = _initInfo.SipServerInfos?.FirstOrDefault(ch => ch.ChannelId == channel);
+                if (sipResource != null)
                 {
-                    selectedChannel.IsInConference = true;
-                    selectedChannel.ChannelStatus = ChannelState.Connected;
+                    sipResource.IsInConference = true;
+                    sipResource.ChannelStatus = ChannelState.Connected;
                 }
             }
             _ = Task.Run(() => OnChannelConnect(channel));
@@ -493,13 +492,11 @@ namespace DalveFen.Infrastructure.Vocal
             string[] fullArguments = new string[arguments.Length + 1];
             fullArguments[0] = "VocalWrapper";
             Array.Copy(arguments, 0, fullArguments, 1, arguments.Length);
-            int result = SystemStartup(fullArguments);
-            return result >= 0;
+            return SystemStartup(fullArguments) >= 0;
         }
 
         private bool VocalSystemShutdown()
         {
-            bool result = true;
             try
             {
                 if (_isSdkInitialized)
@@ -513,7 +510,7 @@ namespace DalveFen.Infrastructure.Vocal
                 return false;
             }
 
-            return result;
+            return true;
         }
 
         private bool SetChannelVoiceGains(ushort channelNumber, int tx, int rx)
@@ -523,9 +520,9 @@ namespace DalveFen.Infrastructure.Vocal
             SetIntParameter(Symlist.parm__ipbx_voice_tx_gain, channelNumber, tx);
             SetIntParameter(Symlist.parm__ipbx_voice_rx_gain, channelNumber, rx);
 
-            ushort val = GetIntParameter(Symlist.parm__ipbx_voice_rx_gain, channelNumber);
-            ushort val1 = GetIntParameter(Symlist.parm__ipbx_voice_tx_gain, channelNumber);
-            AddToLog(LogLevel.Info, $"Get voice gain correction rx:{(short)val} tx:{(short)val1}");
+            ushort rxGain = GetIntParameter(Symlist.parm__ipbx_voice_rx_gain, channelNumber);
+            ushort txGain = GetIntParameter(Symlist.parm__ipbx_voice_tx_gain, channelNumber);
+            AddToLog(LogLevel.Info, $"Get voice gain correction rx:{(short)rxGain} tx:{(short)txGain}");
             int result = SetEvent(EVENT__SPEECH_GAIN_CHANGE, channelNumber);
             AddToLog(LogLevel.Info, $"Channel {channelNumber} set voice gain rx {rx}, tx {tx}, result:{result}");
 
@@ -554,9 +551,9 @@ namespace DalveFen.Infrastructure.Vocal
 
             SetIntParameter(Symlist.parm__hw_rx_gain_correction, channelNumber, rxGainCorrection);
             SetIntParameter(Symlist.parm__hw_tx_gain_correction, channelNumber, txGainCorrection);
-            ushort val = GetIntParameter(Symlist.parm__hw_rx_gain_correction, channelNumber);
-            ushort val1 = GetIntParameter(Symlist.parm__hw_tx_gain_correction, channelNumber);
-            AddToLog(LogLevel.Trace, $"Get hardware gain correction rx:{val} tx:{val1}");
+            ushort rxGain = GetIntParameter(Symlist.parm__hw_rx_gain_correction, channelNumber);
+            ushort txGain = GetIntParameter(Symlist.parm__hw_tx_gain_correction, channelNumber);
+            AddToLog(LogLevel.Trace, $"Get hardware gain correction rx:{rxGain} tx:{txGain}");
 
             return true;
         }
@@ -607,7 +604,7 @@ namespace DalveFen.Infrastructure.Vocal
             }
         }
 
-        public Task<ErrorType> GetUnSelectedVolume(out int val)
+        public Task<ErrorType> GetUnselectedVolume(out int val)
         {
             var lockTaken = false;
             val = 0;

@@ -110,7 +110,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         }
     }
 
-    private void OnAuxPttDebounce()
+    private void AuxPttDebounce()
     {
         var auxPttDebounce = _auxPttDebounceFilter.Update(_auxPttStatus);
         if (auxPttDebounce != _auxPttDebouncedStatus)
@@ -121,7 +121,7 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         }
     }
 
-    private void OnFootPedalPttDebounce()
+    private void FootPedalPttDebounce()
     {
         var footPedalPttDebounce = _footPedalPttDebounceFilter.Update(_footPedalPttStatus);
         if (footPedalPttDebounce != _footPedalPttDebouncedStatus)
@@ -134,10 +134,10 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
 
     public List<SipResourceInfo> GetSipResources()
     {
-        var lstSip = new List<SipResourceInfo>();
-        if (_initInfo == null) return lstSip;
-        lstSip = _initInfo.SipServerInfos;
-        return lstSip;
+        var sipResources = new List<SipResourceInfo>();
+        if (_initInfo == null) return sipResources;
+        sipResources = _initInfo.SipServerInfos;
+        return sipResources;
     }
 
     private ErrorType Exit(ErrorType error)
@@ -184,20 +184,20 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
         _blinkOn = !_blinkOn;
     }
 
-    private void StartBrivazoTimer(int intervalInMilliseconds)
+    private void StartAudioPowerTimer(int intervalInMilliseconds)
     {
-        _brivazoTimer = new Timer();
-        _brivazoTimer.Elapsed += OnDebugTimedEvent;
-        _brivazoTimer.Interval = intervalInMilliseconds;
-        _brivazoTimer.Enabled = true;
+        _audioPowerTimer = new Timer();
+        _audioPowerTimer.Elapsed += OnAudioPowerTimedEvent;
+        _audioPowerTimer.Interval = intervalInMilliseconds;
+        _audioPowerTimer.Enabled = true;
     }
 
-    private void StopBrivazoTimer()
+    private void StopAudioPowerTimer()
     {
-        _brivazoTimer?.Stop();
+        _audioPowerTimer?.Stop();
     }
 
-    private void OnDebugTimedEvent(Object source, global::System.Timers.ElapsedEventArgs e)
+    private void OnAudioPowerTimedEvent(Object source, global::System.Timers.ElapsedEventArgs e)
     {
         if (!_isSdkInitialized) return;
         var audioPower = new AudioPowerLevel();
@@ -218,8 +218,8 @@ public partial class BrivazoAdapter : VocalWrapper, IBrivazoAdapter, VocalWrappe
     {
         var digits = pm >> 8;
         var decimalValue = 100 - ((pm & 0x00FF) * 100) / 256;
-        var floatValue = (digits + (digits < 0 ? -decimalValue : decimalValue) / 100m).ToString(CultureInfo.InvariantCulture);
-        if (float.TryParse(floatValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+        var text = (digits + (digits < 0 ? -decimalValue : decimalValue) / 100m).ToString(CultureInfo.InvariantCulture);
+        if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
             return value;
         return null;
     }

@@ -11,7 +11,7 @@ namespace DalveFen.Infrastructure.Vocal
     {
         #region Hardware ids
 
-        private enum Clientchannel
+        private enum ClientChannel
         {
             RadioChannel,
             PhoneChannel
@@ -44,7 +44,7 @@ namespace DalveFen.Infrastructure.Vocal
             VOLUME_CONTROL_MIX = 2057,
             XFORMER_GAIN,
             XFORMER_4WIRE_GAIN,
-            RING_DEETCT_BALANCE,
+            RING_DETECT_BALANCE,
             VOLUME_CONTROL
         }
 
@@ -128,7 +128,7 @@ namespace DalveFen.Infrastructure.Vocal
 
         private bool _blinkOn;
         private global::System.Timers.Timer _errorTimer;
-        private global::System.Timers.Timer _brivazoTimer;
+        private global::System.Timers.Timer _audioPowerTimer;
 
         private bool _primaryHandsetPttStatus;
         private bool _secondaryHandsetPttStatus;
@@ -194,7 +194,7 @@ namespace DalveFen.Infrastructure.Vocal
                 if (info == null) return Task.FromResult(Exit(ErrorType.WrongParameter));
 
                 StopErrorTimer();
-                StopBrivazoTimer();
+                StopAudioPowerTimer();
                 _initInfo = info;
                 _minRtpDecodeGainValue = info.MinRtpDecodeGain;
                 _maxRtpDecodeGainValue = info.MaxRtpDecodeGain;
@@ -219,7 +219,7 @@ namespace DalveFen.Infrastructure.Vocal
                 result &= ConfigureRuntimeParameters();
                 ConferenceInit();
                 if (info.IsAudioPowerMeasurementEnabled)
-                    StartBrivazoTimer(1000);
+                    StartAudioPowerTimer(1000);
 
                 if (!result)
                 {
@@ -249,7 +249,7 @@ namespace DalveFen.Infrastructure.Vocal
                     AddToLog(LogLevel.Error, "ReEntering detected");
                     return Task.FromResult(ErrorType.NotSafeToEnter);
                 }
-                StopBrivazoTimer();
+                StopAudioPowerTimer();
                 StopErrorTimer();
                 var result = VocalSystemShutdown();
                 _isSdkInitialized = false;
@@ -322,8 +322,8 @@ namespace DalveFen.Infrastructure.Vocal
         {
             PrimaryHandsetPttDebounce();
             SecondaryHandsetPttDebounce();
-            OnAuxPttDebounce();
-            OnFootPedalPttDebounce();
+            AuxPttDebounce();
+            FootPedalPttDebounce();
         }
 
         void VocalWrapper.ICallback.ReportStatus(int channel, int status, int svalue)

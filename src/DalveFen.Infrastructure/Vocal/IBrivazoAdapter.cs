@@ -58,7 +58,7 @@ namespace DalveFen.Infrastructure.Vocal
         Task<ErrorType> AddCodecAudioRoute(int? inputRoute, int? outputRoute);
         Task<ErrorType> MuteCodecAuxMicAudio(bool mute);
         Task<ErrorType> MuteCodecAuxMic3L();
-        Task<ErrorType> EnableCodecRigthDac();
+        Task<ErrorType> EnableCodecRightDac();
         Task<ErrorType> SetCodecAuxMicAudioRoute();
         Task<ErrorType> SetSelectedAudioLoopback(bool? set);
         Task<ErrorType> SetUnselectedAudioLoopback(bool? set);
@@ -93,7 +93,7 @@ namespace DalveFen.Infrastructure.Vocal
         Task<ErrorType> DisableChannelRecording(RecordingChannelType channelType, out string recordingFilename);
         Task<ErrorType> IsChannelRecordingEnabled(RecordingChannelType channelType, out bool isEnabled);
         Task<ErrorType> GetSelectedVolume(out int val);
-        Task<ErrorType> GetUnSelectedVolume(out int val);
+        Task<ErrorType> GetUnselectedVolume(out int val);
         Task<ErrorType> GetSelectedButtonStatus(out bool status);
         Task<ErrorType> GetUnselectedButtonStatus(out bool status);
         Task<ErrorType> GetFootPedalStatus(out bool status);

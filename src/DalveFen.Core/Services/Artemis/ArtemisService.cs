@@ -324,7 +324,7 @@ namespace DalveFen.Core.Services.Artemis
         {
             StopErrorTimer();
 
-            var alsaRes = await _systemAdapter.UpdateAlsaSoundRecFile();
+            var alsaRes = await _systemAdapter.UpdateAsoundrcFile();
             if (!alsaRes) AddToLog(LogLevel.Error, "Error updating ALSA rec file");
 
             //Time needs to be set before connecting to SignalR or it will fail

@@ -94,7 +94,7 @@ namespace DalveFen.Core.Services.BrivazoService
             await SetOpraAudioGain(audioGain, true);
             await _downloadService.DownloadAlarmFiles(_initInfo, AudioFileType.RemoteAlarm);
             _downloadService.SyncAlarmFiles(_initInfo, AudioFileType.RemoteAlarm);
-            await _brivazoAdapter.EnableCodecRigthDac();
+            await _brivazoAdapter.EnableCodecRightDac();
             _remoteAlarmService.Initialize(_initInfo.RemoteAlarms.DistinctBy(a => a.Id).ToList(), info.OpraId);
             await _remoteAlarmService.PlayStartupSound();
             await _remoteAlarmService.Reset();

@@ -75,7 +75,7 @@ namespace DalveFen.Core.Services.FrontPanelService
                 return true;
             }
 
-            _lcdInfo.IsInitilialized = false;
+            _lcdInfo.IsInitialized = false;
             StopLcdSleepTimer();
 
             return false;
@@ -123,7 +123,7 @@ namespace DalveFen.Core.Services.FrontPanelService
                 await SetUnselectedSpeakerLed(MasterLed.LedColor.Red, true);
             }
             
-            if (_lcdInfo?.IsInitilialized == true)
+            if (_lcdInfo?.IsInitialized == true)
             {
                 await _brivazoAdapter.ClearLcd();
                 await SetLcdBackLightOn();
@@ -138,7 +138,7 @@ namespace DalveFen.Core.Services.FrontPanelService
 
         public async Task<bool> SystemOsUpdating()
         {
-            if (_lcdInfo?.IsInitilialized == true)
+            if (_lcdInfo?.IsInitialized == true)
             {
                 await _brivazoAdapter.ClearLcd();
                 await SetLcdBackLightOn();
@@ -164,7 +164,7 @@ namespace DalveFen.Core.Services.FrontPanelService
 
         public async Task<bool> AppUpdating()
         {
-            if (_lcdInfo?.IsInitilialized == true)
+            if (_lcdInfo?.IsInitialized == true)
             {
                 await _brivazoAdapter.ClearLcd();
                 await SetLcdBackLightOn();
@@ -191,7 +191,7 @@ namespace DalveFen.Core.Services.FrontPanelService
 
         public async Task<bool> SystemShutdown()
         {
-            if (_lcdInfo?.IsInitilialized == true)
+            if (_lcdInfo?.IsInitialized == true)
             {
                 await _brivazoAdapter.ClearLcd();
                 await _brivazoAdapter.SetLcdBackLight(false);
@@ -212,7 +212,7 @@ namespace DalveFen.Core.Services.FrontPanelService
                 await SetUnselectedSpeakerLed(MasterLed.LedColor.Red, true);
             }
 
-            if (_lcdInfo?.IsInitilialized == true)
+            if (_lcdInfo?.IsInitialized == true)
             {
                 await _brivazoAdapter.ClearLcd();
                 await SetLcdBackLightOn();
@@ -249,7 +249,7 @@ namespace DalveFen.Core.Services.FrontPanelService
 
         public async Task<bool> ShowAteMode(bool show)
         {
-            if (_lcdInfo?.IsInitilialized != true) return false;
+            if (_lcdInfo?.IsInitialized != true) return false;
             await SetLcdBackLightOn();
             var result = await _brivazoAdapter.UpdateLcd(new LcdText(_lcdInfo.NumberOfColumns, _lcdInfo.NumberOfRows)
             {
@@ -435,7 +435,7 @@ namespace DalveFen.Core.Services.FrontPanelService
         {
             try
             {
-                if (_lcdInfo?.IsInitilialized == true)
+                if (_lcdInfo?.IsInitialized == true)
                     return true;
 
                 await SetLcdBackLightOn();
@@ -450,7 +450,7 @@ namespace DalveFen.Core.Services.FrontPanelService
 
                 _lcdInfo.NumberOfRows = rows;
                 _lcdInfo.NumberOfColumns = cols;
-                _lcdInfo.IsInitilialized = true;
+                _lcdInfo.IsInitialized = true;
 
                 result = await _brivazoAdapter.UpdateLcd(new LcdText(_lcdInfo.NumberOfColumns, _lcdInfo.NumberOfRows)
                 {

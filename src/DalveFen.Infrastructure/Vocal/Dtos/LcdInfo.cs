@@ -5,7 +5,7 @@ namespace DalveFen.Infrastructure.Vocal.Dtos
         #region Ctor
         #endregion
         #region Properties
-        public bool IsInitilialized { get; set; }
+        public bool IsInitialized { get; set; }
         public LcdOrientationType OrientationType { get; set; } = LcdOrientationType.Default;
         public LcdCursorType CursorType { get; set; } = LcdCursorType.Hidden;
         public int NumberOfRows { get; set; } = 2;

@@ -40,8 +40,7 @@ namespace DalveFen.Infrastructure.Vocal.Dtos
         {
             if (string.IsNullOrEmpty(text)) return "";
             var padAmount = (width - text.Length) / 2;
-            var newPad = text.PadLeft(padAmount + text.Length).PadRight(width);
-            return newPad;
+            return text.PadLeft(padAmount + text.Length).PadRight(width);
         }
         #endregion
     }

@@ -10,7 +10,7 @@ public static class Extensions
         if (control == null) return null;
         var enable = (uint)(control.Enable ? 1 << 7 : 0);
         uint? target = null;
-        if (control.TargetLevel == (decimal)-5.5) target = 0;
+        if (control.TargetLevel == -5.5m) target = 0;
         else if (control.TargetLevel == -8) target = 1 << 4;
         else if (control.TargetLevel == -10) target = 2 << 4;
         else if (control.TargetLevel == -12) target = 3 << 4;
@@ -37,8 +37,7 @@ public static class Extensions
             _ => (uint?)null
         };
         if (decay == null) return null;
-        var result = enable | target.Value | attack.Value | decay.Value;
-        return (byte)result;
+        return (byte)(enable | target.Value | attack.Value | decay.Value);
     }
 
     public static byte? GetAgcControlRegisterB(this CodecAgcControl control)
@@ -54,7 +53,7 @@ public static class Extensions
     {
         if (control == null) return null;
         if (control.NoiseGateHysteresisLevel < 0 || control.NoiseGateHysteresisLevel > 4) return null;
-        var hystresis = control.NoiseGateHysteresisLevel switch
+        var hysteresis = control.NoiseGateHysteresisLevel switch
         {
             1 => 0u,
             2 => 1u << 6,
@@ -62,7 +61,7 @@ public static class Extensions
             4 => 3u << 6,
             _ => (uint?)null
         };
-        if (hystresis == null) return null;
+        if (hysteresis == null) return null;
         uint? gateThreshold = null;
         if (control.NoiseGateThreshold == 0)
             gateThreshold = 0;
@@ -79,7 +78,7 @@ public static class Extensions
         }
 
         var clip = (uint)(control.AgcClipSteppingEnabled ? 1 : 0);
-        var result = clip | hystresis.Value | gateThreshold;
+        var result = clip | hysteresis.Value | gateThreshold;
         if (result == null) return null;
         return (byte)result;
     }
