@@ -352,7 +352,7 @@ namespace DalveFen.Tester.Core.Services.MessageHubService
             }
         }
         
-        private void AddToLog(NLog.LogLevel level, string message) => _loggingService.AddToLog(this, level, message);
+        private void AddToLog(LogLevel level, string message) => _loggingService.AddToLog(this, level, message);
 
         #endregion
     }
