@@ -219,7 +219,7 @@ public class ArtemisCommandTestsOfTheProcess(ArtemisStandIn artemis) : IClassFix
         Assert.Contains("S94mount-sd-card", program.Output);
     }
 
-    /// <summary>The built program (005's bin) started as a Brivazo against the Artemis stand-in, with its files and board socket in a temp dir.</summary>
+    /// <summary>The built program (DalveFen.WebInterface's bin) started as a Brivazo against the Artemis stand-in, with its files and board socket in a temp dir.</summary>
     private sealed class ProgramProcess : IDisposable
     {
         private readonly string _dir = Directory.CreateTempSubdirectory("dalvefen-process-").FullName;
@@ -235,7 +235,7 @@ public class ArtemisCommandTestsOfTheProcess(ArtemisStandIn artemis) : IClassFix
             var program = new ProgramProcess();
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "DalveFen.sln"))) root = Path.GetDirectoryName(root);
-            var dll = Directory.GetFiles(Path.Combine(root, "005_DalveFen/src/bin"), "DalveFen.WebInterface.dll", SearchOption.AllDirectories).First();
+            var dll = Directory.GetFiles(Path.Combine(root, "src/DalveFen.WebInterface/bin"), "DalveFen.WebInterface.dll", SearchOption.AllDirectories).First();
             var localSettings = Path.Combine(program._dir, "appsettings.local.json");
             File.WriteAllText(localSettings, $"{{\"Artemis\":{{\"ServiceUrl\":\"{ArtemisStandIn.Url}\",\"ApiKey\":\"artemis-stub-key\"}}}}");
             var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:0 --LocalSettings:FilePath={localSettings} " +
