@@ -46,8 +46,7 @@ namespace DalveFen.WebInterface.Controllers
 			{
 				var key = new byte[32];
 				RandomNumberGenerator.Create().GetBytes(key);
-				var base64Secret = Convert.ToBase64String(key);
-				_jwtSecret = base64Secret;
+				_jwtSecret = Convert.ToBase64String(key);
 			}
 			if (int.TryParse(configuration["WebInterface:SessionTimeoutInHours"], out var timeout))
 				_webInterfaceSessionTimeoutInHours = timeout;

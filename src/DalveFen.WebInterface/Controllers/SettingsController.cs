@@ -85,7 +85,7 @@ public class SettingsController : ControllerBase
             if (string.IsNullOrEmpty(appSettingsPath))
             {
                 return GetAppSettings().Result ?? new EmptyResult();
-            };
+            }
             
             if (settings.AppMode != AppModes.Admin)
             {
@@ -235,7 +235,7 @@ public class SettingsController : ControllerBase
         
         const string tmpUpdatePath = "/tmp/dalvefen.zip";
         await using var fileStream = new FileStream(tmpUpdatePath, FileMode.Create);
-        using var bodyStream = new StreamReader(Request.Body);
+        using var bodyReader = new StreamReader(Request.Body);
         
         const int bufferSize = 8192;
         var buffer = new byte[bufferSize];
@@ -247,7 +247,7 @@ public class SettingsController : ControllerBase
             read = await Request.Body.ReadAsync(buffer, 0, bufferSize);
         }
         await fileStream.FlushAsync();
-        bodyStream.Close();
+        bodyReader.Close();
         fileStream.Close();
         
         // run update
