@@ -1,5 +1,5 @@
 /* Stand-in for the board's Vocal SDK (libvocal.so, a device), written from its callers
- * (006 VocalWrapper.Native.cs / VocalWrapper.cs and 002 BrivazoAdapter).
+ * (vocal-tellaro-gateway's VocalWrapper.Native.cs / VocalWrapper.cs and DalveFen.Infrastructure's BrivazoAdapter).
  * It keeps the board's state (config, channel parameters, controls, gains, LEDs, routes, conference ports, I2C, LCD),
  * calls the registered callbacks (10 ms timer tick, channel startup complete, control changed, connect/disconnect,
  * SIP registration) and lets a tester drive inputs and read outputs through a Unix socket ($VOCAL_STUB_SOCKET,
