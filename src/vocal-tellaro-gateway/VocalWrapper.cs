@@ -188,10 +188,10 @@ public partial class VocalWrapper
         ReportStatusPtr = ReportStatusCallback;
         MessageReceivePtr = MessageReceiveCallback;
         MessageResponsePtr = MessageResponseCallback;
-        SipNewMessagePtr = ReportStatusCallback;
+        SipNewMessagePtr = SipNewMessageCallback;
         SipNewCallIdPtr = SipNewCallIdCallback;
         SipNewCallPtr = SipNewCallCallback;
-        SipTcpDisconnectPtr = SipTcpDisconnectCallCallback;
+        SipTcpDisconnectPtr = SipTcpDisconnectCallback;
         ConfigOverridePtr = ConfigOverrideCallback;
         RandomBitsPtr = RandomBitsCallback;
     }
@@ -760,19 +760,19 @@ public partial class VocalWrapper
     {
         var info = new MessageInfo
         {
-            MessageBody = new string(minfo.message_body),
-            ContactName = new string(minfo.contact_name),
-            UserName = new string(minfo.user_name),
-            DisplayName = new string(minfo.display_name),
-            EndpointName = new string(minfo.endpoint_name),
-            RemoteAddress = new string(minfo.remote_address),
+            MessageBody = minfo.message_body,
+            ContactName = minfo.contact_name,
+            UserName = minfo.user_name,
+            DisplayName = minfo.display_name,
+            EndpointName = minfo.endpoint_name,
+            RemoteAddress = minfo.remote_address,
             MessageBodyType = minfo.message_body_type
         };
 
-        var options = Callback.MessageReceive(channel, info);
+        var response = Callback.MessageReceive(channel, info);
 
-        out_response.reason_phrase = options.ReasonPhrase;
-        out_response.status = options.Status;
+        out_response.reason_phrase = response.ReasonPhrase;
+        out_response.status = response.Status;
     }
 
     private static void MessageResponseCallback(ushort channel,
@@ -780,21 +780,21 @@ public partial class VocalWrapper
                                                 uint cseq,
                                                 ref sip_response_t response)
     {
-        var options = new SipResponse
+        var sipResponse = new SipResponse
         {
-            ReasonPhrase = new string(response.reason_phrase),
+            ReasonPhrase = response.reason_phrase,
             Status = response.status
         };
 
         Callback.MessageResponse(channel,
                                  call_id,
                                  cseq,
-                                 options);
+                                 sipResponse);
     }
 
-    private static void ReportStatusCallback(ushort channel,
-                                             string message,
-                                             ushort direction)
+    private static void SipNewMessageCallback(ushort channel,
+                                              string message,
+                                              ushort direction)
     {
         Callback.NewSipMessage(channel,
                                message,
@@ -832,11 +832,11 @@ public partial class VocalWrapper
                             dial_string);
     }
 
-    private static void SipTcpDisconnectCallCallback(ushort channel,
-                                                     ushort request_method,
-                                                     string call_id,
-                                                     ushort provider_index,
-                                                     ushort local_disconnect)
+    private static void SipTcpDisconnectCallback(ushort channel,
+                                                 ushort request_method,
+                                                 string call_id,
+                                                 ushort provider_index,
+                                                 ushort local_disconnect)
     {
         Callback.TcpDisconnect(channel,
                                request_method,
