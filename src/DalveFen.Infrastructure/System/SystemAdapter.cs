@@ -499,11 +499,11 @@ namespace DalveFen.Infrastructure.System
                 var escapedArgs = escapeQuotes ? arguments.Replace("\"", "\\\"") : arguments;
                 var startInfo = new ProcessStartInfo { RedirectStandardOutput = true, FileName = filename, UseShellExecute = false};
                 if(!string.IsNullOrEmpty(escapedArgs ?? "")) startInfo.Arguments = escapedArgs ?? "";
-                AddToLog(LogLevel.Info, "Start bash arguments " + filename + " " + startInfo.Arguments);
+                AddToLog(LogLevel.Info, "Start bash command " + filename + " " + startInfo.Arguments);
                 var process = new Process { StartInfo = startInfo };
                 if (!process.Start())
                 {
-                    AddToLog(LogLevel.Error, "Failed to bash arguments " + escapedArgs);
+                    AddToLog(LogLevel.Error, "Failed to bash command " + escapedArgs);
                     return null;
                 }
 
@@ -516,7 +516,7 @@ namespace DalveFen.Infrastructure.System
             }
             catch (Exception ex)
             {
-                AddToLog(LogLevel.Error, "Failed to run bash arguments:" + ex.StackTrace);
+                AddToLog(LogLevel.Error, "Failed to run bash command:" + ex.StackTrace);
                 return null;
             }
         }

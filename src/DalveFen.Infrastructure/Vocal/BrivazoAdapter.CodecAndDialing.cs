@@ -414,11 +414,11 @@ namespace DalveFen.Infrastructure.Vocal
                     if (conferenceInfo == null) return Task.FromResult(Exit(ErrorType.WrongParameter));
 
                     var subState = GetIntParameter(Symlist.stat__ipbx_sub_state, channelId) & 0xFF00;
-                    AddToLog(LogLevel.Info, $"Channel {channelId} sub subState: 0x{subState:X4}");
+                    AddToLog(LogLevel.Info, $"Channel {channelId} sub state: 0x{subState:X4}");
 
                     if (subState == 0x0400)
                     {
-                        AddToLog(LogLevel.Info, $"Channel {channelId} sub subState: CONNECTED");
+                        AddToLog(LogLevel.Info, $"Channel {channelId} sub state: CONNECTED");
                         return Task.FromResult(Exit(ErrorType.Success));
                     }
 
@@ -436,16 +436,16 @@ namespace DalveFen.Infrastructure.Vocal
                         Thread.Sleep(50);
 
                         var deviceState = GetIntParameter(Symlist.stat__ipbx_device_state, channelId);
-                        AddToLog(LogLevel.Info, $"Channel {channelId} device subState: 0x{deviceState:X4}");
+                        AddToLog(LogLevel.Info, $"Channel {channelId} device state: 0x{deviceState:X4}");
                         if ((deviceState & 0x10) == 0)
-                            AddToLog(LogLevel.Warn, $"Channel {channelId} device subState: ON HOOK");
+                            AddToLog(LogLevel.Warn, $"Channel {channelId} device state: ON HOOK");
                         else
                             break;
 
                         attempts++;
                     } while (attempts < 5);
 
-                    if (attempts >= 5) AddToLog(LogLevel.Error, $"Channel {channelId} failed to set device subState: OFF HOOK");
+                    if (attempts >= 5) AddToLog(LogLevel.Error, $"Channel {channelId} failed to set device state: OFF HOOK");
 
                    
 

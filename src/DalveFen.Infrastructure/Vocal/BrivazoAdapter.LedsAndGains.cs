@@ -273,7 +273,7 @@ namespace DalveFen.Infrastructure.Vocal
                     if (!value.HasValue) return Task.FromResult(Exit(ErrorType.Success));
                     if (SetGain(gainId, value.Value) < 0)
                     {
-                        AddToLog(LogLevel.Error, $"Failed to SetCodecGain gainId gain:{gainId} value:{value}");
+                        AddToLog(LogLevel.Error, $"Failed to SetCodecGain codec gain:{gainId} value:{value}");
                         return Task.FromResult(Exit(ErrorType.VocalSdkError));
                     }
                     AddToLog(LogLevel.Trace, $"Set AIC3106 0x{gainId:x2} gain {value}");
